@@ -1,0 +1,18 @@
+using Scada.Web.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.AspNetCore.Builder;
+
+namespace PlateStatusSVG.WebModule;
+
+public class EnteryModule : IWebModule
+{
+    public string Name => "PlateStatusSVG";
+
+    public void ConfigureServices(IServiceCollection services)
+    {
+        services.AddMemoryCache();
+    }
+    public void Configure(WebApplication app)
+    {
+    }
+}

@@ -1,0 +1,32 @@
+using CommunityToolkit.Mvvm.Input;
+using System.Windows;
+using QualeNia.AutoRegister.Attributes;
+using QualeNia.Commands;
+
+namespace SelroTor.Commands.ViewModel
+{
+    [RegisterAsCommand(Key = "ExitApplication")]
+    partial class ExitCommand : CommandBase, IXvisualCommand
+    {
+        private readonly ICommandCenter _commandCenter;
+        public ExitCommand(ICommandCenter cmc)
+        {
+            _commandCenter = cmc;
+        }
+
+        [RelayCommand]
+        public override void Execute(object paramter = null)
+        {
+            // The project is closed first so its close step can cancel. The application shuts down
+            // only if the command resolves as CloseProjectCommand and CancelClose is still false
+            // afterwards.
+            _commandCenter.GetCommand<CloseProjectCommand>().Execute(null);
+
+            var closeprj = _commandCenter.GetCommand<CloseProjectCommand>() as CloseProjectCommand;
+            if (closeprj != null && !closeprj.CancelClose)
+            {
+                Application.Current.Shutdown();
+            }
+        }
+    }
+}

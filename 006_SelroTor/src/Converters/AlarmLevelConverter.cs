@@ -1,0 +1,232 @@
+using System.Globalization;
+using System.Windows.Data;
+using Scada.Server;
+using Scada.Server.AlarmRulesData;
+
+namespace SelroTor.Converters;
+/// <summary>
+/// Values outside the three known levels are passed through unchanged both ways.
+/// </summary>
+class AlarmLevelConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        if (value is AlarmLevel alarmLevel)
+        {
+            switch (alarmLevel)
+            {
+                case AlarmLevel.Info:
+                    return "Info";
+                case AlarmLevel.Warning:
+                    return "Warning";
+                case AlarmLevel.Error:
+                    return "Error";
+                default:
+                    break;
+            }
+        }
+        return value;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        if(value is string s)
+            switch (s)
+            {
+                case "Info":
+                    return AlarmLevel.Info;
+                case "Warning":
+                    return AlarmLevel.Warning;
+                case "Error":
+                    return AlarmLevel.Error;
+                default:
+                    break;
+            }
+        return value;
+    }
+}
+
+public class StringToCoverageCycleEnameConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        // The cast throws if the binding supplies null or another type.
+        var coverageCycle = (Scada.Server.DataStorage.CoverageCycle)value;
+        // The enum values are milliseconds, so 15000 is shown as "15s".
+        if ((int)coverageCycle == 15000)
+        {
+            return "15s";
+        }
+        if ((int)coverageCycle == 30000)
+        {
+            return "30s";
+        }
+        if ((int)coverageCycle == 60000)
+        {
+            return "60s";
+        }
+        // Any other cycle value shows as an empty string.
+        return string.Empty;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        string? coverageCycle = value as string;
+        if (coverageCycle != null)
+        {
+            if (coverageCycle.Equals("15s"))
+            {
+                return (Scada.Server.DataStorage.CoverageCycle)15000;
+            }
+            if (coverageCycle.Equals("30s"))
+            {
+                return (Scada.Server.DataStorage.CoverageCycle)30000;
+            }
+            if (coverageCycle.Equals("60s"))
+            {
+                return (Scada.Server.DataStorage.CoverageCycle)60000;
+            }
+        }
+        // Unknown text returns an empty string, not a CoverageCycle value.
+        return string.Empty;
+    }
+}
+
+public class StringToSamplingIntervalConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        // Values are milliseconds; below two seconds they show in ms, from 2000 up in seconds, so
+        // 2000 is "2s".
+        var samplingInterval = (Scada.Server.DataStorage.SamplingInterval)value;
+        if (samplingInterval == (Scada.Server.DataStorage.SamplingInterval)100)
+        {
+            return "100ms";
+        }
+        if ((int)samplingInterval == 200)
+        {
+            return "200ms";
+        }
+        if ((int)samplingInterval == 500)
+        {
+            return "500ms";
+        }
+        if ((int)samplingInterval == 1000)
+        {
+            return "1000ms";
+        }
+        if ((int)samplingInterval == 2000)
+        {
+            return "2s";
+        }
+        if ((int)samplingInterval == 5000)
+        {
+            return "5s";
+        }
+        if ((int)samplingInterval == 10000)
+        {
+            return "10s";
+        }
+        if ((int)samplingInterval == 30000)
+        {
+            return "30s";
+        }
+        // Any value not in the list shows as empty text.
+        return string.Empty;
+    }
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        string samplingInterval = value as string;
+        if (samplingInterval != null)
+        {
+            if (samplingInterval.Equals("100ms"))
+            {
+                return (Scada.Server.DataStorage.SamplingInterval)100;
+            }
+            if (samplingInterval.Equals("200ms"))
+            {
+                return (Scada.Server.DataStorage.SamplingInterval)200;
+            }
+            if (samplingInterval.Equals("500ms"))
+            {
+                return (Scada.Server.DataStorage.SamplingInterval)500;
+            }
+            if (samplingInterval.Equals("1000ms"))
+            {
+                return (Scada.Server.DataStorage.SamplingInterval)1000;
+            }
+            if (samplingInterval.Equals("2s"))
+            {
+                return (Scada.Server.DataStorage.SamplingInterval)2000;
+            }
+            if (samplingInterval.Equals("5s"))
+            {
+                return (Scada.Server.DataStorage.SamplingInterval)5000;
+            }
+            if (samplingInterval.Equals("10s"))
+            {
+                return (Scada.Server.DataStorage.SamplingInterval)10000;
+            }
+            if (samplingInterval.Equals("30s"))
+            {
+                return (Scada.Server.DataStorage.SamplingInterval)30000;
+            }
+        }
+        // Unknown text returns an empty string, not a SamplingInterval value.
+        return string.Empty;
+    }
+}
+
+public class StringToDatabaseTypeConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        // The display names depend on the numeric order 0 to 3 of DatabaseType; reordering that
+        // enum changes the labels.
+        var databaseType = (Scada.Server.DataStorage.DatabaseType)value;
+        if (databaseType == (Scada.Server.DataStorage.DatabaseType)0)
+        {
+            return "InfluxDB";
+        }
+        if (databaseType == (Scada.Server.DataStorage.DatabaseType)1)
+        {
+            return "PosgresSQL";
+        }
+        if (databaseType == (Scada.Server.DataStorage.DatabaseType)2)
+        {
+            return "MySQL";
+        }
+        if (databaseType == (Scada.Server.DataStorage.DatabaseType)3)
+        {
+            return "SQLite";
+        }
+        return string.Empty;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        string databaseType = value as string;
+        if (databaseType != null)
+        {
+            if (databaseType.Equals("InfluxDB"))
+            {
+                return (Scada.Server.DataStorage.DatabaseType)0;
+            }
+            // This text must match the label from Convert exactly for the round trip to work.
+            if (databaseType.Equals("PosgresSQL"))
+            {
+                return (Scada.Server.DataStorage.DatabaseType)1;
+            }
+            if (databaseType.Equals("MySQL"))
+            {
+                return (Scada.Server.DataStorage.DatabaseType)2;
+            }
+            if (databaseType.Equals("SQLite"))
+            {
+                return (Scada.Server.DataStorage.DatabaseType)3;
+            }
+        }
+        // Unknown text returns an empty string, not a DatabaseType value.
+        return string.Empty;
+    }
+}

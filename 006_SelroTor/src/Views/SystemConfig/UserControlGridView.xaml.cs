@@ -1,0 +1,55 @@
+using CommunityToolkit.Mvvm.Messaging;
+using System.CodeDom.Compiler;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media;
+using QualeNia.AutoRegister.Attributes;
+using SelroTor.Messages;
+using SelroTor.ViewModels.SystemConfig;
+
+namespace SelroTor.Views.SystemConfig
+{
+    [RegisterAsView(typeof(UserControlGridViewModel))]
+    /// <summary>
+    /// UserControlGridView.xaml 的交互逻辑
+    /// </summary>
+    public partial class UserControlGridView : UserControl
+    {
+
+        /// <summary>
+        /// The view model is bound through the RegisterAsView attribute.
+        /// </summary>
+        public UserControlGridView()
+        {
+            InitializeComponent();
+            
+        }
+
+
+        /// <summary>
+        /// Walks up the visual tree, starting from and including the given element. It returns null
+        /// if no ancestor of type T is found.
+        /// </summary>
+        private static T FindVisualParent<T>(DependencyObject child) where T : DependencyObject
+        {
+            while (child != null && !(child is T))
+            {
+                child = VisualTreeHelper.GetParent(child);
+            }
+            return child as T;
+        }
+
+
+        private void DataGrid_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            
+        }
+
+        public void Save()
+        {
+            
+        }
+    }
+}

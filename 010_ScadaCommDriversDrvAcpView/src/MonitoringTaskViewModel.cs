@@ -1,0 +1,141 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using Scada.Comm.Drivers.DrvAcp.View.Models;
+using Scada.Transport;
+
+namespace Scada.Comm.Drivers.DrvAcp.View;
+
+public partial class ReadItem : ObservableObject
+{
+    [ObservableProperty] private bool _active;
+    [ObservableProperty] private string _DataType;
+    [ObservableProperty] private int _DataLen;
+    [ObservableProperty] private string _displayName;
+    [ObservableProperty] private string _Explain;
+    [ObservableProperty] private int _Id;
+    [ObservableProperty] private bool _isArray;
+    [ObservableProperty] private NodeType _NodeTypeIndex;
+    [ObservableProperty] private int _PathNodeId;
+    [ObservableProperty] private acp_idl.PlcAccess.VarQueryNodeType _QueryNodeType;
+    [ObservableProperty] private string _ShowDataType;
+    [ObservableProperty] private string _tagCode;
+    [ObservableProperty] private string _varName;
+
+    /// <summary>
+    /// Returns Null when DataType is null or is not a key in KnownTypes.Types.
+    /// </summary>
+    public PayloadType ReadPayloadType()
+    {
+        if (DataType == null) return PayloadType.Null;
+
+        if (KnownTypes.Types.TryGetValue(DataType, out var dest))
+        {
+            var payloadType = dest.Item2.GetPayloadType();
+            // Outdated is returned as it is, without the array bit being set or cleared.
+            if (payloadType == PayloadType.Outdated) return PayloadType.Outdated;
+            // The array flag comes only from IsArray, not from the type name. Scalars have bit 31
+            // of the value cleared.
+            return IsArray ? payloadType | PayloadType.ArrayMask : payloadType & (PayloadType)0x7fffffff;
+        }
+
+        return PayloadType.Null;
+    }
+
+    /// <summary>
+    /// Reduces an ARRAY_ type name to its element name, for example ARRAY_REAL to REAL. IsArray
+    /// stays true, so ReadPayloadType still sets the array bit.
+    /// </summary>
+    public string GetDataTypeByArray()
+    {
+        var str = string.Empty;
+        // Scalar items are returned unchanged and are never modified.
+        if (!IsArray) return DataType;
+        if (KnownTypes.Types.TryGetValue(DataType, out var dest))
+        {
+            if (DataType.Equals("ARRAY_BOOL")) str = "BOOL";
+            if (DataType.Equals("ARRAY_WORD")) str = "WORD";
+            if (DataType.Equals("ARRAY_DWORD")) str = "DWORD";
+            if (DataType.Equals("ARRAY_LWORD")) str = "LWORD";
+            if (DataType.Equals("ARRAY_USINT")) str = "USINT";
+            if (DataType.Equals("ARRAY_UINT")) str = "UINT";
+            if (DataType.Equals("ARRAY_UDINT")) str = "UDINT";
+            if (DataType.Equals("ARRAY_ULINT")) str = "ULINT";
+            if (DataType.Equals("ARRAY_SINT")) str = "SINT";
+            if (DataType.Equals("ARRAY_INT")) str = "INT";
+            if (DataType.Equals("ARRAY_DINT")) str = "DINT";
+            if (DataType.Equals("ARRAY_LINT")) str = "LINT";
+            if (DataType.Equals("ARRAY_REAL")) str = "REAL";
+            if (DataType.Equals("ARRAY_LREAL")) str = "LREAL";
+            if (DataType.Equals("ARRAY_STRING")) str = "STRING";
+        }
+
+        // This overwrites DataType. An array item whose type is not known, or is not one of the
+        // names listed, ends with an empty DataType. Calling this again on an array item also
+        // empties DataType, because the element name has no ARRAY_ prefix to match.
+        DataType = str;
+        return str;
+    }
+}
+
+public partial class WriteItem : ObservableObject
+{
+    [ObservableProperty] private int _cmdNum;
+    [ObservableProperty] private string _cmdCode;
+    [ObservableProperty] private string _DataType;
+    [ObservableProperty] private int _DataLen;
+    [ObservableProperty] private string _displayName;
+    [ObservableProperty] private string _Explain;
+    [ObservableProperty] private int _Id;
+    [ObservableProperty] private bool _IsArray;
+    [ObservableProperty] private bool _isMethod;
+    [ObservableProperty] private NodeType _NodeTypeIndex;
+    [ObservableProperty] private int _PathNodeId;
+    [ObservableProperty] private acp_idl.PlcAccess.VarQueryNodeType _QueryNodeType;
+    [ObservableProperty] private string _ShowDataType;
+    [ObservableProperty] private string _varName;
+    /// <summary>
+    /// Follows the same rules as ReadItem.ReadPayloadType.
+    /// </summary>
+    public PayloadType ReadPayloadType()
+    {
+        if (DataType == null) return PayloadType.Null;
+
+        if (KnownTypes.Types.TryGetValue(DataType, out var dest))
+        {
+            var payloadType = dest.Item2.GetPayloadType();
+            if (payloadType == PayloadType.Outdated) return PayloadType.Outdated;
+            return IsArray ? payloadType | PayloadType.ArrayMask : payloadType & (PayloadType)0x7fffffff;
+        }
+
+        return PayloadType.Null;
+    }
+
+    /// <summary>
+    /// Follows the same rules as ReadItem.GetDataTypeByArray, including the overwrite of DataType.
+    /// </summary>
+    public string GetDataTypeByArray()
+    {
+        var str = string.Empty;
+        if (!IsArray) return DataType;
+        if (KnownTypes.Types.TryGetValue(DataType, out var dest))
+        {
+            if (DataType.Equals("ARRAY_BOOL")) str = "BOOL";
+            if (DataType.Equals("ARRAY_WORD")) str = "WORD";
+            if (DataType.Equals("ARRAY_DWORD")) str = "DWORD";
+            if (DataType.Equals("ARRAY_LWORD")) str = "LWORD";
+            if (DataType.Equals("ARRAY_USINT")) str = "USINT";
+            if (DataType.Equals("ARRAY_UINT")) str = "UINT";
+            if (DataType.Equals("ARRAY_UDINT")) str = "UDINT";
+            if (DataType.Equals("ARRAY_ULINT")) str = "ULINT";
+            if (DataType.Equals("ARRAY_SINT")) str = "SINT";
+            if (DataType.Equals("ARRAY_INT")) str = "INT";
+            if (DataType.Equals("ARRAY_DINT")) str = "DINT";
+            if (DataType.Equals("ARRAY_LINT")) str = "LINT";
+            if (DataType.Equals("ARRAY_REAL")) str = "REAL";
+            if (DataType.Equals("ARRAY_LREAL")) str = "LREAL";
+            if (DataType.Equals("ARRAY_STRING")) str = "STRING";
+        }
+
+        DataType = str;
+        return str;
+    }
+}

@@ -1,0 +1,13 @@
+using System.Windows.Input;
+
+namespace QualeNia.Commands;
+
+/// <summary>
+/// A command callable directly or bound through ExecuteCommand.
+/// </summary>
+public interface IXvisualCommand
+{
+    void Execute(object paramter=null);
+
+    ICommand ExecuteCommand { get; }
+}

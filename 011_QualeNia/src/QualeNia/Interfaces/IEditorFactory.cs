@@ -1,0 +1,12 @@
+using Scada.Admin.Interfaces;
+using Scada.Forms;
+
+namespace QualeNia.Interfaces;
+
+public interface IEditorFactory
+{
+    /// <summary>
+    /// Creates the editor matching the node type.
+    /// </summary>
+    IChildForm CreatEditor(object node); // 根据节点类型创建编辑器
+}

@@ -1,0 +1,8 @@
+namespace QualeNia.Messages.ToolMessages;
+
+/// <summary>
+/// Carries no data; the message type alone is the signal.
+/// </summary>
+public class UpdateAgentClientMessage 
+{
+}

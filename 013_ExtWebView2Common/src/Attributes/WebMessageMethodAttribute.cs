@@ -1,0 +1,4 @@
+namespace ExtWebView2.Common.Attributes;
+
+[AttributeUsage(AttributeTargets.Method)]
+public class WebMessageMethodAttribute : Attribute;

@@ -1,0 +1,8 @@
+namespace Bridavel.DatabaseSink.Extensions;
+
+/// <summary>
+/// Holds no members.
+/// </summary>
+public class DateTimeExt
+{
+}

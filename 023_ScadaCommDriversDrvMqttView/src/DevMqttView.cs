@@ -1,0 +1,100 @@
+using Scada.Comm.Config;
+using Scada.Comm.Devices;
+using Scada.Comm.Drivers.DrvMqtt.View.Servers;
+using Scada.Comm.Drivers.DrvMqtt.View.ViewModels;
+using Scada.Comm.Drivers.DrvMqtt.View.Views;
+using Scada.Data.Models;
+using Scada.Transport;
+using System.Collections.Generic;
+using System.ComponentModel;
+
+namespace Scada.Comm.Drivers.DrvMqtt.View
+{
+    internal class DevMqttView : DeviceView
+    {
+        // Конструктор класса
+        public DevMqttView(DriverView parentView, LineConfig lineConfig, DeviceConfig deviceConfig)
+          : base(parentView, lineConfig, deviceConfig)
+        {
+            // Enables the device properties command, which calls ShowProperties.
+            CanShowProperties = true;
+        }
+        public override bool ShowProperties()
+        {
+            // A new view model and window are built on every call, so no state carries over
+            // between openings.
+            DevConfigViewModel lineMqttViewModel = new DevConfigViewModel();
+            lineMqttViewModel.Init(AppDirs, LineConfig.CommLineNum, DeviceNum);
+
+            DevConfigView lineMqttView = new DevConfigView();
+            lineMqttView.DataContext = lineMqttViewModel;
+
+            // The dialog is modal, so the caller is blocked until the window closes.
+            lineMqttView.ShowDialog();
+            // ShowProperties always returns false after the dialog closes, whatever was edited in
+            // the dialog.
+            return false;
+        }
+
+        public override ICollection<CnlPrototype> GetCnlPrototypes()
+        {
+            MqttConfigService mqttConfigModelService = new MqttConfigService(AppDirs, LineConfig.CommLineNum, DeviceNum);
+            var cnlConfigService = mqttConfigModelService.GetConfig();
+
+            // Список CnlPrototype
+            List<CnlPrototype> cnlList = new List<CnlPrototype>();
+
+            // One mask (enabled, status change, command) is computed once and shared by every
+            // channel from both loops.
+            EventMask sMask = new EventMask
+            {
+                Enabled = true,
+                StatusChange = true,
+                Command = true
+            };
+            int _EventSignals = sMask.Value;
+
+            // Item1 holds the publish topics; each becomes a command channel keyed by CmdNum and
+            // CmdCode.
+            foreach (var item in cnlConfigService.Item1)
+            {
+                // The payload type's numeric value is used directly as the channel data type ID,
+                // so the two enumerations must stay aligned.
+                PayloadType payloadType = item.ReadPayloadType();
+                // CnlTypeID is the literal 5 here, while the input loop uses KnownCnlTypes.Input.
+                CnlPrototype tag = new CnlPrototype
+                {
+                    Active = item.Active,
+                    Name = item.DisplayName,
+                    CnlTypeID = 5,
+                    DataTypeID = (int)payloadType,
+                    DataLen = null, // DataLen
+                    TagNum = item.CmdNum,
+                    TagCode = item.CmdCode,
+                    EventMask = _EventSignals
+                };
+                cnlList.Add(tag);
+            }
+            // создай сигнал для каждого свойства topicsub
+
+            foreach (var sub in cnlConfigService.Item2)
+            {
+                PayloadType payloadType = sub.ReadPayloadType();
+                CnlPrototype tag = new CnlPrototype
+                {
+                    Active = sub.Active,
+                    Name = sub.DisplayName,
+                    CnlTypeID = KnownCnlTypes.Input,
+                    DataTypeID = (int)payloadType,
+                    DataLen = null, // DataLen
+                    TagNum = null,
+                    TagCode = sub.TagCode,
+                    EventMask = _EventSignals // если тип сигнал, то сигнал изменения статуса
+                };
+                cnlList.Add(tag);
+            }
+            return cnlList;
+        }
+
+    }
+}

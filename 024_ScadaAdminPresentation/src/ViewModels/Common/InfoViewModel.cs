@@ -1,0 +1,68 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using ScadaAdminPresentation.ViewModels.Interfaces;
+using System;
+using ScadaAdminPresentationCommon;
+
+
+namespace ScadaAdminPresentation.ViewModels.Common
+{
+    public partial class InfoViewModel: ViewModelBase, ICloseEventVM, ITitleVM
+    {        
+        // Properties
+        [ObservableProperty]
+        private string title = "";
+
+        [ObservableProperty]
+        private string content = "";
+
+        [ObservableProperty]
+        private string okText = "";
+
+        [ObservableProperty]
+        private string cancelText = "";
+
+        [ObservableProperty]
+        private string backText = "";
+
+        [ObservableProperty]
+        private bool needConfrim = false;
+
+        /// <summary>
+        /// Only content is required. The title and button texts are passed straight through, and
+        /// needConfrim defaults to false.
+        /// </summary>
+        public InfoViewModel(string content, string? title = null, string? okText = null, string? cancelText = null, string? backText = null, bool needConfrim = false)
+        {
+            Content = content;
+            Title = title;
+            OkText = okText;
+            CancelText = cancelText;
+            BackText = backText;
+            NeedConfrim = needConfrim;
+        }
+
+        public event EventHandler? CloseEvent;
+
+        /// <summary>
+        /// True only after Confirm and false after Cancel. It stays false if the window closes
+        /// without either command.
+        /// </summary>
+        public bool Result { get; set; }
+
+        [RelayCommand]
+        private void Cancel()
+        {
+            Result = false;
+            CloseEvent?.Invoke(this, EventArgs.Empty);
+        }
+
+        [RelayCommand]
+        private void Confirm()
+        {
+            // Set before raising CloseEvent so close handlers read the final answer.
+            Result = true;
+            CloseEvent?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}

@@ -1,0 +1,93 @@
+using System.Diagnostics.CodeAnalysis;
+using Scada.Web.Models;
+using ProtoBuf.Grpc;
+using Scada.Data.Dto.DataQuery;
+
+namespace Scada.Web.Controllers;
+
+[ApiController]
+[Route("Api/Query/[action]")]
+[ApiExplorerSettings]
+public class QueryController : ControllerBase
+{
+    private Contract.IQueryContract bw;
+
+    public QueryController(Contract.IQueryContract _queryService, Log.ILog log)
+    {
+        bw = _queryService;
+    }
+
+    /// <summary>
+    /// 查询趋势数据
+    /// </summary>
+    /// <param name="request">
+    /// 查询请求对象，包含查询条件、时间范围等参数
+    /// </param>
+    /// <returns>
+    /// <list type="table">
+    /// <item>成功返回趋势数据结果</item>
+    /// <item>失败返回包含错误信息的响应</item>
+    /// </list>
+    /// </returns>
+    /// <HttpPost>POST /Api/Query/trend</HttpPost>
+    /// <Body>QueryTrendRequest 查询请求对象</Body>
+    [HttpPost]
+    public async Task<ApiResult<QueryTrendResponse>> Trend([FromBody] QueryTrendRequest request)
+    {
+        var rt = await bw.QueryTrend(request);
+        return ApiResult<QueryTrendResponse>.Success(rt);
+    }
+
+    /// <summary>
+    /// 查询时间序列报表数据
+    /// </summary>
+    /// <param name="request">
+    /// 查询请求对象，包含查询条件
+    /// </param>
+    /// <returns>
+    /// <list type="table">
+    /// <item>成功返回时间序列报表数据</item>
+    /// <item>失败返回包含错误信息的响应</item>
+    /// </list>
+    /// </returns>
+    /// <HttpPost>POST /Api/Query/series</HttpPost>
+    /// <Body>QuerySeriesRequest 查询请求对象</Body>
+    /// <Headers>
+    /// <Content-Type>application/json</Content-Type>
+    /// </Headers>
+    [HttpPost]
+    public async Task<ApiResult<QuerySeriesResponse>> Series([FromBody] QuerySeriesRequest request)
+    {
+        var rt = await bw.QuerySeries(request);
+        return ApiResult<QuerySeriesResponse>.Success(rt);
+    }
+
+    /// <summary>
+    /// 获取数据统计信息
+    /// </summary>
+    /// <param name="request">统计请求参数，包含统计类型和时间范围等条件</param>
+    /// <returns>返回统计结果数据，包含各项统计指标</returns>
+    /// <remarks>
+    /// POST /Api/Query/stats
+    /// 请求体: QueryStatisticsRequest 统计请求对象
+    /// 响应体: 统计结果数据对象
+    /// </remarks>
+    [HttpPost]
+    public async Task<ApiResult<QueryStatisticsResponse>> Stats([FromBody] QueryStatisticsRequest request)
+    {
+        var rt = await bw.QueryStats(request);
+        return ApiResult<QueryStatisticsResponse>.Success(rt);
+    }
+
+    /// <summary>
+    /// 执行计算查询
+    /// </summary>
+    /// <param name="request">包含计算参数的请求对象</param>
+    /// <returns>计算结果</returns>
+    [HttpPost]
+    public async Task<ApiResult<QueryCalculateResponse>> Calc([FromBody] QueryCalculateRequest request)
+    {
+        var rt = await bw.QueryCalc(request);
+        return ApiResult<QueryCalculateResponse>.Success(rt);
+    }
+}

@@ -1,0 +1,22 @@
+using Quartz;
+using System.Threading.Tasks;
+using Bridavel.InfluxDBSink.Services;
+
+namespace Bridavel.InfluxDBSink.Jobs
+{
+    internal class BatchWriteJob : IJob
+    {
+        private readonly WriteService _service;
+
+        public BatchWriteJob(WriteService _service)
+        {
+            this._service = _service;
+        }
+
+        public async Task Execute(IJobExecutionContext context)
+        {
+            // Each firing writes at most one batch of BatchSize points.
+            await _service.FlushAsync();
+        }
+    }
+}
