@@ -33,8 +33,8 @@ internal static class NCalcMini
         e.EvaluateFunction += (name, args) =>
         {
             if (!name.Equals("in", StringComparison.OrdinalIgnoreCase)) return;
-            object needle = args.Parameters[0].Evaluate();
-            object[] haystack = args.Parameters.Skip(1).Select(p => p.Evaluate()).ToArray();
+            object needle = args.Parameters.Evaluate(0);
+            object[] haystack = Enumerable.Range(1, args.Parameters.Count - 1).Select(args.Parameters.Evaluate).ToArray();
             // An empty list after the target never matches, so "in" yields false and "not in"
             // yields true.
             args.Result = haystack.Any(x => EqualsValue(needle, x));

@@ -23,20 +23,20 @@ namespace Bridavel.MemoryCacheSink
         public MemoryCacheSink(MemoryCacheSinkOptions options)
         {
             _options = options;
-            SupportedPayloadTypes.Add(PayloadType.DataNumber);
-            SupportedPayloadTypes.Add(PayloadType.AlarmStatus);
-            SupportedPayloadTypes.Add(PayloadType.DeviceStatus);
-            SupportedPayloadTypes.Add(PayloadType.ChannelStatus);
+            SupportedPayloadTypes.Add(PayloadType.BOOLEAN);
+            SupportedPayloadTypes.Add(PayloadType.INT64);
+            SupportedPayloadTypes.Add(PayloadType.UINT64);
+            SupportedPayloadTypes.Add(PayloadType.DOUBLE);
 
             if (options.CacheString)
             {
-                SupportedPayloadTypes.Add(PayloadType.String);
-                SupportedPayloadTypes.Add(PayloadType.EncodedData);
+                SupportedPayloadTypes.Add(PayloadType.STRING);
+                SupportedPayloadTypes.Add(PayloadType.DATETIME);
             }
 
             if (options.CacheStrucht)
             {
-                SupportedPayloadTypes.Add(PayloadType.Struct);
+                SupportedPayloadTypes.Add(PayloadType.JSON);
             }
         }
 
@@ -288,9 +288,9 @@ namespace Bridavel.MemoryCacheSink
                     continue;
                 }
 
-                // ToDictionary throws on duplicate keys, and the write path can store two samples
-                // with the same timestamp.
-                var timeToData = channelPoints.ToDictionary(p => p.timestamp, p => p.data);
+                // The write path can store two samples with the same timestamp; the later one is
+                // used.
+                var timeToData = channelPoints.GroupBy(p => p.timestamp).ToDictionary(g => g.Key, g => g.Last().data);
                 var values = new List<double>(sortedTimestamps.Count);
 
                 foreach (var ts in sortedTimestamps)
@@ -311,7 +311,7 @@ namespace Bridavel.MemoryCacheSink
             }
 
             // 6. 根据请求的排序顺序调整（若要求降序，反转列表）
-            if (request.Order == OrderType.Descending)
+            if (request.Order == OrderType.Desc)
             {
                 // Reversing after the fill keeps the time axis and every row lined up by index.
                 sortedTimestamps.Reverse();

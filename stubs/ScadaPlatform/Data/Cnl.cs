@@ -1,0 +1,13 @@
+// Stand-in for the base SCADA platform: the channel entity of the configuration database.
+namespace Scada.Data.Entities
+{
+    public class Cnl
+    {
+        public int CnlNum { get; set; }
+        public string Name { get; set; }
+        public int? DataTypeID { get; set; }
+        public int? DataLen { get; set; }
+        public int? DeviceNum { get; set; }
+        public string TagCode { get; set; }
+    }
+}
