@@ -9,7 +9,7 @@ public class DatabaseSinkOptions
 {
     public DatabaseType DbType { get; set; }
 
-    public bool IsSqlite => DbType == DatabaseType.Sqlite;
+    public bool IsSqlite => DbType == DatabaseType.SQLite;
     public bool Enable { get; set; }
 
     public string ProjectName { get; set; }

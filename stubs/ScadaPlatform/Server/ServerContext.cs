@@ -17,13 +17,38 @@ namespace Scada.Server.Models
 
 namespace Scada.Server
 {
+    /// <summary>
+    /// The server's directories; the data directory sits beside the instance directory.
+    /// </summary>
     public class ServerDirs : AppDirs
     {
+        public string InstanceDir { get; protected set; } = "";
+        public string DataDir { get; protected set; } = "";
+
+        public override void Init(string exeDir)
+        {
+            base.Init(exeDir);
+            InstanceDir = Path.TrimEndingDirectorySeparator(exeDir);
+            DataDir = Path.Combine(Path.GetDirectoryName(InstanceDir) ?? InstanceDir, "Data");
+        }
     }
 
     public class ConfigDatabase
     {
         public List<Cnl> CnlTable { get; set; } = [];
+    }
+}
+
+namespace Scada.Server.Config
+{
+    public class GeneralOptions
+    {
+        public string ProjectName { get; set; }
+    }
+
+    public class ServerConfig
+    {
+        public GeneralOptions GeneralOptions { get; set; } = new();
     }
 }
 
