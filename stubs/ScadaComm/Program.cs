@@ -1,0 +1,15 @@
+// Stand-in for the base platform's communicator program.
+// Usage: ScadaComm.Host [config file]; the default is Config/ScadaCommConfig.json beside the program.
+using Scada.Comm.Host;
+using Scada.Log;
+
+string exeDir = AppContext.BaseDirectory;
+string configFile = args.Length > 0 ? args[0] : Path.Combine(exeDir, "Config", CommHostConfig.DefaultFileName);
+var host = new CommHost(CommHostConfig.Load(configFile), exeDir, new LogFile());
+host.Start();
+
+var stop = new TaskCompletionSource();
+Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.TrySetResult(); };
+AppDomain.CurrentDomain.ProcessExit += (_, _) => stop.TrySetResult();
+await stop.Task;
+host.Stop();
