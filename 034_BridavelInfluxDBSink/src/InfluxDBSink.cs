@@ -64,6 +64,9 @@ namespace Bridavel.InfluxDBSink
         }
         public async Task StartSchedulerAsync()
         {
+            // InfluxDB refuses writes to a missing database; CREATE DATABASE keeps an existing one.
+            var options = _scope.Resolve<InfluxDBSinkOptions>();
+            await _scope.Resolve<InfluxDbClient>().Client.QueryAsync($"CREATE DATABASE \"{options.DbName}\"", options.DbName);
             await _scheduler.StartAsync();
         }
 

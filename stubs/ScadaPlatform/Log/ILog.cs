@@ -9,6 +9,7 @@ namespace Scada.Log
         void WriteWarning(string text);
         void WriteError(string text);
         void WriteError(Exception ex, string text = null);
+        void WriteError(string text, Exception ex);
         void Error(string text, Exception ex);
         void Debug(string text);
     }
@@ -45,6 +46,7 @@ namespace Scada.Log
         public void WriteWarning(string text) => WriteLine("[Wrn] " + text);
         public void WriteError(string text) => WriteLine("[Err] " + text);
         public void WriteError(Exception ex, string text = null) => WriteError($"{text} {ex}".Trim());
+        public void WriteError(string text, Exception ex) => WriteError(ex, text);
         public void Error(string text, Exception ex) => WriteError(ex, text);
         public void Debug(string text) => WriteLine("[Dbg] " + text);
     }
