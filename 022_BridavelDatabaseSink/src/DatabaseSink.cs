@@ -4,7 +4,6 @@ using Quartz.Spi;
 using Scada.Log;
 using Scada.Server.Interfaces;
 using Scada.Server.Models;
-using Scada.Server.Modules.DbSink;
 using System.Collections.Specialized;
 using Bridavel.DatabaseSink.Entities;
 using Bridavel.DatabaseSink.Extensions;
@@ -40,6 +39,7 @@ public class DatabaseSink : IDatabaseSink, ICurrentDataSink, IDisposable
         // host container.
         _scope = rootScope.BeginLifetimeScope(builder =>
         {
+            builder.RegisterInstance(options);
             builder.RegisterType<FreeSqlManager>();
             builder.RegisterType<QueryServices>().SingleInstance();
             builder.RegisterType<MinuteSummaryCache>().SingleInstance();

@@ -1,3 +1,4 @@
+using Autofac;
 using Bridavel.Alarm.Logic;
 using Scada.Data.Models.EventLogDomain;
 using Scada.Log;
@@ -83,28 +84,20 @@ public class AlarmTests
         Assert.True(new AlarmTrigger(Config(false)).Init(_ => Value(1.0)).Evaluate(new Dictionary<int, Scada.Data.Models.CnlData> { [1] = Value(10.0) }));
     }
 
-    private class RecordingEventCenter : IEventCenterFacade
-    {
-        public List<EventLog> Events { get; } = [];
-        public Task<Guid> AddAsync(EventLog evt) { Events.Add(evt); return Task.FromResult(evt.EventId); }
-        public Task<PagedResult<EventLog>> QueryAsync(QueryEventLogRequest options) => throw new NotSupportedException();
-        public Task<(List<EventLog> Events, bool IsInitial)> ReadSinceAsync(Guid? fromEventId, int max = 5000) => throw new NotSupportedException();
-        public Task<List<EventLog>> ReadRecentAsync(Guid? fromEventId, int max = 5000) => throw new NotSupportedException();
-    }
-
     [Fact]
-    public void AlarmLogic_LoadsShippedRulesFile_AndRaisesEvents()
+    public async Task AlarmLogic_LoadsShippedRulesFile_AndStoresEvents()
     {
         var context = new TestServerContext((101, "Temperature"));
-        var events = new RecordingEventCenter();
+        using var container = ServerContainer(TempDirs());
+        var events = container.Resolve<IEventCenterFacade>();
         var logic = new AlarmLogic(new(() => context), new AlarmRulesDataServer(), new(() => events), new LogFile());
         logic.OnServiceStart();
 
         logic.OnCurrentDataProcessing(Slice(DateTime.UtcNow, (101, 20.0)));
-        Assert.Empty(events.Events);
+        Assert.Equal(0, (await events.QueryAsync(new())).Total);
 
         logic.OnCurrentDataProcessing(Slice(DateTime.UtcNow, (101, 90.5)));
-        var evt = Assert.Single(events.Events);
+        var evt = Assert.Single((await events.QueryAsync(new())).Items);
         Assert.Equal("High temperature: Temperature:90.5", evt.Description);
         Assert.Equal(EventType.Alarm, evt.EventType);
         Assert.Equal(EventLevel.Warning, evt.EventLevel);

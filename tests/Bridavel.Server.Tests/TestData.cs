@@ -1,6 +1,10 @@
+using Autofac;
+using Bridavel.EventCenter;
 using Scada;
 using Scada.Data.Models;
+using Scada.Log;
 using Scada.Server;
+using Scada.Server.Config;
 using Scada.Server.Interfaces;
 using Scada.Server.Models;
 using Scada.Transport;
@@ -18,6 +22,28 @@ internal static class TestData
 
     public static Slice Slice(DateTime time, params (int CnlNum, object Value)[] values) =>
         new(time, values.Select(v => v.CnlNum).ToArray(), values.Select(v => Value(v.Value)).ToArray());
+
+    /// <summary>
+    /// Server directories below a new temporary folder; the data directory is its Data folder.
+    /// </summary>
+    public static ServerDirs TempDirs()
+    {
+        var dirs = new ServerDirs();
+        dirs.Init(Path.Combine(Path.GetTempPath(), "bridavel-" + Guid.NewGuid().ToString("N"), "Instance"));
+        return dirs;
+    }
+
+    /// <summary>
+    /// A container with the event center of project "prj" and what it takes from the server.
+    /// </summary>
+    public static IContainer ServerContainer(ServerDirs dirs)
+    {
+        var builder = new ContainerBuilder().AddEventCenter();
+        builder.RegisterInstance(dirs);
+        builder.RegisterInstance(new ServerConfig { GeneralOptions = { ProjectName = "prj" } });
+        builder.RegisterInstance(new LogFile()).As<ILog>();
+        return builder.Build();
+    }
 }
 
 /// <summary>

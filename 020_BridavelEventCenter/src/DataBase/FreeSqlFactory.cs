@@ -35,15 +35,11 @@ namespace Bridavel.EventCenter.DataBase
             var dir = new FileInfo(file).Directory!;
             if (!dir.Exists) dir.Create();
 
-            // WAL with a 5 second busy timeout lets readers run while inserts happen instead of
-            // failing at once on a lock.
+            // A 5 second busy timeout lets commands wait for a lock while inserts happen instead of
+            // failing at once; the file is created when missing.
             var cs = $"Data Source={file};" +
-                           "Version=3;" +
                            "Pooling=True;" +
-                           "FailIfMissing=False;" +
-                           "URI=True;" +
-                           "Journal Mode=Wal;" +
-                           "BusyTimeout=5000;";
+                           "Default Timeout=5;";
 
             // 建 FreeSql
             IFreeSql sql = new FreeSqlBuilder()

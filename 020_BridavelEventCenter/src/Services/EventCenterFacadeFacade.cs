@@ -29,11 +29,10 @@ namespace Bridavel.EventCenter.Services
         #region implements of IEventCenterFacade
 
         /// <summary>
-        /// Writes straight to the database, skipping the service, so these events never enter the
-        /// recent buffer.
+        /// Publishes through the service, so the event enters the recent buffer and the database.
         /// </summary>
         public async Task<Guid> AddAsync(EventLog evt)
-           => await Repo.AddAsync(evt);
+           => await Svc.PublishAsync(evt);
         public async Task<PagedResult<EventLog>> QueryAsync(QueryEventLogRequest options)
             => await Repo.QueryAsync(options);
 

@@ -5,8 +5,14 @@ using Bridavel.DatabaseSink.Entities;
 
 namespace Bridavel.DatabaseSink.Extensions;
 
-public class SummaerExt
+public static class SummaerExt
 {
+    /// <summary>
+    /// Merges summaries of one channel into one stamped with ts, as Aggregate&lt;TIn, TOut&gt; does.
+    /// </summary>
+    public static SummaryBase Aggregate(this IEnumerable<SummaryBase> items, DateTime ts) =>
+        Aggregate<SummaryBase, SummaryBase>(items, ts);
+
     /// <summary>
     /// Merges several summaries for one channel into one. items must not be empty, because
     /// ordered[0] and Min/Max throw on an empty list.

@@ -174,7 +174,7 @@ internal class QueryServices
     {
         var now = DateTime.UtcNow;
         TimeRange range = request.GetRange(now);
-        var codes = request.GetCnlCodes;
+        var codes = request.GetCnlCodes();
         List<SummaryBase> dataSet;
         if (request.Unit == Unit.Minute)
         {

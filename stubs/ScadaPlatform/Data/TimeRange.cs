@@ -2,7 +2,7 @@
 namespace Scada.Data.Models
 {
     /// <summary>
-    /// A time range; ranges sort by start time, then end time.
+    /// A time range; ranges sort by end time, then start time.
     /// </summary>
     public readonly struct TimeRange : IComparable<TimeRange>
     {
@@ -19,8 +19,8 @@ namespace Scada.Data.Models
 
         public int CompareTo(TimeRange other)
         {
-            int result = StartTime.CompareTo(other.StartTime);
-            return result != 0 ? result : EndTime.CompareTo(other.EndTime);
+            int result = EndTime.CompareTo(other.EndTime);
+            return result != 0 ? result : StartTime.CompareTo(other.StartTime);
         }
     }
 }

@@ -48,6 +48,15 @@ namespace Scada.Log
         public void WriteError(Exception ex, string text = null) => WriteError($"{text} {ex}".Trim());
         public void WriteError(string text, Exception ex) => WriteError(ex, text);
         public void Error(string text, Exception ex) => WriteError(ex, text);
-        public void Debug(string text) => WriteLine("[Dbg] " + text);
+        /// <summary>
+        /// Debug lines are written only when Verbose is set.
+        /// </summary>
+        public bool Verbose { get; set; }
+
+        public void Debug(string text)
+        {
+            if (Verbose)
+                WriteLine("[Dbg] " + text);
+        }
     }
 }
