@@ -136,7 +136,7 @@ internal sealed class OpcObjectAggregator
             // 4) Subscription
             if (dyn.Count > 0)
             {
-                _subHelper.EnsureSubscription(session, name: "dyn", publishingIntervalMs: 200);
+                _subHelper.EnsureSubscription(session, displayName: "dyn", publishingIntervalMs: 200);
                 // The callback is registered before items are added so that notifications for the
                 // new items go to HandleValue.
                 _subHelper.SetFastDataChangeCallback(HandleValue);

@@ -1,5 +1,6 @@
 using System.Numerics;
 using System.Text.Json;
+using Scada.Comm.Extensions;
 
 namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services;
 
@@ -143,8 +144,13 @@ internal static class OpcJsonHelper
             return false;
         }
 
-        if (!Extension.JsonElementToDotNetConverter.TryConvert(elem, t, out value))
+        try
         {
+            value = elem.ConvertToItem(t);
+        }
+        catch (JsonElementConvertException)
+        {
+            value = null;
             return false;
         }
 

@@ -1,5 +1,6 @@
 using System.Numerics;
 using System.Text.Json;
+using Scada.Comm.Extensions;
 
 namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services;
 
@@ -421,9 +422,13 @@ internal sealed partial class OpcStructAggregator
 
     private static bool ConvertJson(JsonElement elem, Type targetType, out object? value)
     {
-        if (Extension.JsonElementToDotNetConverter.TryConvert(elem, targetType, out value))
+        try
         {
+            value = elem.ConvertToItem(targetType);
             return true;
+        }
+        catch (JsonElementConvertException)
+        {
         }
         // Fallbacks tried only after the general converter fails. DateTime parsing uses the
         // current culture.

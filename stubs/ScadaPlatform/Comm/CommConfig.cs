@@ -37,7 +37,10 @@ namespace Scada.Comm
     public class CommDirs : AppDirs
     {
     }
+}
 
+namespace Scada.Comm.Drivers
+{
     /// <summary>
     /// What the communicator hands to its drivers.
     /// </summary>
@@ -47,10 +50,7 @@ namespace Scada.Comm
         ILog Log { get; }
         IStorage Storage { get; }
     }
-}
 
-namespace Scada.Comm.Drivers
-{
     /// <summary>
     /// What a communication line hands to its devices.
     /// </summary>

@@ -150,12 +150,13 @@ namespace Scada.Comm.Drivers
     public abstract class DriverLogic(ICommContext commContext)
     {
         public ICommContext CommContext { get; } = commContext;
+        public ILog Log => CommContext.Log;
         public abstract string Code { get; }
         public abstract DeviceLogic CreateDevice(ILineContext lineContext, DeviceConfig deviceConfig);
     }
 }
 
-namespace Scada.Data.Models
+namespace Scada.Comm.Devices
 {
     /// <summary>
     /// A channel a driver proposes for its tags.
