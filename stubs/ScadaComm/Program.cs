@@ -1,5 +1,6 @@
 // Stand-in for the base platform's communicator program.
 // Usage: ScadaComm.Host [config file]; the default is Config/ScadaCommConfig.json beside the program.
+using System.Runtime.InteropServices;
 using Scada.Comm.Host;
 using Scada.Log;
 
@@ -9,7 +10,7 @@ var host = new CommHost(CommHostConfig.Load(configFile), exeDir, new LogFile());
 host.Start();
 
 var stop = new TaskCompletionSource();
-Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.TrySetResult(); };
-AppDomain.CurrentDomain.ProcessExit += (_, _) => stop.TrySetResult();
+using var sigint = PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; stop.TrySetResult(); });
+using var sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; stop.TrySetResult(); });
 await stop.Task;
 host.Stop();

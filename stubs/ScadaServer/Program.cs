@@ -7,8 +7,4 @@ string exeDir = AppContext.BaseDirectory;
 string configFile = args.Length > 0 ? args[0] : Path.Combine(exeDir, "Config", ServerHostConfig.DefaultFileName);
 await using var host = new ServerHost(ServerHostConfig.Load(configFile), exeDir, new LogFile());
 await host.StartAsync();
-
-var stop = new TaskCompletionSource();
-Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.TrySetResult(); };
-AppDomain.CurrentDomain.ProcessExit += (_, _) => stop.TrySetResult();
-await stop.Task;
+await host.WaitForShutdownAsync();

@@ -108,6 +108,11 @@ namespace Scada.Server.Host
         }
 
         /// <summary>
+        /// Waits until the program is asked to stop (Ctrl+C or SIGTERM).
+        /// </summary>
+        public Task WaitForShutdownAsync() => app.WaitForShutdownAsync();
+
+        /// <summary>
         /// Passes a slice through the modules into the current data and every sink.
         /// </summary>
         public async Task ProcessSliceAsync(Slice slice)

@@ -44,7 +44,7 @@ public class LiveEventlogController : ControllerBase
             {
                 // 首次数据为订阅信息
                 var options = System.Text.Json.JsonSerializer.Deserialize<EventlogSubscribeOptions>(message);
-                if (!_jwtTokenService.IsAllowed(options!.Token, out sessionId, out userId))
+                if (!_jwtTokenService.IsAllowed(options!.Token, ref sessionId, ref userId))
                 {
                     // Once upgraded, setting the status code does nothing; a rejected client gets
                     // no reply and keeps the socket.

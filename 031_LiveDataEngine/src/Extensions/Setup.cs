@@ -19,6 +19,7 @@ public static class Setup
         // With Ignore, an exception in a hosted service such as EventlogProvider does not stop the
         // host.
         services.Configure<Microsoft.Extensions.Hosting.HostOptions>(o => o.BackgroundServiceExceptionBehavior = Microsoft.Extensions.Hosting.BackgroundServiceExceptionBehavior.Ignore);
+        services.AddSingleton<ChannelInfoCache>();
         services.AddSingleton<IConnectionManager, ConnectionManager>();
         services.AddSingleton<IDataProvider, DataProvider>();
         services.AddSingleton<ISubscriptionManager, SubscriptionManager>();

@@ -27,7 +27,8 @@ public static class WebSocketExt
         if (socket.State != WebSocketState.Open)
             throw new InvalidOperationException("WebSocket is not open.");
 
-        var json = JsonSerializer.Serialize(message, jsonOptions);
+        // A message already in text, as the connection manager broadcasts, is sent as it is.
+        var json = message as string ?? JsonSerializer.Serialize(message, jsonOptions);
         var bytes = Utf8NoBom.GetBytes(json);
 
         var messageSegment = new ArraySegment<byte>(bytes);
