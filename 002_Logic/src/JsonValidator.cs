@@ -1,10 +1,10 @@
 using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Schema;
+using NJsonSchema;
 using System.Text.Json;
 
 /// <summary>
-/// Checks a System.Text.Json element against a Newtonsoft JSON Schema by round-tripping it through
-/// its raw text.
+/// Checks a System.Text.Json element against a JSON Schema by round-tripping it through its raw
+/// text.
 /// </summary>
 public static class JsonValidator
 {
@@ -22,13 +22,14 @@ public static class JsonValidator
             string jsonString = element.GetRawText();
 
             // 解析JSON Schema
-            JSchema schema = JSchema.Parse(schemaJson);
+            JsonSchema schema = JsonSchema.FromJsonAsync(schemaJson).GetAwaiter().GetResult();
 
             // 解析要验证的JSON
             JObject data = JObject.Parse(jsonString);
 
             // 执行验证
-            bool isValid = data.IsValid(schema, out IList<string> messages);
+            var messages = schema.Validate(data);
+            bool isValid = messages.Count == 0;
 
             if (!isValid)
             {

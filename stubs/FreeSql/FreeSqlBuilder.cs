@@ -60,6 +60,11 @@ namespace FreeSql
             // Timestamps of any kind are written as given, as to a plain timestamp column.
             if (dataType == DataType.PostgreSQL)
                 AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+            // The pool sizes are FreeSql's own settings, which the SQLite provider does not know.
+            if (dataType == DataType.Sqlite)
+                connectionString = string.Join(";", connectionString.Split(';')
+                    .Where(p => !p.Trim().StartsWith("Min Pool Size", StringComparison.OrdinalIgnoreCase)
+                        && !p.Trim().StartsWith("Max Pool Size", StringComparison.OrdinalIgnoreCase)));
             string provider = dataType switch
             {
                 DataType.Sqlite => ProviderName.SQLiteMS,

@@ -27,13 +27,13 @@ namespace DrvLocalPersister.Common
             // the form TryConvertStringToValue splits back.
             return type switch
             {
-                PayloadType.IntArray => string.Join(',', (int[])value),
-                PayloadType.DoubleArray => string.Join(',', ((double[])value).Select(d => d.ToString("G"))), // 浮動小数点数はGで高精度表示
-                PayloadType.Json => value is JsonElement ? ((JsonElement)value).GetRawText():value.ToString() ?? "",
-                PayloadType.Bool => value.ToString() ?? "",
-                PayloadType.String => value.ToString() ?? "",
-                PayloadType.Int => value.ToString(),
-                PayloadType.Double => Convert.ToDouble(value).ToString("G"),
+                PayloadType.INT64_ARRAY => string.Join(',', (int[])value),
+                PayloadType.DOUBLE_ARRAY => string.Join(',', ((double[])value).Select(d => d.ToString("G"))), // 浮動小数点数はGで高精度表示
+                PayloadType.JSON => value is JsonElement ? ((JsonElement)value).GetRawText():value.ToString() ?? "",
+                PayloadType.BOOLEAN => value.ToString() ?? "",
+                PayloadType.STRING => value.ToString() ?? "",
+                PayloadType.INT64 => value.ToString(),
+                PayloadType.DOUBLE => Convert.ToDouble(value).ToString("G"),
                 _ => string.Empty
             };
         }
@@ -44,7 +44,7 @@ namespace DrvLocalPersister.Common
             value = null;
             switch (type)
             {
-                case PayloadType.Bool:
+                case PayloadType.BOOLEAN:
                     // Accepts only "1", "0", "true" or "false", ignoring case and surrounding
                     // spaces. Anything else, including null, fails.
                     switch (str?.ToLower().Trim())
@@ -60,25 +60,25 @@ namespace DrvLocalPersister.Common
                         default:
                             return false;
                     }
-                case PayloadType.String:
+                case PayloadType.STRING:
                     // Any text, including null, is accepted as a string.
                     value = str;
                     return true;
-                case PayloadType.Int:
+                case PayloadType.INT64:
                     if (int.TryParse(str, out int intVal))
                     {
                         value = intVal;
                         return true;
                     }
                     return false;
-                case PayloadType.Double:
+                case PayloadType.DOUBLE:
                     if (double.TryParse(str, out double doubleVal))
                     {
                         value = doubleVal;
                         return true;
                     }
                     return false;
-                case PayloadType.Json:
+                case PayloadType.JSON:
                     try
                     {
                         // A null or malformed string throws here and is reported as failure. Clone
@@ -91,7 +91,7 @@ namespace DrvLocalPersister.Common
                     {
                         return false;
                     }
-                case PayloadType.IntArray:
+                case PayloadType.INT64_ARRAY:
                     // Empty or blank text gives an empty array rather than a failure.
                     if (string.IsNullOrWhiteSpace(str))
                     {
@@ -111,7 +111,7 @@ namespace DrvLocalPersister.Common
                     }
                     value = intList.ToArray();
                     return true;
-                case PayloadType.DoubleArray:
+                case PayloadType.DOUBLE_ARRAY:
                     if (string.IsNullOrWhiteSpace(str))
                     {
                         value = Array.Empty<double>();
@@ -135,10 +135,10 @@ namespace DrvLocalPersister.Common
 
         public static IReadOnlyList<PayloadType> SupportedDataTypes { get; } =
         [
-            PayloadType.String,
-            PayloadType.Int,
-            PayloadType.Double,
-            PayloadType.Bool
+            PayloadType.STRING,
+            PayloadType.INT64,
+            PayloadType.DOUBLE,
+            PayloadType.BOOLEAN
         ];
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace DrvLocalPersister.Shared
     {
         private int id;
         private string name = string.Empty;
-        private PayloadType dataType = PayloadType.String;
+        private PayloadType dataType = PayloadType.STRING;
         private string valueStr = string.Empty;
         private string @default = string.Empty;
         private DateTime? lastUpdate;

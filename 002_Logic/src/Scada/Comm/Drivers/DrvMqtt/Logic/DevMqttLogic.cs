@@ -3,16 +3,14 @@ using Scada.Comm.Devices;
 using Scada.Comm.Drivers;
 using Scada.Comm.Drivers.DrvSMQTTClient.Common;
 using Scada.Comm.Extensions;
-using Scada.Data.Const;
 using Scada.Data.Models;
-using Scada.Data.Tables;
 using Scada.Log;
+using System.Buffers;
 using System.Text;
 using System.Text.Json;
 using MQTTnet;
 using MQTTnet.Packets;
 using System.Linq;
-using MQTTnet.Client;
 using MQTTnet.Protocol;
 
 namespace Scada.Comm.Drivers.DrvMqtt.Logic
@@ -49,7 +47,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.Logic
             // options in place.
             lineConfig.Load(Storage, MQTTLineConfig.GetFileName(LineContext.CommLineNum), out string errMsg);
             // The client ID is built from the device number, so two devices on one broker get
-            // different IDs. TLS is always on, whatever the line config says.
+            // different IDs. TLS is on when the line config asks for it.
             var opt_client = new MqttConnectionOptions()
             {
                 ClientID = $"SMQTTClient-{DeviceNum}",
@@ -58,7 +56,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.Logic
                 Server = lineConfig.ConnectionOptions.IPAddress,
                 Timeout = 10000,
                 Username = lineConfig.ConnectionOptions.UserName,
-                UseTls = true
+                UseTls = lineConfig.ConnectionOptions.UseTls
             };
 
             mqttClientHelper = new MqttClientHelper(opt_client, base.Log);
@@ -387,7 +385,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.Logic
                 var topic = e.ApplicationMessage.Topic;
                 // The payload is copied to an array once and then given to the subscriber both as
                 // raw bytes and as UTF-8 text.
-                var payload = e.ApplicationMessage.PayloadSegment.ToArray();
+                var payload = e.ApplicationMessage.Payload.ToArray();
                 var payloadString = Encoding.UTF8.GetString(payload);
 
                 // Find the matching subscription
