@@ -130,7 +130,7 @@ public class WriteConfig:FieldList
 	}
 
 	/// <summary>
-	/// A name missing from KnownTypes gives Unknown. Ascii is returned as is, even for arrays. For
+	/// A name missing from KnownTypes gives Unknown. JSON is returned as is, even for arrays. For
 	/// every other type the IsArray bit is set or cleared to match IsArray.
 	/// </summary>
 	public PayloadType ReadPayloadType()
@@ -138,15 +138,15 @@ public class WriteConfig:FieldList
 		if (KnownTypes.Types.TryGetValue(DataType, out var value))
 		{
 			PayloadType payloadType = value.Item2.GetPayloadType();
-			if (payloadType == PayloadType.Ascii)
+			if (payloadType == PayloadType.JSON)
 			{
-				return PayloadType.Ascii;
+				return PayloadType.JSON;
 			}
 			if (IsArray)
 			{
-				return payloadType | PayloadType.IsArray;
+				return payloadType | PayloadType.ARRAY;
 			}
-			return payloadType & ~PayloadType.IsArray;
+			return payloadType & ~PayloadType.ARRAY;
 		}
 
 		return PayloadType.Unknown;

@@ -427,36 +427,35 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
         {
             foreach (var item in config.WriteConfig)
             {
-                // Write entries use VarName unchanged in the class name, while read entries
-                // replace dots with underscores; a write entry whose name contains a dot produces
-                // a class name that does not compile.
-                if (!dynamicClass.ContainsKey(item.VarName + "_CS") && item.DataType == "STRUCT")
+                // Class names replace dots with underscores, as SendCommand looks them up, so a
+                // variable both read and written shares one pair of classes.
+                if (!dynamicClass.ContainsKey(item.VarName.Replace(".", "_") + "_CS") && item.DataType == "STRUCT")
                 {
                     StringBuilder cs = new StringBuilder();
                     StringBuilder acp = new StringBuilder();
 
                     foreach (var dataItem in item.Fields)
                     {
-                        // Each field property is created with an empty instance so the struct
-                        // never holds a null field.
-                        acp.AppendLine($"public required {KnownTypes.Types[dataItem.DataType].Item1} {dataItem.VarName.Replace(".", "_")} {{ get; set; }} = new ();");
+                        // Each member is a field, as GetField looks it up, created with an empty
+                        // instance so the struct never holds a null field.
+                        acp.AppendLine($"public required {KnownTypes.Types[dataItem.DataType].Item1} {dataItem.VarName.Replace(".", "_")} = new ();");
                         cs.AppendLine($"public required {KnownTypes.Types[dataItem.DataType].Item2.FullName} {dataItem.VarName.Replace(".", "_")} {{ get; set; }}");
                     }
 
                     string massageCS = $@"
-                    public class {item.VarName}_CS 
+                    public class {item.VarName.Replace(".", "_")}_CS 
                     {{
                         {cs}
                     }}";
 
                     string massageAcp = $@"
-                    public class {item.VarName}_ACP : STRUCT
+                    public class {item.VarName.Replace(".", "_")}_ACP : STRUCT
                     {{
                         {acp}
                     }}";
 
-                    dynamicClass.Add(item.VarName + "_CS", massageCS);
-                    dynamicClass.Add(item.VarName + "_ACP", massageAcp);
+                    dynamicClass.Add(item.VarName.Replace(".", "_") + "_CS", massageCS);
+                    dynamicClass.Add(item.VarName.Replace(".", "_") + "_ACP", massageAcp);
                 }
             }
 

@@ -93,7 +93,7 @@ namespace VideoProvider.WebModule.Controllers
                     var sleepTicks = next - nowTicks;
                     if (sleepTicks > 0)
                     {
-                        await Task.Delay(TimeSpan.FromTicks(sleepTicks), ct);
+                        await Task.Delay(TimeSpan.FromTicks(sleepTicks * TimeSpan.TicksPerSecond / System.Diagnostics.Stopwatch.Frequency), ct);
                     }
                     else
                     {

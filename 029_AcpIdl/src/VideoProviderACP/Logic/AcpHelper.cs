@@ -220,7 +220,7 @@ namespace VideoProviderACP.Logic
                 scanResponse.Error = Error.Failed;
             }
 
-            if (scanResponse.Error == Error.Normal)
+            if (scanResponse.Error == Error.Success)
             {
                 // Copies the repeated field into a new List, so the caller can change it without
                 // affecting the parsed message.
