@@ -1,5 +1,5 @@
 using System.Xml;
-using Scada.Storages;
+using Scada.Config;
 
 namespace Scada.Comm.Drivers.DrvSMQTTClient.Common
 {
@@ -28,34 +28,9 @@ namespace Scada.Comm.Drivers.DrvSMQTTClient.Common
     }
 
     /// <summary>
-    /// Reads the root element of a configuration file from the storage.
-    /// </summary>
-    public abstract class MQTTConfigFile
-    {
-        public bool Load(IStorage storage, string fileName, out string errMsg)
-        {
-            try
-            {
-                XmlDocument xmlDoc = new();
-                xmlDoc.LoadXml(storage.ReadText(DataCategory.Config, fileName));
-                LoadFromXml(xmlDoc.DocumentElement);
-                errMsg = "";
-                return true;
-            }
-            catch (Exception ex)
-            {
-                errMsg = $"Error loading configuration {fileName}: {ex.Message}";
-                return false;
-            }
-        }
-
-        protected abstract void LoadFromXml(XmlElement rootElem);
-    }
-
-    /// <summary>
     /// Configuration of an MQTT communication line.
     /// </summary>
-    public class MQTTLineConfig : MQTTConfigFile
+    public class MQTTLineConfig : XmlConfig
     {
         public MQTTConnectionOptions ConnectionOptions { get; private set; } = new();
 
@@ -72,7 +47,7 @@ namespace Scada.Comm.Drivers.DrvSMQTTClient.Common
     /// <summary>
     /// Configuration of an MQTT device: the topics it subscribes to and the commands it publishes.
     /// </summary>
-    public class MQTTDeviceConfig : MQTTConfigFile
+    public class MQTTDeviceConfig : XmlConfig
     {
         public List<SubConfig> SubConfigs { get; } = [];
         public List<PubConfig> PubConfigs { get; } = [];

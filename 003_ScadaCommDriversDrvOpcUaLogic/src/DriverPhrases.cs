@@ -11,8 +11,6 @@ namespace Scada.Comm.Drivers.DrvOpcUa
         public static string BrowseServerError { get; set; } = "Error browsing the OPC server";
         public static string GetDataTypeError { get; set; } = "Error getting the data type";
         public static string UnableToReadData { get; set; } = "Unable to read data";
-        public static string LoadConfigError { get; set; } = "Error loading the configuration file {0}";
-        public static string SaveConfigError { get; set; } = "Error saving the configuration file {0}";
         public static string ConnectedToServer { get; set; } = "Connected to the OPC server {0}";
         public static string NotConnected { get; set; } = "Not connected to the OPC server";
         public static string WriteNodeError { get; set; } = "Error writing the node {0}: {1}";

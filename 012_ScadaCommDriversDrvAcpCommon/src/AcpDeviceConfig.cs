@@ -1,4 +1,5 @@
 using System.Xml;
+using Scada.Config;
 
 namespace Scada.Comm.Drivers.DrvAcp.Common;
 

@@ -7,5 +7,7 @@ namespace Scada.Lang
         /// Shown in place of a value that is not known.
         /// </summary>
         public static string UndefinedSign { get; set; } = "---";
+        public static string LoadConfigError { get; set; } = "Error loading the configuration file {0}";
+        public static string SaveConfigError { get; set; } = "Error saving the configuration file {0}";
     }
 }

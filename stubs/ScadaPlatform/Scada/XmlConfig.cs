@@ -1,21 +1,24 @@
+// Stand-in for the base SCADA platform: a configuration kept as an XML file.
 using System.Xml;
+using Scada.Lang;
 using Scada.Storages;
 
-namespace Scada.Comm.Drivers.DrvOpcUa.Config
+namespace Scada.Config
 {
     /// <summary>
     /// A configuration kept as an XML file, read from a file or from the configuration storage.
     /// </summary>
     public abstract class XmlConfig
     {
-        protected abstract string RootElementName { get; }
+        protected virtual string RootElementName => GetType().Name;
 
         /// <summary>
         /// Replaces the configuration with the root element's.
         /// </summary>
         protected abstract void LoadFromXml(XmlElement rootElem);
 
-        protected abstract void SaveToXml(XmlElement rootElem);
+        protected virtual void SaveToXml(XmlElement rootElem) =>
+            throw new NotSupportedException(GetType().Name + " is not saved.");
 
         public bool Load(string fileName, out string errMsg) =>
             Load(() => File.ReadAllText(fileName), fileName, out errMsg);
@@ -35,7 +38,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Config
             }
             catch (Exception ex)
             {
-                errMsg = ScadaUtils.BuildErrorMessage(ex, DriverPhrases.LoadConfigError, fileName);
+                errMsg = ScadaUtils.BuildErrorMessage(ex, CommonPhrases.LoadConfigError, fileName);
                 return false;
             }
         }
@@ -55,7 +58,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Config
             }
             catch (Exception ex)
             {
-                errMsg = ScadaUtils.BuildErrorMessage(ex, DriverPhrases.SaveConfigError, fileName);
+                errMsg = ScadaUtils.BuildErrorMessage(ex, CommonPhrases.SaveConfigError, fileName);
                 return false;
             }
         }
