@@ -22,6 +22,15 @@ namespace DataBaseStorage
                 .UseConnectionString(DataType.Sqlite, $"Data Source={fileName}")
                 .UseAutoSyncStructure(true)
                 .Build();
+            // A user's key is ID (the same as UserID), kept in the UserID column; the role list is kept
+            // as its text; soft-deleted users are left out of every read.
+            Orm.CodeFirst.ConfigEntity<User>(e =>
+            {
+                e.Property(x => x.ID).IsPrimary(true).Name("UserID");
+                e.Property(x => x.UserID).IsIgnore(true);
+                e.Property(x => x.Roles).IsIgnore(true);
+            });
+            Orm.GlobalFilter.Apply<User>("SoftDelete", x => x.IsDeleted == false);
 
             string seedFile = Path.ChangeExtension(fileName, ".json");
             if (!Orm.Select<User>().Any() && File.Exists(seedFile))

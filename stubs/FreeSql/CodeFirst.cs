@@ -41,6 +41,7 @@ namespace FreeSql
         internal HashSet<string> Ignored { get; } = [];
         internal string Identity { get; set; }
         internal Dictionary<string, short> Positions { get; } = [];
+        internal Dictionary<string, string> ColumnNames { get; } = [];
         internal Dictionary<string, DateTimeKind> ServerTimes { get; } = [];
         internal List<(string Name, string Fields, bool IsUnique)> Indexes { get; } = [];
 
@@ -81,6 +82,8 @@ namespace FreeSql
                     column.Length = 255;
                 if (Positions.TryGetValue(p.Name, out short position))
                     column.Order = position;
+                if (ColumnNames.TryGetValue(p.Name, out string columnName))
+                    column.Name = columnName;
                 builder.HasAttribute(p, column);
             }
             builder.Build();
@@ -199,6 +202,15 @@ namespace FreeSql
 
         public ColumnConfig IsPrimary(bool value) => Set(value, info.Primary);
         public ColumnConfig IsIgnore(bool value) => Set(value, info.Ignored);
+
+        /// <summary>
+        /// Name of the column in the table, when it differs from the property's.
+        /// </summary>
+        public ColumnConfig Name(string value)
+        {
+            info.ColumnNames[name] = value;
+            return this;
+        }
 
         public ColumnConfig IsIdentity(bool value)
         {

@@ -74,21 +74,25 @@ namespace FreeSql
         public List<T> ToList() => Run(q => q.ToList(), true);
         public Task<List<T>> ToListAsync() => Task.FromResult(ToList());
 
-        private TResult Run<TResult>(Func<IQueryable<T>, TResult> read, bool paged) => orm.Run(uow, db =>
+        private TResult Run<TResult>(Func<IQueryable<T>, TResult> read, bool paged)
         {
+            // Mapped before the connection opens, so that the connection sees the entity's mapping.
             var info = orm.Mapped(typeof(T));
-            var q = orm.GlobalFilter.ApplyTo(orm.TablesToRead(db, info)
-                .Select(name => orm.Filtered(db, name, wheres))
-                .Aggregate((a, b) => a.Concat(b)));
-            if (paged)
+            return orm.Run(uow, db =>
             {
-                for (int i = 0; i < orders.Count; i++)
-                    q = orders[i](q, i == 0);
-                if (skip > 0) q = q.Skip(skip);
-                if (take.HasValue) q = q.Take(take.Value);
-            }
-            return read(q);
-        });
+                var q = orm.GlobalFilter.ApplyTo(orm.TablesToRead(db, info)
+                    .Select(name => orm.Filtered(db, name, wheres))
+                    .Aggregate((a, b) => a.Concat(b)));
+                if (paged)
+                {
+                    for (int i = 0; i < orders.Count; i++)
+                        q = orders[i](q, i == 0);
+                    if (skip > 0) q = q.Skip(skip);
+                    if (take.HasValue) q = q.Take(take.Value);
+                }
+                return read(q);
+            });
+        }
     }
 
     public class SqlInsert<T> where T : class
@@ -192,7 +196,8 @@ namespace FreeSql
                     return db.Update(e, (_, column) => include(column.MemberName), tableName: table);
                 });
             }
-            return orm.Run(uow, db => orm.TablesToRead(db, orm.Mapped(typeof(T)))
+            var info = orm.Mapped(typeof(T));
+            return orm.Run(uow, db => orm.TablesToRead(db, info)
                 .Sum(name => sets.Aggregate(orm.Filtered(db, name, wheres).AsUpdatable(), (u, set) => set(u)).Update()));
         }
 
@@ -247,8 +252,11 @@ namespace FreeSql
             return this;
         }
 
-        public int ExecuteAffrows() => orm.Run(uow, db => orm.TablesToRead(db, orm.Mapped(typeof(T)))
-            .Sum(name => orm.Filtered(db, name, wheres).Delete()));
+        public int ExecuteAffrows()
+        {
+            var info = orm.Mapped(typeof(T));
+            return orm.Run(uow, db => orm.TablesToRead(db, info).Sum(name => orm.Filtered(db, name, wheres).Delete()));
+        }
 
         public Task<int> ExecuteAffrowsAsync() => Task.FromResult(ExecuteAffrows());
     }

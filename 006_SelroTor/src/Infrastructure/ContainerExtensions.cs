@@ -23,7 +23,7 @@ public static class RegisterExt
         foreach(var mod in modules)
         {
             // Types that do not implement IBridavelModule are skipped silently, not reported.
-            if (! typeof(IBridavelModule).IsAssignableFrom(mod))
+            if (! typeof(IXvisualModule).IsAssignableFrom(mod))
                 continue;
             var modTypes = System.Reflection.Assembly.GetAssembly(mod).GetTypes();
             // Services are registered in a pass of their own before commands and views, so all
@@ -58,7 +58,7 @@ public static class RegisterExt
 
             // The module needs a public parameterless constructor; Loaded runs only after all of
             // its assembly's types are registered.
-            var moduleInstance = Activator.CreateInstance(mod) as IBridavelModule;
+            var moduleInstance = Activator.CreateInstance(mod) as IXvisualModule;
             moduleInstance.Loaded(container);
         }
     }
@@ -82,8 +82,8 @@ public static class RegisterExt
             case Lifetime.Singleton:
                 container.RegisterMany(serviceTypes.ToArray(), type, Reuse.Singleton);
                 break;
-            // Lifetime.Scaling maps to DryIoc scoped reuse, so resolving it needs an open scope.
-            case Lifetime.Scaling:
+            // Lifetime.Scoped maps to DryIoc scoped reuse, so resolving it needs an open scope.
+            case Lifetime.Scoped:
                 container.RegisterMany(serviceTypes.ToArray(), type, Reuse.Scoped);
                 break;
             default:
@@ -99,8 +99,8 @@ public static class RegisterExt
 
         // Commands are always singletons, whatever the attribute asks for.
         container.Register(type, reuse);
-        //Register command as delegate, because it implements IBridavelCommand Interface
-        container.RegisterDelegate(typeof(IBridavelCommand), r => { return new Lazy<IBridavelCommand>(() => (IBridavelCommand)r.Resolve(type)).Value; }, reuse, serviceKey: attr.Key);
+        //Register command as delegate, because it implements IXvisualCommand Interface
+        container.RegisterDelegate(typeof(IXvisualCommand), r => { return new Lazy<IXvisualCommand>(() => (IXvisualCommand)r.Resolve(type)).Value; }, reuse, serviceKey: attr.Key);
 
         if (attr.Shortcut != null)
         {

@@ -3,7 +3,7 @@ using QualeNia.AutoRegister;
 
 namespace QualeNia
 {
-    public class QualeNiaModule : IBridavelModule
+    public class QualeNiaModule : IXvisualModule
     {
         /// <summary>
         /// This module adds no registrations to the container it receives.

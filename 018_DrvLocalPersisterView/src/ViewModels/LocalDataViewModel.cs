@@ -212,7 +212,7 @@ namespace DrvLocalPersister.View.ViewModels
 
         #region Commands
 
-        [LoadingAttribute(LoadingMinShowTime: 500)]
+        [LoadingAttribute(30000, minDurationMilliseconds: 500)]
         [RelayCommand]
         private async Task LoadDataAsync()
         {

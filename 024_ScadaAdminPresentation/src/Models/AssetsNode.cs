@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ScadaAdminPresentationCommon;
+using SelroTor.ViewModels;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;

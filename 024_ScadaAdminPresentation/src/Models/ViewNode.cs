@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using MoreLinq;
 using Scada.CustomDataExt.Models;
 using ScadaAdminPresentation.Models.Enums;
-using ScadaAdminPresentationCommon;
+using SelroTor.ViewModels;
 using System.Collections.ObjectModel;
 
 namespace ScadaAdminPresentation.Models

@@ -12,6 +12,11 @@ namespace Scada.Comm.Config
         /// Pause after each request, in milliseconds.
         /// </summary>
         public int Delay { get; set; } = 200;
+
+        /// <summary>
+        /// Options with the default timeout and the default pause after each request.
+        /// </summary>
+        public static PollingOptions CreateWithDefaultDelay() => new();
     }
 
     public class DeviceConfig
@@ -19,6 +24,10 @@ namespace Scada.Comm.Config
         public int DeviceNum { get; set; }
         public string Name { get; set; }
         public bool Active { get; set; } = true;
+        /// <summary>
+        /// The device's address as text, such as a server URL.
+        /// </summary>
+        public string StrAddress { get; set; }
         public PollingOptions PollingOptions { get; set; } = new();
     }
 

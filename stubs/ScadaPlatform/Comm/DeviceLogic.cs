@@ -170,5 +170,29 @@ namespace Scada.Comm.Devices
         public int CnlTypeID { get; set; }
         public int? DataTypeID { get; set; }
         public int EventMask { get; set; }
+        /// <summary>
+        /// The tag's number, for a channel whose tag has no code.
+        /// </summary>
+        public int? TagNum { get; set; }
+        /// <summary>
+        /// The number of elements of an array channel.
+        /// </summary>
+        public int? DataLen { get; set; }
+        public int CnlNum { get; set; }
+        public int? ObjNum { get; set; }
+        public int? DeviceNum { get; set; }
+        public bool FormulaEnabled { get; set; }
+        public string InFormula { get; set; }
+        public string OutFormula { get; set; }
+        public int? FormatID { get; set; }
+        public int? OutFormatID { get; set; }
+        public int? QuantityID { get; set; }
+        public int? UnitID { get; set; }
+        public int? LimID { get; set; }
+        public int? ArchiveMask { get; set; }
+        public string QuantityCode { get; set; }
+        public string FormatCode { get; set; }
+        public string OutFormatCode { get; set; }
+        public string UnitCode { get; set; }
     }
 }

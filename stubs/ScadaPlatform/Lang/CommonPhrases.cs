@@ -9,5 +9,6 @@ namespace Scada.Lang
         public static string UndefinedSign { get; set; } = "---";
         public static string LoadConfigError { get; set; } = "Error loading the configuration file {0}";
         public static string SaveConfigError { get; set; } = "Error saving the configuration file {0}";
+        public static string UnhandledException { get; set; } = "Unhandled exception";
     }
 }

@@ -10,6 +10,7 @@ namespace Scada.Log
         void WriteError(string text);
         void WriteError(Exception ex, string text = null);
         void WriteError(string text, Exception ex);
+        void WriteError(string caption, string text);
         void Error(string text, Exception ex);
         void Debug(string text);
     }
@@ -47,6 +48,7 @@ namespace Scada.Log
         public void WriteError(string text) => WriteLine("[Err] " + text);
         public void WriteError(Exception ex, string text = null) => WriteError($"{text} {ex}".Trim());
         public void WriteError(string text, Exception ex) => WriteError(ex, text);
+        public void WriteError(string caption, string text) => WriteError(caption + ": " + text);
         public void Error(string text, Exception ex) => WriteError(ex, text);
         /// <summary>
         /// Debug lines are written only when Verbose is set.

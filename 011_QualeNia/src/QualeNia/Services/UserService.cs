@@ -1,5 +1,5 @@
 using DataBaseStorage;
-using DataBaseStorage.Models;
+using DocumentStorage.Page;
 using Force.DeepCloner;
 using FreeSql;
 using KellermanSoftware.CompareNetObjects;

@@ -2,12 +2,12 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ScadaAdminPresentation.ViewModels.Interfaces;
 using System;
-using ScadaAdminPresentationCommon;
+using SelroTor.ViewModels;
 
 
 namespace ScadaAdminPresentation.ViewModels.Common
 {
-    public partial class InfoViewModel: ViewModelBase, ICloseEventVM, ITitleVM
+    public partial class InfoViewModel: ViewModelBase, ICloseEvent, ITitle
     {        
         // Properties
         [ObservableProperty]

@@ -2,11 +2,11 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ScadaAdminPresentation.ViewModels.Interfaces;
 using System;
-using ScadaAdminPresentationCommon;
+using SelroTor.ViewModels;
 
 namespace ScadaAdminPresentation.ViewModels.Common
 {
-    public partial class YesNoCancelDialogViewModel : ViewModelBase, ICloseEventVM, ITitleVM
+    public partial class YesNoCancelDialogViewModel : ViewModelBase, ICloseEvent, ITitle
     {
         // Properties
         [ObservableProperty]
