@@ -25,6 +25,15 @@ namespace Scada.Comm.Drivers.DrvSMQTTClient.Common
             Password = xmlElem.GetAttrAsString("password");
             UseTls = xmlElem.GetAttrAsBool("useTls");
         }
+
+        public void SaveToXml(XmlElement xmlElem)
+        {
+            xmlElem.SetAttribute("ipAddress", IPAddress);
+            xmlElem.SetAttribute("port", Port);
+            xmlElem.SetAttribute("userName", UserName);
+            xmlElem.SetAttribute("password", Password);
+            xmlElem.SetAttribute("useTls", UseTls);
+        }
     }
 
     /// <summary>
@@ -41,6 +50,11 @@ namespace Scada.Comm.Drivers.DrvSMQTTClient.Common
             ConnectionOptions = new MQTTConnectionOptions();
             if (rootElem["ConnectionOptions"] is XmlElement optionsElem)
                 ConnectionOptions.LoadFromXml(optionsElem);
+        }
+
+        protected override void SaveToXml(XmlElement rootElem)
+        {
+            ConnectionOptions.SaveToXml(AppendElem(rootElem, "ConnectionOptions"));
         }
     }
 
@@ -72,6 +86,17 @@ namespace Scada.Comm.Drivers.DrvSMQTTClient.Common
                 pubConfig.LoadFromXml(elem);
                 PubConfigs.Add(pubConfig);
             }
+        }
+
+        protected override void SaveToXml(XmlElement rootElem)
+        {
+            XmlElement subConfigsElem = AppendElem(rootElem, "SubConfigs");
+            foreach (SubConfig subConfig in SubConfigs)
+                subConfig.SaveToXml(AppendElem(subConfigsElem, "SubConfig"));
+
+            XmlElement pubConfigsElem = AppendElem(rootElem, "PubConfigs");
+            foreach (PubConfig pubConfig in PubConfigs)
+                pubConfig.SaveToXml(AppendElem(pubConfigsElem, "PubConfig"));
         }
     }
 }

@@ -29,6 +29,17 @@ namespace Scada.Comm.Drivers.DrvSMQTTClient.Common
             StructTemplateName = xmlElem.GetAttrAsString("structTemplateName");
             StructTemplate = xmlElem["StructTemplate"]?.InnerText ?? "";
         }
+
+        public virtual void SaveToXml(XmlElement xmlElem)
+        {
+            xmlElem.SetAttribute("active", Active);
+            xmlElem.SetAttribute("topic", Topic);
+            xmlElem.SetAttribute("dataType", DataType);
+            xmlElem.SetAttribute("displayName", DisplayName);
+            xmlElem.SetAttribute("structTemplateName", StructTemplateName);
+            if (!string.IsNullOrEmpty(StructTemplate))
+                xmlElem.AppendChild(xmlElem.OwnerDocument.CreateElement("StructTemplate")).InnerText = StructTemplate;
+        }
     }
 
     /// <summary>
@@ -42,6 +53,12 @@ namespace Scada.Comm.Drivers.DrvSMQTTClient.Common
         {
             base.LoadFromXml(xmlElem);
             TagCode = xmlElem.GetAttrAsString("tagCode");
+        }
+
+        public override void SaveToXml(XmlElement xmlElem)
+        {
+            base.SaveToXml(xmlElem);
+            xmlElem.SetAttribute("tagCode", TagCode);
         }
     }
 
@@ -58,6 +75,13 @@ namespace Scada.Comm.Drivers.DrvSMQTTClient.Common
             base.LoadFromXml(xmlElem);
             CmdNum = xmlElem.GetAttrAsInt("cmdNum");
             CmdCode = xmlElem.GetAttrAsString("cmdCode");
+        }
+
+        public override void SaveToXml(XmlElement xmlElem)
+        {
+            base.SaveToXml(xmlElem);
+            xmlElem.SetAttribute("cmdNum", CmdNum);
+            xmlElem.SetAttribute("cmdCode", CmdCode);
         }
     }
 }

@@ -79,5 +79,24 @@ namespace Scada.Server.AlarmRulesData
                 return false;
             }
         }
+
+        /// <summary>
+        /// Writes the rules to the file in the directory, in the format LoadFormFileName reads.
+        /// </summary>
+        public bool SaveToFileName(string configDir, out string errMsg)
+        {
+            try
+            {
+                Directory.CreateDirectory(configDir);
+                File.WriteAllText(Path.Combine(configDir, FileName), JsonSerializer.Serialize(alarmDataSetting, JsonOptions));
+                errMsg = "";
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errMsg = ex.Message;
+                return false;
+            }
+        }
     }
 }

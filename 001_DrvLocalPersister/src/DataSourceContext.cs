@@ -66,12 +66,14 @@ public class DataSourceContext : IDisposable
     }
 
     /// <summary>
-    /// With no limit, every row is returned. With a limit, only rows whose LastUpdate is later than
-    /// it are returned.
+    /// With no limit, every row not flagged deleted is returned. With a limit, only those whose
+    /// LastUpdate is later than it are returned.
     /// </summary>
     public async Task<List<DataPoint>> SelectAllAsync(DateTime? timelimit = null)
     {
-        var result = _freeSql.GetRepository<DataPoint>().Select;
+        // The IsDeleted filter is not enabled by default, so deleted rows are left out here: the
+        // driver neither publishes them nor the admin view lists them again after a delete.
+        var result = _freeSql.GetRepository<DataPoint>().Select.Where(x => !x.IsDeleted);
         if (timelimit.HasValue)
         {
             result = result.Where(x => x.LastUpdate > timelimit);

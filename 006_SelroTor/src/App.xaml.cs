@@ -112,6 +112,12 @@ namespace SelroTor
             container.RegisterInstance<CommunityToolkit.Mvvm.Messaging.IMessenger>(CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default);
             container.RegisterInstance(new DataBaseStorage.StaticDataContext());
             container.RegisterInstance(new DocumentStorage.DocumentContext());
+            container.Register<Scada.Web.Services.JsonSchemaDocumentService>(Reuse.Singleton);
+            container.Register<Scada.Web.Services.JsonDataDocumentService>(Reuse.Singleton);
+            container.Register<Commons.JsonInstrument>(Reuse.Singleton);
+            // The admin program's main form is not shown: the IDE hosts its project tree and calls its
+            // deployment handlers.
+            container.Register<Scada.Admin.App.Forms.FrmMain>(Reuse.Singleton);
 
             Infrastructure.RegisterExt.RegistModules(container,
     typeof(QualeNiaModule),
@@ -144,6 +150,19 @@ namespace SelroTor
             // Views must set their own DataContext.
             Prism.Mvvm.ViewModelLocationProvider.SetDefaultViewTypeToViewModelTypeResolver(viewType => null);
             Prism.Mvvm.ViewModelLocationProvider.SetDefaultViewToViewModelTypeResolver(view => null);
+        }
+
+        /// <summary>
+        /// Assemblies not found beside the program, such as those the plug-ins and driver views in
+        /// LibDir depend on, are loaded from LibDir.
+        /// </summary>
+        private System.Reflection.Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
+        {
+            string libDir = appData.AppDirs.LibDir;
+            if (string.IsNullOrEmpty(libDir))
+                return null;
+            string fileName = Path.Combine(libDir, new System.Reflection.AssemblyName(args.Name).Name + ".dll");
+            return File.Exists(fileName) ? System.Reflection.Assembly.LoadFrom(fileName) : null;
         }
 
         private void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)

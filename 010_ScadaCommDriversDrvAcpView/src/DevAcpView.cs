@@ -88,7 +88,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View
                     {
                         Active = one.Active,
                         Name = one.DisplayName,
-                        CnlTypeID = hhu.IsStruct() ? 1 : 2,
+                        CnlTypeID = hhu == PayloadType.JSON ? 1 : 2,
                         DataTypeID = (int)hhu,
                         TagNum = string.IsNullOrEmpty(one.TagCode) ? _tagNum : (int?)null,
                         TagCode = one.TagCode,

@@ -1,7 +1,6 @@
 using ScadaAdminPresentationCommon.Interfaces;
 using System.Windows;
 using System.Windows.Controls;
-using XvisualControls.Core;
 
 namespace Scada.Comm.Drivers.DrvAcp.View
 {

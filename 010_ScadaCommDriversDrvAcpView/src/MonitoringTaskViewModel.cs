@@ -1,4 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using Scada.Comm.Drivers.DrvAcp.Common;
+using Scada.Comm.Drivers.DrvAcp.Runtime;
 using Scada.Comm.Drivers.DrvAcp.View.Models;
 using Scada.Transport;
 
@@ -19,25 +21,36 @@ public partial class ReadItem : ObservableObject
     [ObservableProperty] private string _ShowDataType;
     [ObservableProperty] private string _tagCode;
     [ObservableProperty] private string _varName;
+    [ObservableProperty] private bool _IsStruct;
 
     /// <summary>
-    /// Returns Null when DataType is null or is not a key in KnownTypes.Types.
+    /// The members of a structure variable, which the driver reads into a generated class.
+    /// </summary>
+    [ObservableProperty] private List<Field> _Fields = new();
+
+    /// <summary>
+    /// The driver takes a variable of type STRUCT as a structure, so the flag follows the type.
+    /// </summary>
+    partial void OnDataTypeChanged(string value) => IsStruct = value == "STRUCT";
+
+    /// <summary>
+    /// Returns Unknown when DataType is null or is not a key in KnownTypes.Types.
     /// </summary>
     public PayloadType ReadPayloadType()
     {
-        if (DataType == null) return PayloadType.Null;
+        if (DataType == null) return PayloadType.Unknown;
 
         if (KnownTypes.Types.TryGetValue(DataType, out var dest))
         {
             var payloadType = dest.Item2.GetPayloadType();
-            // Outdated is returned as it is, without the array bit being set or cleared.
-            if (payloadType == PayloadType.Outdated) return PayloadType.Outdated;
+            // JSON (a structure) is returned as it is, without the array bit being set or cleared.
+            if (payloadType == PayloadType.JSON) return PayloadType.JSON;
             // The array flag comes only from IsArray, not from the type name. Scalars have bit 31
             // of the value cleared.
-            return IsArray ? payloadType | PayloadType.ArrayMask : payloadType & (PayloadType)0x7fffffff;
+            return IsArray ? payloadType | PayloadType.ARRAY : payloadType & (PayloadType)0x7fffffff;
         }
 
-        return PayloadType.Null;
+        return PayloadType.Unknown;
     }
 
     /// <summary>
@@ -92,21 +105,26 @@ public partial class WriteItem : ObservableObject
     [ObservableProperty] private acp_idl.PlcAccess.VarQueryNodeType _QueryNodeType;
     [ObservableProperty] private string _ShowDataType;
     [ObservableProperty] private string _varName;
+    [ObservableProperty] private bool _IsStruct;
+    [ObservableProperty] private List<Field> _Fields = new();
+
+    partial void OnDataTypeChanged(string value) => IsStruct = value == "STRUCT";
+
     /// <summary>
     /// Follows the same rules as ReadItem.ReadPayloadType.
     /// </summary>
     public PayloadType ReadPayloadType()
     {
-        if (DataType == null) return PayloadType.Null;
+        if (DataType == null) return PayloadType.Unknown;
 
         if (KnownTypes.Types.TryGetValue(DataType, out var dest))
         {
             var payloadType = dest.Item2.GetPayloadType();
-            if (payloadType == PayloadType.Outdated) return PayloadType.Outdated;
-            return IsArray ? payloadType | PayloadType.ArrayMask : payloadType & (PayloadType)0x7fffffff;
+            if (payloadType == PayloadType.JSON) return PayloadType.JSON;
+            return IsArray ? payloadType | PayloadType.ARRAY : payloadType & (PayloadType)0x7fffffff;
         }
 
-        return PayloadType.Null;
+        return PayloadType.Unknown;
     }
 
     /// <summary>

@@ -49,7 +49,8 @@ public class ReadConfig : FieldList
 		TagCode = xmlElem.GetAttrAsString("tagCode");
 		DataType = xmlElem.GetAttrAsString("dataType");
 		IsStruct = xmlElem.GetAttrAsBool("isStruct");
-		QueryNodeType = xmlElem.GetAttrAsEnum<VarQueryNodeType>("queryNodeType");
+		// A read config names a variable, so without a node type it is a leaf.
+		QueryNodeType = xmlElem.GetAttrAsEnum("queryNodeType", VarQueryNodeType.Leaf);
 		NodeTypeIndex = xmlElem.GetAttrAsInt("nodeTypeIndex");
 		Id = xmlElem.GetAttrAsInt("id");
 		PathNodeId = xmlElem.GetAttrAsInt("pathNodeId");

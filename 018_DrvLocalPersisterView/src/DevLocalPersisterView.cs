@@ -41,7 +41,11 @@ public class DevLocalPersisterView : DeviceView
     private Views.LocalDataGridView CreateView()
     {
         var userControl = new Views.LocalDataGridView();
-        userControl.DataContext = new ViewModels.LocalDataViewModel(db);
+        var viewModel = new ViewModels.LocalDataViewModel(db);
+        userControl.DataContext = viewModel;
+        // Loaded once, here: the dock's tabs raise Loaded again on every switch, and a reload then
+        // would drop the page's unsaved edits.
+        viewModel.LoadDataCommand.Execute(null);
         return userControl;
     }
 

@@ -10,7 +10,7 @@ using System.ComponentModel;
 
 namespace Scada.Comm.Drivers.DrvMqtt.View
 {
-    internal class DevMqttView : DeviceView
+    public class DevMqttView : DeviceView
     {
         // Конструктор класса
         public DevMqttView(DriverView parentView, LineConfig lineConfig, DeviceConfig deviceConfig)

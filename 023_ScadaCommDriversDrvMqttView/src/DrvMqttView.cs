@@ -5,7 +5,7 @@ using Scada.Comm.Drivers.DrvMqtt.View.ViewModels;
 
 namespace Scada.Comm.Drivers.DrvMqtt.View
 {
-    internal class DrvMqttView : DriverView
+    public class DrvMqttView : DriverView
     {
         public DrvMqttView()
           : base()

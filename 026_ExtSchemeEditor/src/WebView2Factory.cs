@@ -39,14 +39,14 @@ public class WebView2Factory
 
     /// <summary>
     /// Takes the pending control and starts the next one inside the same lock, so two callers never
-    /// receive the same task.
+    /// receive the same task. Without a pending control (no warm-up yet) one is created now.
     /// </summary>
     public async Task<WebView2> GetAsync()
     {
         Task<WebView2> task;
         lock (_lock)
         {
-            task = _nextWebViewTask;
+            task = _nextWebViewTask ?? CreateWebViewAsync();
             InitializeNextWebView();
         }
         return await task;

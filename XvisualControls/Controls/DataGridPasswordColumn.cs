@@ -1,13 +1,14 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace XvisualControls.Controls
 {
     /// <summary>
-    /// A text column that shows MaskLength mask characters instead of the value, unless
-    /// ShowPlainText is set; editing uses the plain text box.
+    /// A bound column that shows MaskLength mask characters instead of the value, unless
+    /// ShowPlainText is set; editing uses a plain text box.
     /// </summary>
-    public class DataGridPasswordColumn : DataGridTextColumn
+    public class DataGridPasswordColumn : DataGridBoundColumn
     {
         public char MaskChar { get; set; } = '*';
 
@@ -17,10 +18,20 @@ namespace XvisualControls.Controls
 
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
-            if (ShowPlainText)
-                return base.GenerateElement(cell, dataItem);
+            var textBlock = new TextBlock { Style = ElementStyle };
+            if (!ShowPlainText)
+                textBlock.Text = new string(MaskChar, MaskLength);
+            else if (Binding != null)
+                BindingOperations.SetBinding(textBlock, TextBlock.TextProperty, Binding);
+            return textBlock;
+        }
 
-            return new TextBlock { Text = new string(MaskChar, MaskLength), Style = ElementStyle };
+        protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem)
+        {
+            var textBox = new TextBox { Style = EditingElementStyle };
+            if (Binding != null)
+                BindingOperations.SetBinding(textBox, TextBox.TextProperty, Binding);
+            return textBox;
         }
     }
 }

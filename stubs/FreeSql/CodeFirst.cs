@@ -60,6 +60,18 @@ namespace FreeSql
                 Type.GetProperty(name).SetValue(entity, kind == DateTimeKind.Utc ? DateTime.UtcNow : DateTime.Now);
         }
 
+        /// <summary>
+        /// Gives an empty Guid primary key a new Guid, as an insert does.
+        /// </summary>
+        internal void NewGuidKeys(object entity)
+        {
+            foreach (var key in Primary.Select(Type.GetProperty).Where(p => p.PropertyType == typeof(Guid)))
+            {
+                if ((Guid)key.GetValue(entity) == Guid.Empty)
+                    key.SetValue(entity, Guid.NewGuid());
+            }
+        }
+
         internal void Map(FluentMappingBuilder builder)
         {
             var indexed = Indexes.SelectMany(i => i.Fields.Split(',').Select(f => f.Trim().Split(' ')[0])).ToHashSet();

@@ -110,6 +110,7 @@ namespace FreeSql
 
         public int ExecuteAffrows() => orm.WriteEach(uow, source, (db, info, e, table) =>
         {
+            info.NewGuidKeys(e);
             info.Stamp(e, _ => true);
             return db.Insert(e, tableName: table);
         });

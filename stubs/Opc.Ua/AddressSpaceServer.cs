@@ -8,8 +8,8 @@ namespace Opc.Ua.StandIn
     /// An OPC UA server at the endpoint URL its address-space file names. Its file lists namespaces,
     /// endpoints, users, structure data types and nodes (objects with children, variables of the
     /// built-in types, arrays and structures). A server not started by <see cref="Start"/> is started
-    /// from the *.AddressSpace.json files in the Config directory beside the program when a session
-    /// first connects to its URL.
+    /// from the *.AddressSpace.json files in the Config directories at or below the program's directory
+    /// when a session first connects to its URL.
     /// </summary>
     public sealed class AddressSpaceServer
     {
@@ -155,18 +155,21 @@ namespace Opc.Ua.StandIn
             }
         }
 
+        /// <summary>
+        /// Starts the server of the URL from the Config directory beside the program, else from a Config
+        /// directory below the program's directory, such as the communicator configuration of a project.
+        /// </summary>
         private static AddressSpaceServer StartFromConfig(string url)
         {
-
-            string configDir = Path.Combine(AppContext.BaseDirectory, "Config");
-            if (Directory.Exists(configDir))
+            IEnumerable<string> fileNames = Directory
+                .EnumerateFiles(AppContext.BaseDirectory, "*.AddressSpace.json", SearchOption.AllDirectories)
+                .Where(fileName => Path.GetFileName(Path.GetDirectoryName(fileName)) == "Config")
+                .OrderBy(fileName => fileName.Count(c => c == Path.DirectorySeparatorChar));
+            foreach (string fileName in fileNames)
             {
-                foreach (string fileName in Directory.GetFiles(configDir, "*.AddressSpace.json"))
-                {
-                    using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(fileName));
-                    if (Normalize(doc.RootElement.GetProperty("endpointUrl").GetString()) == url)
-                        return Start(fileName);
-                }
+                using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(fileName));
+                if (Normalize(doc.RootElement.GetProperty("endpointUrl").GetString()) == url)
+                    return Start(fileName);
             }
             return null;
         }

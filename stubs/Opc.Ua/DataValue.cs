@@ -13,6 +13,7 @@ namespace Opc.Ua
         public const uint BadEncodingError = 0x80060000;
         public const uint BadDecodingError = 0x80070000;
         public const uint BadNothingToDo = 0x800F0000;
+        public const uint BadCertificateUntrusted = 0x801A0000;
         public const uint BadUserAccessDenied = 0x801F0000;
         public const uint BadIdentityTokenRejected = 0x80210000;
         public const uint BadNodeIdInvalid = 0x80330000;

@@ -176,6 +176,11 @@ namespace Opc.Ua
 
         public static implicit operator ExpandedNodeId(NodeId nodeId) => nodeId is null ? null : new(nodeId);
 
+        /// <summary>
+        /// Gets the local node id, its namespace index being one of the table's.
+        /// </summary>
+        public static NodeId ToNodeId(ExpandedNodeId nodeId, NamespaceTable namespaceTable) => nodeId?.InnerNodeId;
+
         public override string ToString() => InnerNodeId.ToString();
     }
 

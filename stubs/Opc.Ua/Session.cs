@@ -44,6 +44,18 @@ namespace Opc.Ua
     public class ApplicationConfiguration
     {
         public string ApplicationName { get; set; }
+        /// <summary>
+        /// The client's certificate checks; without them the server's certificate is not checked.
+        /// </summary>
+        public SecurityConfiguration SecurityConfiguration { get; set; }
+    }
+
+    public class SecurityConfiguration
+    {
+        /// <summary>
+        /// Accepts a server certificate that is not trusted; the servers here have only such certificates.
+        /// </summary>
+        public bool AutoAcceptUntrustedCertificates { get; set; }
     }
 
     public class EndpointDescription
@@ -150,7 +162,8 @@ namespace Opc.Ua.Client
         }
 
         /// <summary>
-        /// Connects to the server at the endpoint with the endpoint's security and the user identity.
+        /// Connects to the server at the endpoint with the endpoint's security and the user identity; a
+        /// secured endpoint needs a client that accepts the server's untrusted certificate or checks none.
         /// </summary>
         public static Task<Session> Create(ApplicationConfiguration configuration, ConfiguredEndpoint endpoint, bool updateBeforeConnect,
             string sessionName, uint sessionTimeout, IUserIdentity identity, IList<string> preferredLocales)
@@ -158,6 +171,11 @@ namespace Opc.Ua.Client
             AddressSpaceServer server = AddressSpaceServer.Find(endpoint.Description.EndpointUrl) ??
                 throw new ServiceResultException(StatusCodes.BadCommunicationError, $"No server answers at {endpoint.Description.EndpointUrl}.");
             server.ActivateSession(endpoint.Description.SecurityMode, endpoint.Description.SecurityPolicyUri, identity as UserIdentity);
+            if (endpoint.Description.SecurityMode is MessageSecurityMode.Sign or MessageSecurityMode.SignAndEncrypt &&
+                configuration.SecurityConfiguration is { AutoAcceptUntrustedCertificates: false })
+            {
+                throw new ServiceResultException(StatusCodes.BadCertificateUntrusted, "The server's certificate is not trusted.");
+            }
             return Task.FromResult(new Session(server, sessionName));
         }
 

@@ -49,9 +49,10 @@ public class WebTests(WebFixture f) : IClassFixture<WebFixture>
         Assert.Equal(HttpStatusCode.BadRequest, (await f.Send(Post, "/api/JsonData/add", new { name, tag = "" })).StatusCode);
 
         await f.Call(Post, "/api/JsonData/add", new { name, tag = "t", data = "1" });
+        await f.Call(Post, "/api/JsonData/add", new { name, tag = "u", data = "3" });
         await f.Call(Post, "/api/JsonData/update", new { name, tag = "t", data = "2" });
         Assert.Equal("2", (await f.Call(Get, $"/api/JsonData/item?name={name}&tag=t")).GetProperty("data").GetString());
-        Assert.Single((await f.Call(Get, $"/api/JsonData/list?name={name}")).EnumerateArray());
+        Assert.Equal(2, (await f.Call(Get, $"/api/JsonData/list?name={name}")).GetArrayLength());
         await f.Call(Post, "/api/JsonData/delete", new { name, tag = "t" });
         Assert.False((await f.Call(Get, $"/api/JsonData/exists?name={name}&tag=t")).GetBoolean());
     }

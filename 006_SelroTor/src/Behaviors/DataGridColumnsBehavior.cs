@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using QualeNia.Controls;
 using XvisualControls.Controls;
 
 namespace SelroTor.Behaviors

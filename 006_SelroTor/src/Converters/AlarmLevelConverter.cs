@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Windows.Data;
 using Scada.Server;
 using Scada.Server.AlarmRulesData;
+using AlarmLevel = Scada.Data.Models.EventLogDomain.EventLevel;
 
 namespace SelroTor.Converters;
 /// <summary>

@@ -24,6 +24,6 @@ public partial class ProjectTreeView : UserControl
         this.frmMain = frmMain;
         this.InitializeComponent();
         // The host content can only be set after InitializeComponent has created the host element.
-        host.Content = frmMain.ProjectTree;
+        host.Child = frmMain.ProjectTree;
     }
 }

@@ -10,6 +10,7 @@ namespace SelroTor.WebViewModules
     using System.Collections.Generic;
     using QualeNia.Language;
     using QualeNia.Services;
+    using Scada.Web.Services;
 
     /// <summary>
     /// Serves JSON data documents to web pages through local routes. Api gives the page each
@@ -113,7 +114,7 @@ namespace SelroTor.WebViewModules
                         Tag = tag,
                         Name = filename
                     };
-                    var result = _dataService.GetList(dsr);
+                    var result = _dataService.GetList(dsr.Name, dsr.Tag);
                     return WebViewRouteResult.Json(core, ApiResult.Success(result));
                 }
                 catch (Exception ex)

@@ -10,6 +10,7 @@ namespace SelroTor.WebViewModules
     using System.Collections.Generic;
     using QualeNia.Language;
     using QualeNia.Services;
+    using Scada.Web.Services;
     using System.Linq;
     /// <summary>
     /// Api stays empty, so none of these routes is described to the page. They are reached by path

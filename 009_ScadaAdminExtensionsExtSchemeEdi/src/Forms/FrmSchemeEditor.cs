@@ -17,9 +17,7 @@ using Scada.Admin.Project;
 using Scada.Config;
 using Scada.CustomDataExt.Models;
 using Scada.Web;
-using Scada.Web.Controllers;
 using Scada.Web.Dto.View;
-using Scada.Web.Plugins.PlgChart.Controllers;
 using Scada.Web.Services;
 using Scada.Web.Services.Shared;
 
@@ -65,6 +63,10 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor.Forms
         /// that moment.
         /// </summary>
         private string ViewDir => adminContext.CurrentProject.Views.ViewDir;
+        /// <summary>
+        /// The view's images, which the router serves under /images.
+        /// </summary>
+        private string ImageDir => Path.Combine(ViewDir, "images");
         public ViewMeta Meta { get; }
         private WebView2? webView;
         private CoreWebView2? core;
@@ -120,6 +122,11 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor.Forms
             core = webView.CoreWebView2;
 
             handler = new WebEditorHandler(fileName, this, _container);
+
+            // The watcher reports changes off the UI thread, so the list is posted through the form.
+            AssetsManager = _container.Resolve<IImageAssetsManager>();
+            AssetsManager.ImagesChanged += (s, e) => BeginInvoke(new Action(() => handler.PostImageList(GetImageUrls())));
+            AssetsManager.StartWatch(ImageDir);
 
             // The tick count makes every start address different, so a cached copy of the page is
             // not reused.
@@ -197,6 +204,12 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor.Forms
             _router.MapStaticFile("/images", ViewDir);
             _router.MapStaticFileHost(HostName, WebEditorPath);
         }
+
+        /// <summary>
+        /// The addresses of the watched images, such as /images/pump.png.
+        /// </summary>
+        internal IEnumerable<string> GetImageUrls() =>
+            AssetsManager.Images.Select(x => "/images/" + Path.GetRelativePath(ImageDir, x).Replace('\\', '/'));
 
         /// <summary>
         /// Debug-only strip. Its buttons show the loaded passage and the channel list as JSON in
@@ -290,6 +303,7 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor.Forms
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             handler?.Dispose();
+            AssetsManager?.StopWatch();
             base.OnFormClosing(e);
             // Unregistering stops a closed form from still reacting to rename messages.
             WeakReferenceMessenger.Default.UnregisterAll(this);

@@ -1,4 +1,4 @@
-using acp.Namespaces;
+using Scada.Comm.Drivers.DrvAcp.Common;
 namespace Scada.Comm.Drivers.DrvAcp.View.Extensions;
 
 public static class AcpDataTypeHelper

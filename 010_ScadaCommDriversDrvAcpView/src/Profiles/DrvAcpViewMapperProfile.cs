@@ -145,12 +145,10 @@ public class DrvAcpViewMapperProfile : Profile
             .ForMember(dest => dest.Items, opt => opt.Ignore())
             .AfterMap((src, dest, context) =>
             {
-                // PublishingInterval is mapped from the stored settings to the view model but is
-                // not copied back here, so edits to it in the view model do not reach
-                // AcpSubscriptionConfig through this map.
                 dest.DisplayName = src.DisplayName;
                 dest.Id = src.Id;
                 dest.Active = src.Active;
+                dest.PublishingInterval = src.PublishingInterval;
                 // The existing Items collection is emptied and refilled in place rather than
                 // replaced, so it must already be non-null on the destination; a null src.Items
                 // would throw in the loop below.

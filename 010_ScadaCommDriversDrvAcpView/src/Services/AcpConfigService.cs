@@ -1,4 +1,4 @@
-using Scada.AppDirs;
+using Scada;
 using Scada.Comm.Drivers.DrvAcp.Common;
 using Scada.Comm.Drivers.DrvAcp.View.Models;
 using ScadaMapping;
@@ -46,12 +46,16 @@ namespace Scada.Comm.Drivers.DrvAcp.View.Services
         }
         /// <summary>
         /// Uses the same empty-on-failure rule, and GetDataTypeByArray runs on every mapped read
-        /// and write item before they are returned.
+        /// and write item before they are returned. A file whose read items belong to no
+        /// subscription gives them as one subscription.
         /// </summary>
-        public (IEnumerable<SubscriptionConfigVm> Subscriptions, IEnumerable<WriteItem> writes) GetDeviceConfigBn()
+        public (IEnumerable<SubscriptionConfigVm> readItemGroup, IEnumerable<WriteItem> writeItemGroup) GetDeviceConfigBn()
         {
             if (!DeviceConfig.Load(DeviceConfigFileName, out var err))
                 return ([], []);
+
+            if (DeviceConfig.acpSubscriptionConfigs.Count == 0 && DeviceConfig.ReadConfigs.Count > 0)
+                DeviceConfig.acpSubscriptionConfigs.Add(new AcpSubscriptionConfig { Id = 1, Active = true, Items = DeviceConfig.ReadConfigs });
 
             var subscriptions = AutoMapperService.GetMapper()
                 .Map<List<SubscriptionConfigVm>>(DeviceConfig.acpSubscriptionConfigs);
@@ -81,7 +85,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.Services
         }
         /// <summary>
         /// Every item of every subscription is also flattened into ReadConfigs in subscription
-        /// order, with duplicates kept.
+        /// order, with duplicates kept; the driver reads ReadConfigs.
         /// </summary>
         public void SaveDeviceConfigBn(IEnumerable<SubscriptionConfigVm> Subscriptions, IEnumerable<WriteItem> writes)
         {
@@ -104,6 +108,10 @@ namespace Scada.Comm.Drivers.DrvAcp.View.Services
             {
                 foreach(var configitem in subconfig.Items)
                    configitem.GetArrayTypeNameAndArray();
+            }
+            foreach(var read in readConfigs)
+            {
+                read.GetArrayTypeNameAndArray();
             }
             foreach(var write in writeConfigs)
             {

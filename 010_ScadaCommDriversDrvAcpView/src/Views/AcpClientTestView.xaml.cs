@@ -1,5 +1,4 @@
-using acp_csharp;
-using acp_idl;
+using PlcAccess = acp_idl.PlcAccess;
 using Scada.Comm.Drivers.DrvAcp.Common;
 using Scada.Comm.Drivers.DrvAcp.View.Models;
 using System.Collections.Generic;

@@ -54,16 +54,16 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.Models
             if (KnownTypes.Types.TryGetValue(DataTypeName, out var type))
             {
                 var payloadType = type.GetPayloadType();
-                // CustomEncodeNode is returned as it is, without the Array flag being cleared.
-                if (payloadType == PayloadType.CustomEncodeNode)
+                // JSON is returned as it is, without the Array flag being cleared.
+                if (payloadType == PayloadType.JSON)
                 {
-                    return PayloadType.CustomEncodeNode;
+                    return PayloadType.JSON;
                 }
                 else
                 {
                     // The Array flag is cleared so a command's payload type always names the
                     // scalar element type.
-                    return payloadType & ~PayloadType.Array;
+                    return payloadType & ~PayloadType.ARRAY;
                 }
             }
             return PayloadType.Unknown;

@@ -21,7 +21,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.Models
         {
             var tagCode = serverNodeTag.NodeIdStr;
             // Any option other than NodeId uses the display name as the tag code.
-            if (deviceConfig.EditingOptions.DefaultTagCode == DefaultTagCode.NodeId)
+            if (deviceConfig.EditingOptions.DefaultTagCode == DefaultTagCode.NodeID)
             {
                 tagCode = serverNodeTag.NodeIdStr;
             }

@@ -55,28 +55,28 @@ public partial class ItemConfigVm : ObservableObject
     /// </summary>
     public PayloadType ReadPayloadType()
     {
-        // Names missing from KnownTypes.Types fall through to Word at the end rather than raising
+        // Names missing from KnownTypes.Types fall through to Unknown at the end rather than raising
         // an error.
         if (KnownTypes.Types.TryGetValue(DataTypeName, out Type type))
         {
             PayloadType payloadType = type.GetPayloadType();
 
-            // Binary is returned unchanged, so the IsArray setting never adds the Array flag to
+            // JSON is returned unchanged, so the IsArray setting never adds the Array flag to
             // it.
-            if (payloadType == PayloadType.Binary)
-                return PayloadType.Binary;
+            if (payloadType == PayloadType.JSON)
+                return PayloadType.JSON;
 
             // The stored IsArray setting decides the Array flag and overrides whatever
             // GetPayloadType reported for the type.
             if (IsArray)
-                payloadType |= PayloadType.Array;
+                payloadType |= PayloadType.ARRAY;
             else
-                payloadType &= ~PayloadType.Array;
+                payloadType &= ~PayloadType.ARRAY;
 
             return payloadType;
         }
 
-        return PayloadType.Word;
+        return PayloadType.Unknown;
     }
 
     [ObservableProperty]

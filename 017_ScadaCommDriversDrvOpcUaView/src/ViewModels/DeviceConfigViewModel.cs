@@ -353,16 +353,19 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         {
             SecurityOptionsViewModel securityOptionsVm = ViewModelLocatorCustom.SecurityOptionsVm;
             securityOptionsVm.IsSave = false;
-            securityOptionsVm.OpcConnectionVm = ConfigToViewModelOpcConnect(lineConfig.ConnectionOptions);
+            // The dialog's save clears OpcConnectionVm, so the edited options are read from this object.
+            OpcConnectionOptionsVm opcConnectionVm = ConfigToViewModelOpcConnect(lineConfig.ConnectionOptions);
+            securityOptionsVm.OpcConnectionVm = opcConnectionVm;
+            securityOptionsVm.SetSecurityOptions(opcConnectionVm);
             new SecurityOptionsView().ShowDialog();
             if (securityOptionsVm.IsSave && securityOptionsVm.IsModified)
             {
                 lineConfig.ConnectionOptions.ServerUrl = ServerUrl;
-                lineConfig.ConnectionOptions.SecurityMode = securityOptionsVm.OpcConnectionVm.SecurityMode;
-                lineConfig.ConnectionOptions.SecurityPolicy = securityOptionsVm.OpcConnectionVm.SecurityPolicy;
-                lineConfig.ConnectionOptions.AuthenticationMode = securityOptionsVm.OpcConnectionVm.AuthenticationMode;
-                lineConfig.ConnectionOptions.Username = securityOptionsVm.OpcConnectionVm.Username;
-                lineConfig.ConnectionOptions.Password = securityOptionsVm.OpcConnectionVm.Password;
+                lineConfig.ConnectionOptions.SecurityMode = opcConnectionVm.SecurityMode;
+                lineConfig.ConnectionOptions.SecurityPolicy = opcConnectionVm.SecurityPolicy;
+                lineConfig.ConnectionOptions.AuthenticationMode = opcConnectionVm.AuthenticationMode;
+                lineConfig.ConnectionOptions.Username = opcConnectionVm.Username;
+                lineConfig.ConnectionOptions.Password = opcConnectionVm.Password;
                 LineConfigModified = true;
             }
         }
@@ -373,7 +376,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             lineConfig.ConnectionOptions.ServerUrl = ServerUrl;
             if (string.IsNullOrWhiteSpace(lineConfig.ConnectionOptions.ServerUrl))
             {
-                BridavelControls.Helper.DialogHelperControl.ShowInfo(DriverPhrases.ServerUrlRequired, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
+                XvisualControls.Helper.DialogHelperControl.ShowInfo(DriverPhrases.ServerUrlRequired, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
                 return;
             }
 
@@ -404,7 +407,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             }
             catch (Exception ex)
             {
-                BridavelControls.Helper.DialogHelperControl.ShowInfo(ScadaUtils.BuildErrorMessage(ex, DriverPhrases.DisconnectServerError), LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
+                XvisualControls.Helper.DialogHelperControl.ShowInfo(ScadaUtils.BuildErrorMessage(ex, DriverPhrases.DisconnectServerError), LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
             }
             finally
             {
@@ -455,7 +458,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 else
                 {
                     Flag = false;
-                    BridavelControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
+                    XvisualControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
                 }
             }
             if (DeviceConfigModified)
@@ -468,12 +471,12 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 else
                 {
                     Flag = false;
-                    BridavelControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
+                    XvisualControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
                 }
             }
             if (Flag)
             {
-                BridavelControls.Helper.DialogHelperControl.ShowInfo(LangDeviceConfig["SaveSuccessfully"], LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
+                XvisualControls.Helper.DialogHelperControl.ShowInfo(LangDeviceConfig["SaveSuccessfully"], LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
             }
             return Flag;
         }
@@ -531,7 +534,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             }
             catch (Exception ex)
             {
-                BridavelControls.Helper.DialogHelperControl.ShowInfo(ScadaUtils.BuildErrorMessage(ex, DriverPhrases.ConnectServerError), LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
+                XvisualControls.Helper.DialogHelperControl.ShowInfo(ScadaUtils.BuildErrorMessage(ex, DriverPhrases.ConnectServerError), LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
                 opcSession = null;
                 return false;
             }
@@ -618,7 +621,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             }
             catch (Exception ex)
             {
-                BridavelControls.Helper.DialogHelperControl.ShowInfo(ScadaUtils.BuildErrorMessage(ex, DriverPhrases.BrowseServerError), LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
+                XvisualControls.Helper.DialogHelperControl.ShowInfo(ScadaUtils.BuildErrorMessage(ex, DriverPhrases.BrowseServerError), LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
             }
 
         }
@@ -890,6 +893,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             _emptyItemView = new CtrlEmptyItemView();
             _ItemView = new CtrlItemView();
             _subscriptionView = new CtrlSubscriptionView();
+            CurrentConnect = _emptyItemView;
 
             lineConfig = new OpcLineConfig();
             deviceConfig = new OpcDeviceConfig();
@@ -898,11 +902,11 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
 
             if (File.Exists(lineConfigFileName)&& !lineConfig.Load(lineConfigFileName, out string errMsg))
             {
-                BridavelControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
+                XvisualControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
             }
             if (File.Exists(deviceConfigFileName) && !deviceConfig.Load(deviceConfigFileName, out errMsg))
             {
-                BridavelControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
+                XvisualControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
             }
             SetServerUrl();
             FillDeviceTree();
@@ -927,6 +931,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     foreach (ItemConfig itemConfig in subscription.Items)
                     {
                         TreeNodeModel itemNode = CreatTreeNodeFormItemConfig(itemConfig);
+                        itemNode.Parent = subscriptionNode;
                         GetDeviceNodeImageByNodeType(itemNode);
                         subscriptionNode.ChildrenNodes.Add(itemNode);
                     }
@@ -968,6 +973,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     {
                         TreeNodeModel itemNode = CreatTreeNodeFormItemConfig(itemConfig);
                         itemNode.NodeType = NodeType.ObjectNode;
+                        itemNode.Parent = objectFileNode;
                         GetDeviceNodeImageByNodeType(itemNode);
                         objectFileNode.ChildrenNodes.Add(itemNode);
                     }
@@ -1000,9 +1006,9 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 DeviceNodes[1].ChildrenNodes.AddRange(objectFilesNodes);
             }
             ObservableCollection<TreeNodeModel> commandNodes = new ObservableCollection<TreeNodeModel> { };
+            AddDeviceCommandPatentNodes();
             if (deviceConfig.Commands.Count > 0)
             {
-                AddDeviceCommandPatentNodes();
                 foreach (CommandConfig commandConfig in deviceConfig.Commands)
                 {
                     TreeNodeModel commandNode = CreatTreeNodeFormCommandConfig(commandConfig);
@@ -2027,7 +2033,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             }
             catch (Exception ex)
             {
-                BridavelControls.Helper.DialogHelperControl.ShowInfo(ScadaUtils.BuildErrorMessage(ex, DriverPhrases.GetDataTypeError), LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
+                XvisualControls.Helper.DialogHelperControl.ShowInfo(ScadaUtils.BuildErrorMessage(ex, DriverPhrases.GetDataTypeError), LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
                 dataTypeName = "";
                 isArray = false;
                 return false;
@@ -2278,10 +2284,6 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             subscriptionNode.Name = commandConfig.DisplayName;
             subscriptionNode.Nodeclass = commandConfig.Nodeclass;
             subscriptionNode.IconPath = GetCommandImageByNodeClass(commandConfig.Nodeclass);
-            if (subscriptionNode.Nodeclass == NodeClass.Object)
-            {
-                subscriptionNode.Tag = null;
-            }
             subscriptionNode.IsExpanded = true;
             subscriptionNode.NodePath = commandConfig.NodePath;
             AddDeviceNodeEvent(subscriptionNode);

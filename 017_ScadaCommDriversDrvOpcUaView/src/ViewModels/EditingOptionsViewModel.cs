@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using Scada.Comm.Drivers.DrvOpcUa.Config;
 using Scada.Comm.Drivers.DrvOpcUa.View.Messages;
 using Scada.Comm.Drivers.DrvOpcUa.View.Models;
-using ScadaAdminPresentationCommon.Utils;
 using SelroTor.ViewModels;
 
 namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels

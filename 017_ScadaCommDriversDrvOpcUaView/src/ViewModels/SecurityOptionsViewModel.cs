@@ -151,6 +151,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             OpcConnectionVm.AuthenticationMode = opcConnection.AuthenticationMode;
             OpcConnectionVm.Username = opcConnection.Username;
             OpcConnectionVm.Password = opcConnection.Password;
+            UserPasswordEn = opcConnection.AuthenticationMode != Config.AuthenticationMode.Anonymous;
             // Reset after the copies, and the handler is attached only afterwards, so loading
             // values never marks the form modified.
             IsModified = false;

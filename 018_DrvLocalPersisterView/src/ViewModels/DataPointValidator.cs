@@ -21,17 +21,17 @@ namespace DrvLocalPersister.View.ViewModels {
                 return IsNameUnique(dp, name?.ToLower()?.Trim());
             }), Lang["NameAlreadyExists"]);
             DefaultValidatorOptions.WithMessage(RuleFor(x => x.Value).Must(BeValidSignedInteger)
-                .When(x => x.DataType == Scada.Transport.PayloadType.SignedInt32), Lang["SignedIntegerValueRequired"]);
+                .When(x => x.DataType == Scada.Transport.PayloadType.INT64), Lang["SignedIntegerValueRequired"]);
             DefaultValidatorOptions.WithMessage(RuleFor(x => x.Default).Must(BeValidSignedInteger)
-                .When(x => x.DataType == Scada.Transport.PayloadType.SignedInt32),Lang["SignedIntegerValueRequired"]);
+                .When(x => x.DataType == Scada.Transport.PayloadType.INT64),Lang["SignedIntegerValueRequired"]);
             DefaultValidatorOptions.WithMessage(RuleFor(x => x.Value).Must(BeValidFloatingPoint)
-                .When(x => x.DataType == Scada.Transport.PayloadType.DoubleFloat), Lang["FloatingPointValueRequired"]);
+                .When(x => x.DataType == Scada.Transport.PayloadType.DOUBLE), Lang["FloatingPointValueRequired"]);
             DefaultValidatorOptions.WithMessage(RuleFor(x => x.Default).Must(BeValidFloatingPoint)
-                .When(x => x.DataType == Scada.Transport.PayloadType.DoubleFloat), Lang["FloatingPointValueRequired"]);
+                .When(x => x.DataType == Scada.Transport.PayloadType.DOUBLE), Lang["FloatingPointValueRequired"]);
             DefaultValidatorOptions.WithMessage(RuleFor(x => x.Value).Must(BeValidBoolean)
-                .When(x => x.DataType == Scada.Transport.PayloadType.Boolean), Lang["BooleanValueRequired"]);
+                .When(x => x.DataType == Scada.Transport.PayloadType.BOOLEAN), Lang["BooleanValueRequired"]);
             DefaultValidatorOptions.WithMessage(RuleFor(x => x.Default).Must(BeValidBoolean)
-                .When(x => x.DataType == Scada.Transport.PayloadType.Boolean), Lang["BooleanValueRequired"]);
+                .When(x => x.DataType == Scada.Transport.PayloadType.BOOLEAN), Lang["BooleanValueRequired"]);
 
         }
 

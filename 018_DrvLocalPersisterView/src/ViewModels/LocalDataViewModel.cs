@@ -8,10 +8,8 @@ using FluentValidation.Results;
 using KellermanSoftware.CompareNetObjects;
 using Microsoft.Win32;
 using MoreLinq;
-using ScadaAdminPresentation.Core.Validations;
 using ScadaAdminPresentation.Extension;
 using ScadaAdminPresentationCommon;
-using ScadaCommCommon.Extension;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -19,9 +17,6 @@ using System.Globalization;
 using System.IO;
 using QualeNia.AOP.LoadingAOP;
 using QualeNia.Language;
-using QualeNia.Validation;
-using QualeNia.ViewModels.RouteViewCommon.Messages;
-using XvisualControls.Convertors;
 using SelroTor.ViewModels;
 using static ScadaCommCommon.ScadaClassConvertor;
 
@@ -328,9 +323,9 @@ namespace DrvLocalPersister.View.ViewModels
             // just the current page.
             if (parama == "Template")
             {
-                data = [new DataPoint{Id=1,Name= "SystemStatusMessage"     ,DataType=Scada.Transport.PayloadType.EXTRA_Text,Value= "SystemNormal"  ,IsActive=true,Default="SystemInitializing",LastUpdate=DateTime.Now},
-                new DataPoint{Id=2,Name= "TemperatureReading_C"    ,DataType=Scada.Transport.PayloadType.DEC_SINGLE,Value= "23.5"        ,IsActive=true,Default="20.0"             ,LastUpdate=DateTime.Now},
-                new DataPoint{Id=3,Name= "DeviceMemoryUsage_KB"    ,DataType=Scada.Transport.PayloadType.DEC_INT   ,Value= "4096"        ,IsActive=true,Default="1024"             ,LastUpdate=DateTime.Now},
+                data = [new DataPoint{Id=1,Name= "SystemStatusMessage"     ,DataType=Scada.Transport.PayloadType.STRING,    Value= "SystemNormal"  ,IsActive=true,Default="SystemInitializing",LastUpdate=DateTime.Now},
+                new DataPoint{Id=2,Name= "TemperatureReading_C"    ,DataType=Scada.Transport.PayloadType.DOUBLE,    Value= "23.5"        ,IsActive=true,Default="20.0"             ,LastUpdate=DateTime.Now},
+                new DataPoint{Id=3,Name= "DeviceMemoryUsage_KB"    ,DataType=Scada.Transport.PayloadType.INT64     ,Value= "4096"        ,IsActive=true,Default="1024"             ,LastUpdate=DateTime.Now},
                 new DataPoint{Id=4,Name= "SystemPowerState"        ,DataType=Scada.Transport.PayloadType.STRING    ,Value= "true"        ,IsActive=true,Default="false"            ,LastUpdate=DateTime.Now}];
             }
             else

@@ -23,5 +23,10 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.Models
         /// </summary>
         [ObservableProperty]
         private ushort _Port;
+        /// <summary>
+        /// Whether the driver encrypts the link to the broker with TLS.
+        /// </summary>
+        [ObservableProperty]
+        private bool _UseTls;
     }
 }

@@ -14,12 +14,12 @@ using QualeNia.Services;
 using XvisualControls.Helper;
 using SelroTor.Models;
 using SelroTor.ViewModels;
-using SelroTor.Views;
 using TopicView = Scada.Comm.Drivers.DrvMqtt.View.Views.TopicView;
 using Scada.Comm.Drivers.DrvMqtt.View.Messages;
 using Scada.Comm.Drivers.DrvMqtt.View.Models;
 using Scada.Comm.Drivers.DrvMqtt.View.Servers;
 using QualeNia.Language;
+using Scada.Web.Services;
 
 namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
 {
@@ -237,11 +237,11 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 // both tags gets both types, and a document with neither gets an empty list.
                 if (tag.Equals("StructType"))
                 {
-                    model.TemplateTypes.Add(TemplateType.Struct);
+                    model.TemplateTypes.Add(TemplateType.StructType);
                 }
                 else if (tag.Equals("MaterialListType"))
                 {
-                    model.TemplateTypes.Add(TemplateType.MaterialList);
+                    model.TemplateTypes.Add(TemplateType.MaterialListType);
                 }
             }
             return model;

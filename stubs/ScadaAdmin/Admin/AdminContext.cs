@@ -42,5 +42,12 @@ namespace Scada.Admin.Extensions
         public event EventHandler MainFormLoaded;
 
         internal void OnMainFormLoaded(object sender) => MainFormLoaded?.Invoke(sender, EventArgs.Empty);
+
+        /// <summary>
+        /// Raised with the table's name, such as "Cnl", after a table of the configuration database is saved.
+        /// </summary>
+        public event EventHandler<string> DataTableSaved;
+
+        internal void OnDataTableSaved(object sender, string tableName) => DataTableSaved?.Invoke(sender, tableName);
     }
 }

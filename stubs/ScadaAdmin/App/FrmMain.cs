@@ -6,6 +6,8 @@ using Scada.Comm.Config;
 using Scada.Comm.Devices;
 using Scada.Comm.Drivers;
 using Scada.CustomDataExt.Models;
+using Scada.Data.Entities;
+using Scada.Data.Tables;
 using Scada.Forms;
 
 namespace Scada.Admin.App.Forms
@@ -22,6 +24,16 @@ namespace Scada.Admin.App.Forms
             this.appData = appData;
             ProjectTree = new TreeView { Dock = DockStyle.Fill };
             ProjectTree.NodeMouseDoubleClick += ProjectTree_NodeMouseDoubleClick;
+            ProjectTree.NodeMouseClick += (_, e) => ProjectTree.SelectedNode = e.Node;
+            // The node menu; the IDE may add items, each available for the nodes it serves.
+            ContextMenuStrip nodeMenu = new();
+            ToolStripItem createChannelsItem = nodeMenu.Items.Add("Create channels", null, (_, _) => CreateChannels(ProjectTree.SelectedNode));
+            nodeMenu.Opening += (_, e) =>
+            {
+                createChannelsItem.Available = IsDeviceNode(ProjectTree.SelectedNode, out LineConfig _, out DeviceConfig _);
+                e.Cancel = !nodeMenu.Items.Cast<ToolStripItem>().Any(item => item.Available);
+            };
+            ProjectTree.ContextMenuStrip = nodeMenu;
             ProjectTree.HandleCreated += ProjectTree_HandleCreated;
             appData.ProjectChanged += (_, _) => FillProjectTree();
             FillProjectTree();
@@ -83,26 +95,95 @@ namespace Scada.Admin.App.Forms
 
         private void ProjectTree_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)
         {
-            if ((e.Node.Tag as TreeNodeTag)?.RelatedObject is DeviceConfig deviceConfig &&
-                (e.Node.Parent.Tag as TreeNodeTag)?.RelatedObject is LineConfig lineConfig)
-            {
+            if (IsDeviceNode(e.Node, out LineConfig lineConfig, out DeviceConfig deviceConfig))
                 ShowDeviceProperties(lineConfig, deviceConfig);
+        }
+
+        private static bool IsDeviceNode(TreeNode node, out LineConfig lineConfig, out DeviceConfig deviceConfig)
+        {
+            deviceConfig = (node?.Tag as TreeNodeTag)?.RelatedObject as DeviceConfig;
+            lineConfig = (node?.Parent?.Tag as TreeNodeTag)?.RelatedObject as LineConfig;
+            return deviceConfig != null && lineConfig != null;
+        }
+
+        /// <summary>
+        /// Creates the view of the line's driver from {Driver}.View.dll in the library directory, with the
+        /// project's communicator directories.
+        /// </summary>
+        private DeviceView CreateDeviceView(LineConfig lineConfig, DeviceConfig deviceConfig)
+        {
+            Assembly assembly = Assembly.LoadFrom(Path.Combine(appData.AppDirs.LibDir, lineConfig.Driver + ".View.dll"));
+            Type type = assembly.GetTypes().First(t => t.IsSubclassOf(typeof(DriverView)) && !t.IsAbstract);
+            var driverView = (DriverView)Activator.CreateInstance(type, true);
+            driverView.AppDirs = appData.CurrentProject.CommDirs;
+            return driverView.CreateDeviceView(lineConfig, deviceConfig);
+        }
+
+        /// <summary>
+        /// Adds to the channel table the channels the device's view proposes and that the device does not have
+        /// yet, maps their tags to them in the communicator's configuration, and gives the device the view's
+        /// polling options when it has none.
+        /// </summary>
+        private void CreateChannels(TreeNode node)
+        {
+            if (!IsDeviceNode(node, out LineConfig lineConfig, out DeviceConfig deviceConfig))
+                return;
+
+            try
+            {
+                ScadaProject project = appData.CurrentProject;
+                DeviceView deviceView = CreateDeviceView(lineConfig, deviceConfig);
+                ICollection<CnlPrototype> prototypes = deviceView?.GetCnlPrototypes() ?? [];
+                BaseTable<Cnl> cnlTable = project.ConfigDatabase.CnlTable;
+                int cnlNum = cnlTable.Count > 0 ? cnlTable.Max(c => c.CnlNum) + 1 : 1;
+                Dictionary<string, int> cnls = [];
+                int created = 0;
+
+                foreach (CnlPrototype prototype in prototypes.Where(p => p.Active))
+                {
+                    string tagCode = prototype.TagCode ?? prototype.Code;
+                    if (cnlTable.Any(c => c.DeviceNum == deviceConfig.DeviceNum && c.TagCode == tagCode))
+                        continue;
+
+                    cnlTable.Add(new Cnl
+                    {
+                        CnlNum = cnlNum,
+                        Name = prototype.Name,
+                        CnlTypeID = prototype.CnlTypeID,
+                        DataTypeID = prototype.DataTypeID,
+                        DataLen = prototype.DataLen,
+                        DeviceNum = deviceConfig.DeviceNum,
+                        TagCode = tagCode
+                    });
+
+                    if (prototype.TagCode != null)
+                        cnls[prototype.TagCode] = cnlNum;
+
+                    cnlNum++;
+                    created++;
+                }
+
+                project.ConfigDatabase.SaveCnlTable(project.ConfigDatabaseFile);
+                project.SaveDeviceCnls(deviceConfig.DeviceNum, cnls,
+                    deviceView?.GetPollingOptions() ?? PollingOptions.CreateWithDefaultDelay());
+                appData.EventAggregator.OnDataTableSaved(this, "Cnl");
+                MessageBox.Show($"{created} channels created for the device {deviceConfig.Name}.", Text);
+            }
+            catch (Exception ex)
+            {
+                ShowError(ex, "Error creating the channels of the device " + deviceConfig.Name);
             }
         }
 
         /// <summary>
-        /// Creates the view of the line's driver from {Driver}.View.dll in the library directory and shows
-        /// the device's properties, which edit the project's communicator configuration.
+        /// Shows the device's properties through its driver's view; they edit the project's communicator
+        /// configuration.
         /// </summary>
         private void ShowDeviceProperties(LineConfig lineConfig, DeviceConfig deviceConfig)
         {
             try
             {
-                Assembly assembly = Assembly.LoadFrom(Path.Combine(appData.AppDirs.LibDir, lineConfig.Driver + ".View.dll"));
-                Type type = assembly.GetTypes().First(t => t.IsSubclassOf(typeof(DriverView)) && !t.IsAbstract);
-                var driverView = (DriverView)Activator.CreateInstance(type, true);
-                driverView.AppDirs = appData.CurrentProject.CommDirs;
-                DeviceView deviceView = driverView.CreateDeviceView(lineConfig, deviceConfig);
+                DeviceView deviceView = CreateDeviceView(lineConfig, deviceConfig);
 
                 if (deviceView != null && deviceView.CanShowProperties)
                     deviceView.ShowProperties();
@@ -146,9 +227,10 @@ namespace Scada.Admin.App.Forms
         public void miDeployUploadConfig_Click(object sender, EventArgs e) => TransferConfig(true);
 
         /// <summary>
-        /// Copies the configuration database, the views and the communicator configuration between the
-        /// project and the instance directory, where the web reads ScadaWeb/Config and ScadaWeb/Views and
-        /// the communicator ScadaComm/Config.
+        /// Copies the configuration database, the views, the communicator's and server's configuration and
+        /// the web's settings between the project and the instance directory, where the web reads
+        /// ScadaWeb/appsettings.json, ScadaWeb/Config and ScadaWeb/Views, the communicator ScadaComm/Config
+        /// and the server ScadaServer/Config.
         /// </summary>
         private void TransferConfig(bool upload)
         {
@@ -169,7 +251,11 @@ namespace Scada.Admin.App.Forms
             [
                 (project.ConfigDatabaseFile, Path.Combine(instanceDir, "ScadaWeb", "Config", ConfigDatabase.DefaultFileName)),
                 (project.Views.ViewDir, Path.Combine(instanceDir, "ScadaWeb", "Views")),
-                (project.CommDirs.ConfigDir, Path.Combine(instanceDir, "ScadaComm", "Config"))
+                (project.CommDirs.ConfigDir, Path.Combine(instanceDir, "ScadaComm", "Config")),
+                (project.ServerConfigDir, Path.Combine(instanceDir, "ScadaServer", "Config")),
+                (Path.Combine(project.WebDir, "appsettings.json"), Path.Combine(instanceDir, "ScadaWeb", "appsettings.json")),
+                (Path.Combine(project.WebDir, "Config", "BridavelApplictionOptionConfig.json"),
+                    Path.Combine(instanceDir, "ScadaWeb", "Config", "BridavelApplictionOptionConfig.json"))
             ];
 
             try
@@ -194,7 +280,8 @@ namespace Scada.Admin.App.Forms
         }
 
         /// <summary>
-        /// Copies a file, or a directory with its subdirectories, replacing existing files.
+        /// Copies a file, or a directory with its subdirectories, replacing existing files; a missing
+        /// source copies nothing.
         /// </summary>
         private static void Copy(string source, string dest)
         {
@@ -203,7 +290,7 @@ namespace Scada.Admin.App.Forms
                 Directory.CreateDirectory(Path.GetDirectoryName(dest));
                 File.Copy(source, dest, true);
             }
-            else
+            else if (Directory.Exists(source))
             {
                 foreach (string fileName in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
                     Copy(fileName, Path.Combine(dest, Path.GetRelativePath(source, fileName)));

@@ -1,6 +1,7 @@
 // Stand-in for the base SCADA platform's admin program: the project's configuration database, kept in
 // ConfigDatabase.json in the format the web reads, with the tables the admin adds.
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Scada.Data.Entities;
 using Scada.Data.Tables;
 
@@ -17,6 +18,16 @@ namespace Scada.Admin.Project
 
         public static ConfigDatabase Load(string fileName) =>
             JsonSerializer.Deserialize<ConfigDatabase>(File.ReadAllText(fileName));
+
+        /// <summary>
+        /// Writes the channel table into the file, keeping its other tables, such as the web's views and rights.
+        /// </summary>
+        public void SaveCnlTable(string fileName)
+        {
+            JsonObject root = JsonNode.Parse(File.ReadAllText(fileName)).AsObject();
+            root[nameof(CnlTable)] = JsonSerializer.SerializeToNode(CnlTable);
+            File.WriteAllText(fileName, root.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+        }
     }
 }
 

@@ -1,6 +1,7 @@
 // Stand-in for the base SCADA platform's admin program: a project, a folder holding the project file, the
 // configuration database, the views and the communicator's configuration.
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Scada.Comm;
 using Scada.Comm.Config;
 using Scada.CustomDataExt.Models;
@@ -9,7 +10,7 @@ namespace Scada.Admin.Project
 {
     /// <summary>
     /// A project: the project file (JSON with its Name) with ConfigDatabase.json, the Views folder and the
-    /// communicator folder ScadaComm beside it.
+    /// folders ScadaComm, ScadaServer and ScadaWeb of the communicator's, server's and web's settings beside it.
     /// </summary>
     public class ScadaProject
     {
@@ -24,6 +25,17 @@ namespace Scada.Admin.Project
         /// The communicator's directories; ConfigDir holds ScadaCommConfig.json and the driver configs.
         /// </summary>
         public CommDirs CommDirs { get; } = new();
+
+        /// <summary>
+        /// The server's configuration directory: ScadaServerConfig.json with the data sink options, and
+        /// the alarm rules AlarmRules.json.
+        /// </summary>
+        public string ServerConfigDir => Path.Combine(ProjectDir, "ScadaServer", "Config");
+
+        /// <summary>
+        /// The web's directory: appsettings.json, and Config/BridavelApplictionOptionConfig.json.
+        /// </summary>
+        public string WebDir => Path.Combine(ProjectDir, "ScadaWeb");
 
         public static ScadaProject Load(string fileName)
         {
@@ -48,6 +60,26 @@ namespace Scada.Admin.Project
             return [.. commFile.Lines];
         }
 
+        /// <summary>
+        /// Adds tag-to-channel entries to the device's Cnls in the communicator's configuration, and gives the
+        /// device the polling options when it has none.
+        /// </summary>
+        public void SaveDeviceCnls(int deviceNum, Dictionary<string, int> cnls, PollingOptions pollingOptions)
+        {
+            string fileName = Path.Combine(CommDirs.ConfigDir, "ScadaCommConfig.json");
+            JsonNode root = JsonNode.Parse(File.ReadAllText(fileName));
+            JsonNode device = root["Lines"].AsArray().SelectMany(line => line["Devices"].AsArray())
+                .First(d => (int)d["DeviceNum"] == deviceNum);
+            JsonObject deviceCnls = device["Cnls"] as JsonObject ?? [];
+
+            foreach (var (tagCode, cnlNum) in cnls)
+                deviceCnls[tagCode] = cnlNum;
+
+            device["Cnls"] = deviceCnls;
+            device["PollingOptions"] ??= JsonSerializer.SerializeToNode(pollingOptions);
+            File.WriteAllText(fileName, root.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+        }
+
         private class CommLine : LineConfig
         {
             public List<DeviceConfig> Devices { get; set; } = [];
@@ -69,5 +101,8 @@ namespace Scada.Admin.Project
 
         public List<ViewMeta> Load() =>
             JsonSerializer.Deserialize<List<ViewMeta>>(File.ReadAllText(ConfigFile), JsonSerializerOptions.Web);
+
+        public void Save(List<ViewMeta> views) =>
+            File.WriteAllText(ConfigFile, JsonSerializer.Serialize(views, new JsonSerializerOptions(JsonSerializerOptions.Web) { WriteIndented = true }));
     }
 }

@@ -34,5 +34,6 @@ public class DeployProfileCommand : CommandBase
         // Reuses the FrmMain deploy-profile menu handler, passing null for both the sender and the
         // event args.
         container.Resolve<FrmMain>().miDeployInstanceProfile_Click(null, null);
+        container.Resolve<SelroTor.Interfaces.IDeployCore>().HandleDeploymentChanges(null, new Scada.Admin.App.Code.LiveInstance());
     }
 }

@@ -1,13 +1,14 @@
 using CommunityToolkit.Mvvm.Messaging;
+using DryIoc;
 using ExtWebView2.Common;
 using ExtWebView2.Common.Attributes;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
+using Scada.Admin.Extensions.ExtSchemeEditor.Forms;
 using Scada.Admin.Messages;
 using Scada.Log;
 using System.Text.Json;
 using System.Windows.Input;
-using WinControls;
 
 namespace Scada.Admin.Extensions.ExtSchemeEditor
 {
@@ -19,6 +20,7 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor
     {
         private readonly string filePath;
         private readonly IAdminContext context;
+        private readonly FrmSchemeEditor form;
         private bool _disposed = false;
 
         internal EventHandler<bool>? IsConfigModifiedEvent;
@@ -26,10 +28,11 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor
         public string SavedConfig { get; private set; } = string.Empty;
         public string CurrentConfig { get; private set; } = string.Empty;
 
-        public WebEditorHandler(string filePath, IAdminContext context)
+        public WebEditorHandler(string filePath, FrmSchemeEditor form, IContainer container)
         {
             this.filePath = filePath;
-            this.context = context;
+            this.form = form;
+            this.context = container.Resolve<IAdminContext>();
             LoadConfig();
             // When the Cnl table is saved, mappings and channels are sent again so the open editor
             // matches the database.
@@ -54,6 +57,7 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor
             PostSchemeConfig();
             PostMappings();
             PostChannelList();
+            PostImageList(form.GetImageUrls());
         }
 
         [WebMessageMethod]
@@ -61,6 +65,24 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor
         {
             CurrentConfig = schemeConfig;
             CheckConfigModified();
+        }
+
+        /// <summary>
+        /// The page asks to save after posting its scheme; the form writes the file and reports the
+        /// changed view.
+        /// </summary>
+        [WebMessageMethod]
+        internal void OnSave()
+        {
+            form.Save();
+        }
+
+        /// <summary>
+        /// The addresses of the view's images, under /images.
+        /// </summary>
+        internal void PostImageList(IEnumerable<string> images)
+        {
+            PostMessage(images.ToList(), nameof(PostImageList));
         }
 
         private void PostSchemeConfig()
@@ -130,11 +152,11 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor
 
         /// <summary>
         /// The file must be JSON with an "id" property at its root. Otherwise the constructor
-        /// throws.
+        /// throws. Until the page posts a scheme, saving writes the file back unchanged.
         /// </summary>
         private void LoadConfig()
         {
-            SavedConfig = System.IO.File.ReadAllText(filePath);
+            SavedConfig = CurrentConfig = System.IO.File.ReadAllText(filePath);
             var root = JsonDocument.Parse(SavedConfig).RootElement;
             this.ID = root.GetProperty("id").GetString();
         }

@@ -29,13 +29,4 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor.Models
         [JsonPropertyName("payload")]
         public T? Payload { get; set; }
     }
-    
-    /// <summary>
-    /// With no converter, System.Text.Json writes this as a number: Success is 0 and Error is 1.
-    /// </summary>
-    public enum MessageState
-    {
-        Success,
-        Error
-    }
 }

@@ -1,0 +1,18 @@
+namespace Scada.Comm.Drivers.DrvOpcUa.View.Models;
+
+/// <summary>
+/// Kinds of node used in the server and device trees.
+/// </summary>
+public enum NodeType
+{
+    ItemNode,
+    CommandNode,
+    SubscribeNode,
+    EmptyMode,
+    ServerParentNode,
+    DeviceSubscribeParentNode,
+    DeviceCommandPatentNode,
+    ObjectFileParentNode,
+    ObjectFileNode,
+    ObjectNode
+}
