@@ -31,8 +31,9 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View
         public override bool ShowProperties()
         {
             DeviceConfigViewModel viewModel = ViewModelLocatorCustom.DeviceConfigVm;
-            DeviceConfigView view = new() { DataContext = viewModel };
+            // Initialized before it becomes the DataContext: its language dictionaries raise no change.
             viewModel.Initialize(AppDirs, LineConfig.CommLineNum, DeviceNum, DeviceConfig);
+            DeviceConfigView view = new() { DataContext = viewModel };
             view.ShowDialog();
             return false;
         }

@@ -9,12 +9,8 @@ using System.Windows.Markup;
 
 namespace AvalonDock
 {
-    public class AnchorableClosedEventArgs(object anchorable) : EventArgs
+    public class AnchorableClosedEventArgs : EventArgs
     {
-        /// <summary>
-        /// The item of AnchorablesSource that was closed.
-        /// </summary>
-        public object Anchorable { get; } = anchorable;
     }
 
     /// <summary>
@@ -122,7 +118,7 @@ namespace AvalonDock
             if (e.Action == NotifyCollectionChangedAction.Remove)
             {
                 foreach (object anchorable in e.OldItems)
-                    AnchorableClosed?.Invoke(this, new AnchorableClosedEventArgs(anchorable));
+                    AnchorableClosed?.Invoke(this, new AnchorableClosedEventArgs());
             }
             if (anchorablePane.SelectedIndex < 0)
                 anchorablePane.SelectedIndex = 0;

@@ -9,10 +9,8 @@ using Xceed.Wpf.Toolkit.Primitives;
 
 namespace Xceed.Wpf.Toolkit.Primitives
 {
-    public class ItemSelectionChangedEventArgs(object item, bool isSelected) : EventArgs
+    public class ItemSelectionChangedEventArgs : EventArgs
     {
-        public object Item { get; } = item;
-        public bool IsSelected { get; } = isSelected;
     }
 }
 
@@ -58,13 +56,13 @@ namespace Xceed.Wpf.Toolkit
             foreach (object item in e.RemovedItems)
             {
                 checkedItems?.Remove(item);
-                ItemSelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs(item, false));
+                ItemSelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs());
             }
             foreach (object item in e.AddedItems)
             {
                 if (checkedItems != null && !checkedItems.Contains(item))
                     checkedItems.Add(item);
-                ItemSelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs(item, true));
+                ItemSelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs());
             }
         }
 

@@ -330,8 +330,8 @@ namespace FreeSql
             return this;
         }
 
-        internal IQueryable<T> ApplyTo<T>(IQueryable<T> query) => filters
-            .Where(x => x.Key.Item1 == typeof(T))
+        internal IQueryable<T> ApplyTo<T>(IQueryable<T> query, string[] disabled) => filters
+            .Where(x => x.Key.Item1 == typeof(T) && !disabled.Contains(x.Key.Item2))
             .Aggregate(query, (q, x) => q.Where((Expression<Func<T, bool>>)x.Value));
     }
 }

@@ -15,6 +15,7 @@ namespace FreeSql
         private readonly List<Func<IQueryable<T>, bool, IQueryable<T>>> orders = [];
         private int skip;
         private int? take;
+        private string[] disabledFilters = [];
 
         internal SqlSelect(FreeSqlOrm orm, UnitOfWork uow)
         {
@@ -29,6 +30,15 @@ namespace FreeSql
         }
 
         public SqlSelect<T> WhereIf(bool condition, Expression<Func<T, bool>> exp) => condition ? Where(exp) : this;
+
+        /// <summary>
+        /// Leaves out the named global filters.
+        /// </summary>
+        public SqlSelect<T> DisableGlobalFilter(params string[] names)
+        {
+            disabledFilters = names;
+            return this;
+        }
 
         /// <summary>
         /// Adds a sort key after those already given.
@@ -82,7 +92,7 @@ namespace FreeSql
             {
                 var q = orm.GlobalFilter.ApplyTo(orm.TablesToRead(db, info)
                     .Select(name => orm.Filtered(db, name, wheres))
-                    .Aggregate((a, b) => a.Concat(b)));
+                    .Aggregate((a, b) => a.Concat(b)), disabledFilters);
                 if (paged)
                 {
                     for (int i = 0; i < orders.Count; i++)

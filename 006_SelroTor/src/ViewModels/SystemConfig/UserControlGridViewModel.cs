@@ -36,6 +36,7 @@ public partial class UserControlGridViewModel : ViewModelBase, ICloseGuard
     private const int FirstUserID = 100;
 
     private readonly UserService userService;
+    private readonly StaticDataContext dataContext;
     private readonly WindowManager windowManager;
     private List<Role> roles = [];
 
@@ -47,6 +48,7 @@ public partial class UserControlGridViewModel : ViewModelBase, ICloseGuard
         IMessenger messenger, WindowManager windowManager)
     {
         this.userService = userService;
+        this.dataContext = dataContext;
         this.windowManager = windowManager;
         ColumnShow = columnShow;
         Search = new SearchModel { Watermark = this["SearchUserName"] };
@@ -116,7 +118,9 @@ public partial class UserControlGridViewModel : ViewModelBase, ICloseGuard
             return;
         }
 
-        int nextID = Math.Max(FirstUserID, Page.AllItems.Select(u => u.ID).DefaultIfEmpty().Max() + 1);
+        // Soft-deleted users keep their numbers, so they count too.
+        int nextID = Math.Max(FirstUserID, dataContext.Orm.Select<User>().DisableGlobalFilter("SoftDelete").ToList()
+            .Select(u => u.ID).DefaultIfEmpty().Max() + 1);
         foreach (var user in added)
             user.ID = nextID++;
 
@@ -164,13 +168,19 @@ public partial class UserControlGridViewModel : ViewModelBase, ICloseGuard
     private IEnumerable<DataGridColumn> CreateColumns() =>
     [
         new DataGridTextColumn { Header = this["UserID"], Binding = new Binding(nameof(UserModel.ID)), IsReadOnly = true },
-        new DataGridTextColumn { Header = this["UserName"], Binding = new Binding(nameof(UserModel.Name)) },
-        new DataGridTextColumn { Header = this["DisplayName"], Binding = new Binding(nameof(UserModel.DisplayName)) },
-        new DataGridPasswordColumn { Header = this["Password"], Binding = new Binding(nameof(UserModel.Password)) },
-        new DataGridCheckBoxColumn { Header = this["Enabled"], Binding = new Binding(nameof(UserModel.Enabled)) },
+        new DataGridTextColumn { Header = this["UserName"], Binding = Edited(nameof(UserModel.Name)) },
+        new DataGridTextColumn { Header = this["DisplayName"], Binding = Edited(nameof(UserModel.DisplayName)) },
+        new DataGridPasswordColumn { Header = this["Password"], Binding = Edited(nameof(UserModel.Password)) },
+        new DataGridCheckBoxColumn { Header = this["Enabled"], Binding = Edited(nameof(UserModel.Enabled)) },
         new DataGridMultiComboBoxColumn { Header = this["Roles"], ItemsSource = RoleNames, SelectedItemsPropertyName = nameof(UserModel.RolesStrItems) },
-        new DataGridTextColumn { Header = this["Descr"], Binding = new Binding(nameof(UserModel.Descr)) }
+        new DataGridTextColumn { Header = this["Descr"], Binding = Edited(nameof(UserModel.Descr)) }
     ];
+
+    /// <summary>
+    /// An edited cell reaches its user as it is typed, so Save and a page change see it without the cell
+    /// being left first.
+    /// </summary>
+    private static Binding Edited(string path) => new(path) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged };
 
     private UserModel ToModel(User user) => new()
     {
