@@ -93,16 +93,8 @@ public class DevOpcUaLogic : DeviceLogic
         try
         {
             OpcConnectionOptions options = lineConfig.ConnectionOptions;
-            ConfiguredEndpoint endpoint = new(new EndpointDescription(options.ServerUrl)
-            {
-                SecurityMode = options.SecurityMode,
-                SecurityPolicyUri = SecurityPolicies.BaseUri + options.SecurityPolicy
-            });
-            IUserIdentity identity = options.AuthenticationMode == AuthenticationMode.Username
-                ? new UserIdentity(options.Username, options.Password)
-                : new UserIdentity();
-            session = Opc.Ua.Client.Session.Create(new ApplicationConfiguration { ApplicationName = "DrvOpcUa" }, endpoint,
-                false, Title, 60000, identity, null).GetAwaiter().GetResult();
+            session = Opc.Ua.Client.Session.Create(new ApplicationConfiguration { ApplicationName = "DrvOpcUa" }, options.CreateEndpoint(),
+                false, Title, 60000, options.CreateUserIdentity(), null).GetAwaiter().GetResult();
 
             objectAggregator.EnsureWiring(session, config);
             structAggregator.EnsureWiring(session, config);

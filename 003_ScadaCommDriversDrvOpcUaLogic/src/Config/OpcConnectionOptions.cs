@@ -15,6 +15,22 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Config
         public string Username { get; set; } = "";
         public string Password { get; set; } = "";
 
+        /// <summary>
+        /// The server's endpoint with the options' security.
+        /// </summary>
+        public ConfiguredEndpoint CreateEndpoint() => new(new EndpointDescription(ServerUrl)
+        {
+            SecurityMode = SecurityMode,
+            SecurityPolicyUri = SecurityPolicies.BaseUri + SecurityPolicy
+        });
+
+        /// <summary>
+        /// The user the session logs in as: the options' user name, or anonymous.
+        /// </summary>
+        public IUserIdentity CreateUserIdentity() => AuthenticationMode == AuthenticationMode.Username
+            ? new UserIdentity(Username, Password)
+            : new UserIdentity();
+
         public void LoadFromXml(XmlElement xmlElem)
         {
             ArgumentNullException.ThrowIfNull(xmlElem, nameof(xmlElem));

@@ -39,16 +39,8 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Utils
                 ApplicationName = "DrvOpcUa.View",
                 SecurityConfiguration = new SecurityConfiguration { AutoAcceptUntrustedCertificates = AutoAccept }
             };
-            ConfiguredEndpoint endpoint = new(new EndpointDescription(connectionOptions.ServerUrl)
-            {
-                SecurityMode = connectionOptions.SecurityMode,
-                SecurityPolicyUri = SecurityPolicies.BaseUri + connectionOptions.SecurityPolicy
-            });
-            IUserIdentity identity = connectionOptions.AuthenticationMode == AuthenticationMode.Username
-                ? new UserIdentity(connectionOptions.Username, connectionOptions.Password)
-                : new UserIdentity();
-
-            OpcSession = await Session.Create(config, endpoint, false, config.ApplicationName, 60000, identity, null);
+            OpcSession = await Session.Create(config, connectionOptions.CreateEndpoint(), false, config.ApplicationName, 60000,
+                connectionOptions.CreateUserIdentity(), null);
             log.WriteAction(string.Format(DriverPhrases.ConnectedToServer, connectionOptions.ServerUrl));
         }
     }
