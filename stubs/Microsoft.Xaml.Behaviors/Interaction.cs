@@ -10,10 +10,50 @@ using System.Windows.Media.Animation;
 
 namespace Microsoft.Xaml.Behaviors
 {
-    internal interface IAttachable
+    /// <summary>
+    /// What behaviors, triggers and actions share: attaching to one element of the associated type at a time,
+    /// with hooks after attaching and before detaching.
+    /// </summary>
+    public abstract class Attachable : Animatable
     {
-        void Attach(DependencyObject dependencyObject);
-        void Detach();
+        private readonly Type associatedType;
+
+        private protected Attachable(Type associatedType)
+        {
+            this.associatedType = associatedType;
+        }
+
+        protected DependencyObject AssociatedObject { get; private set; }
+
+        public void Attach(DependencyObject dependencyObject)
+        {
+            if (dependencyObject == AssociatedObject)
+                return;
+            if (AssociatedObject != null)
+                throw new InvalidOperationException($"{GetType().Name} is already attached to another object.");
+            if (!associatedType.IsInstanceOfType(dependencyObject))
+                throw new InvalidOperationException($"{GetType().Name} can only be attached to a {associatedType.Name}.");
+            AssociatedObject = dependencyObject;
+            OnAttached();
+        }
+
+        public void Detach()
+        {
+            if (AssociatedObject == null)
+                return;
+            OnDetaching();
+            AssociatedObject = null;
+        }
+
+        protected virtual void OnAttached()
+        {
+        }
+
+        protected virtual void OnDetaching()
+        {
+        }
+
+        protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
     }
 
     /// <summary>
@@ -55,7 +95,7 @@ namespace Microsoft.Xaml.Behaviors
     /// <summary>
     /// Attaches its items to the collection's element, including items added or removed later.
     /// </summary>
-    public abstract class AttachableCollection<T> : FreezableCollection<T> where T : DependencyObject
+    public abstract class AttachableCollection<T> : FreezableCollection<T> where T : Attachable
     {
         private readonly List<T> attached = new();
 
@@ -75,7 +115,7 @@ namespace Microsoft.Xaml.Behaviors
         internal void Detach()
         {
             foreach (var item in attached)
-                ((IAttachable)item).Detach();
+                item.Detach();
             attached.Clear();
             AssociatedObject = null;
         }
@@ -84,14 +124,14 @@ namespace Microsoft.Xaml.Behaviors
         {
             foreach (var item in attached.Where(i => !Contains(i)).ToList())
             {
-                ((IAttachable)item).Detach();
+                item.Detach();
                 attached.Remove(item);
             }
             if (AssociatedObject == null)
                 return;
             foreach (var item in this.Where(i => !attached.Contains(i)).ToList())
             {
-                ((IAttachable)item).Attach(AssociatedObject);
+                item.Attach(AssociatedObject);
                 attached.Add(item);
             }
         }
@@ -124,46 +164,11 @@ namespace Microsoft.Xaml.Behaviors
         protected override Freezable CreateInstanceCore() => new TriggerActionCollection();
     }
 
-    public abstract class Behavior : Animatable, IAttachable
+    public abstract class Behavior : Attachable
     {
-        private readonly Type associatedType;
-
-        private protected Behavior(Type associatedType)
-        {
-            this.associatedType = associatedType;
-        }
-
-        protected DependencyObject AssociatedObject { get; private set; }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (dependencyObject == AssociatedObject)
-                return;
-            if (AssociatedObject != null)
-                throw new InvalidOperationException($"{GetType().Name} is already attached to another object.");
-            if (!associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException($"{GetType().Name} can only be attached to a {associatedType.Name}.");
-            AssociatedObject = dependencyObject;
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            if (AssociatedObject == null)
-                return;
-            OnDetaching();
-            AssociatedObject = null;
-        }
-
-        protected virtual void OnAttached()
+        private protected Behavior(Type associatedType) : base(associatedType)
         {
         }
-
-        protected virtual void OnDetaching()
-        {
-        }
-
-        protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
     }
 
     public abstract class Behavior<T> : Behavior where T : DependencyObject
@@ -175,35 +180,15 @@ namespace Microsoft.Xaml.Behaviors
         protected new T AssociatedObject => (T)base.AssociatedObject;
     }
 
-    public abstract class TriggerAction : Animatable, IAttachable
+    public abstract class TriggerAction : Attachable
     {
-        private readonly Type associatedType;
-
-        private protected TriggerAction(Type associatedType)
+        private protected TriggerAction(Type associatedType) : base(associatedType)
         {
-            this.associatedType = associatedType;
         }
-
-        protected DependencyObject AssociatedObject { get; private set; }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (dependencyObject == AssociatedObject)
-                return;
-            if (AssociatedObject != null)
-                throw new InvalidOperationException($"{GetType().Name} is already attached to another object.");
-            if (!associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException($"{GetType().Name} can only be attached to a {associatedType.Name}.");
-            AssociatedObject = dependencyObject;
-        }
-
-        public void Detach() => AssociatedObject = null;
 
         internal void CallInvoke(object parameter) => Invoke(parameter);
 
         protected abstract void Invoke(object parameter);
-
-        protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
     }
 
     public abstract class TriggerAction<T> : TriggerAction where T : DependencyObject
@@ -219,13 +204,13 @@ namespace Microsoft.Xaml.Behaviors
     /// Runs its actions, in order, each time it fires.
     /// </summary>
     [ContentProperty("Actions")]
-    public abstract class TriggerBase : Animatable, IAttachable
+    public abstract class TriggerBase : Attachable
     {
         private static readonly DependencyPropertyKey ActionsPropertyKey =
             DependencyProperty.RegisterReadOnly("Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new PropertyMetadata(null));
         public static readonly DependencyProperty ActionsProperty = ActionsPropertyKey.DependencyProperty;
 
-        private protected TriggerBase()
+        private protected TriggerBase() : base(typeof(DependencyObject))
         {
             // Held in a dependency property so the actions share the trigger's inheritance context.
             SetValue(ActionsPropertyKey, new TriggerActionCollection());
@@ -233,43 +218,15 @@ namespace Microsoft.Xaml.Behaviors
 
         public TriggerActionCollection Actions => (TriggerActionCollection)GetValue(ActionsProperty);
 
-        protected DependencyObject AssociatedObject { get; private set; }
+        protected override void OnAttached() => Actions.Attach(AssociatedObject);
 
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (dependencyObject == AssociatedObject)
-                return;
-            if (AssociatedObject != null)
-                throw new InvalidOperationException($"{GetType().Name} is already attached to another object.");
-            AssociatedObject = dependencyObject;
-            Actions.Attach(dependencyObject);
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            if (AssociatedObject == null)
-                return;
-            OnDetaching();
-            Actions.Detach();
-            AssociatedObject = null;
-        }
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
-        {
-        }
+        protected override void OnDetaching() => Actions.Detach();
 
         protected void InvokeActions(object parameter)
         {
             foreach (var action in Actions.ToList())
                 action.CallInvoke(parameter);
         }
-
-        protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
     }
 
     /// <summary>
