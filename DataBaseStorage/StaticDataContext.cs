@@ -17,6 +17,7 @@ namespace DataBaseStorage
 
         public StaticDataContext(string fileName)
         {
+            FileName = fileName;
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
             Orm = new FreeSqlBuilder()
                 .UseConnectionString(DataType.Sqlite, $"Data Source={fileName}")
@@ -44,6 +45,7 @@ namespace DataBaseStorage
             Role = Orm.Select<Role>().ToList();
         }
 
+        public string FileName { get; }
         public IFreeSql Orm { get; }
         public List<User> User { get; }
         public List<Role> Role { get; }

@@ -13,6 +13,7 @@ namespace DocumentStorage
 
         public DocumentContext(string fileName)
         {
+            FileName = fileName;
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
             Fsql = new FreeSqlBuilder()
                 .UseConnectionString(DataType.Sqlite, $"Data Source={fileName}")
@@ -20,6 +21,7 @@ namespace DocumentStorage
                 .Build();
         }
 
+        public string FileName { get; }
         public IFreeSql Fsql { get; }
     }
 }

@@ -22,7 +22,7 @@ public static class RegisterExt
     {
         foreach(var mod in modules)
         {
-            // Types that do not implement IBridavelModule are skipped silently, not reported.
+            // Types that do not implement IXvisualModule are skipped silently, not reported.
             if (! typeof(IXvisualModule).IsAssignableFrom(mod))
                 continue;
             var modTypes = System.Reflection.Assembly.GetAssembly(mod).GetTypes();

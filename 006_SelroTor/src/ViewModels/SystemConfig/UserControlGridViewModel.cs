@@ -14,7 +14,9 @@ using SelroTor.ViewManagers;
 using System.Collections.ObjectModel;
 using System.Security.Cryptography;
 using System.Text;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using XvisualControls.Args;
 using XvisualControls.Controls;
@@ -168,7 +170,7 @@ public partial class UserControlGridViewModel : ViewModelBase, ICloseGuard
     private IEnumerable<DataGridColumn> CreateColumns() =>
     [
         new DataGridTextColumn { Header = this["UserID"], Binding = new Binding(nameof(UserModel.ID)), IsReadOnly = true },
-        new DataGridTextColumn { Header = this["UserName"], Binding = Edited(nameof(UserModel.Name)) },
+        new DataGridTextColumn { Header = this["UserName"], Binding = Edited(nameof(UserModel.Name)), EditingElementStyle = NewUsersOnly() },
         new DataGridTextColumn { Header = this["DisplayName"], Binding = Edited(nameof(UserModel.DisplayName)) },
         new DataGridPasswordColumn { Header = this["Password"], Binding = Edited(nameof(UserModel.Password)) },
         new DataGridCheckBoxColumn { Header = this["Enabled"], Binding = Edited(nameof(UserModel.Enabled)) },
@@ -181,6 +183,19 @@ public partial class UserControlGridViewModel : ViewModelBase, ICloseGuard
     /// being left first.
     /// </summary>
     private static Binding Edited(string path) => new(path) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged };
+
+    /// <summary>
+    /// Save stores the name of a new user only, so a stored user's name cannot be edited.
+    /// </summary>
+    private static Style NewUsersOnly()
+    {
+        var newUser = new DataTrigger { Binding = new Binding(nameof(UserModel.IsAddNew)), Value = true };
+        newUser.Setters.Add(new Setter(TextBoxBase.IsReadOnlyProperty, false));
+        var style = new Style(typeof(TextBox), DataGridTextColumn.DefaultEditingElementStyle);
+        style.Setters.Add(new Setter(TextBoxBase.IsReadOnlyProperty, true));
+        style.Triggers.Add(newUser);
+        return style;
+    }
 
     private UserModel ToModel(User user) => new()
     {
