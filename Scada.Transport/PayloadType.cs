@@ -8,13 +8,13 @@ namespace Scada.Transport
     public enum PayloadType : uint
     {
         Unknown = 0,
-        BOOLEAN = 1,
-        INT64 = 2,
-        UINT64 = 3,
+        INT64 = 1,
+        STRING = 2,
         DOUBLE = 4,
-        STRING = 5,
+        BOOLEAN = 5,
         DATETIME = 6,
         JSON = 7,
+        UINT64 = 8,
         ARRAY = 0x80000000,
         BOOLEAN_ARRAY = BOOLEAN | ARRAY,
         INT64_ARRAY = INT64 | ARRAY,

@@ -68,7 +68,7 @@ namespace Scada.Web.Records
     /// <summary>
     /// One channel number as the web sees it. A channel of several elements takes that many
     /// numbers from its own on; each number's record names the channel's first number as StartNumber.
-    /// DataType is 0 or none for double, 1 for integer, 2 for ASCII text, 3 for Unicode text.
+    /// DataType is 1 for integer, 2 for ASCII text, 3 for Unicode text, and any other or none for double.
     /// </summary>
     public class ChannelInfo
     {
@@ -80,7 +80,7 @@ namespace Scada.Web.Records
         /// <summary>
         /// The first number of a numeric channel of several elements.
         /// </summary>
-        public bool IsNumericArray => Number == StartNumber && DataLength > 1 && DataType is 0 or 1;
+        public bool IsNumericArray => Number == StartNumber && DataLength > 1 && DataType is not (2 or 3);
 
         /// <summary>
         /// A number after the first of a text channel.

@@ -142,7 +142,8 @@ namespace Scada.Admin.App.Forms
                 foreach (CnlPrototype prototype in prototypes.Where(p => p.Active))
                 {
                     string tagCode = prototype.TagCode ?? prototype.Code;
-                    if (cnlTable.Any(c => c.DeviceNum == deviceConfig.DeviceNum && c.TagCode == tagCode))
+                    if (cnlTable.Any(c => c.DeviceNum == deviceConfig.DeviceNum && c.TagCode == tagCode &&
+                        c.CnlTypeID == prototype.CnlTypeID))
                         continue;
 
                     cnlTable.Add(new Cnl
@@ -156,10 +157,11 @@ namespace Scada.Admin.App.Forms
                         TagCode = tagCode
                     });
 
-                    if (prototype.TagCode != null)
+                    // An output channel (type 5) may share its input's tag code; the tag maps to the input.
+                    if (prototype.TagCode != null && prototype.CnlTypeID != 5)
                         cnls[prototype.TagCode] = cnlNum;
 
-                    cnlNum++;
+                    cnlNum += Math.Max(prototype.DataLen ?? 1, 1);
                     created++;
                 }
 
