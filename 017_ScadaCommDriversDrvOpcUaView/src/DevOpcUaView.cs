@@ -13,11 +13,6 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View
     /// </summary>
     public class DevOpcUaView : DeviceView
     {
-        /// <summary>
-        /// The channel type of the commands, Output in the configuration database.
-        /// </summary>
-        private const int OutputCnlTypeID = 5;
-
         public DevOpcUaView(DriverView parentView, LineConfig lineConfig, DeviceConfig deviceConfig)
             : base(parentView, lineConfig, deviceConfig)
         {
@@ -95,7 +90,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View
                 cnlPrototypes.Add(new CnlPrototype
                 {
                     Name = commandConfig.DisplayName,
-                    CnlTypeID = OutputCnlTypeID,
+                    CnlTypeID = KnownCnlTypes.Output,
                     DataTypeID = (int)payloadType,
                     TagCode = commandConfig.CmdCode,
                     TagNum = string.IsNullOrEmpty(commandConfig.CmdCode) ? commandConfig.CmdNum : null,

@@ -7,6 +7,7 @@ using Scada.Comm.Devices;
 using Scada.Comm.Drivers;
 using Scada.CustomDataExt.Models;
 using Scada.Data.Entities;
+using Scada.Data.Models;
 using Scada.Data.Tables;
 using Scada.Forms;
 
@@ -157,8 +158,8 @@ namespace Scada.Admin.App.Forms
                         TagCode = tagCode
                     });
 
-                    // An output channel (type 5) may share its input's tag code; the tag maps to the input.
-                    if (prototype.TagCode != null && prototype.CnlTypeID != 5)
+                    // An output channel may share its input's tag code; the tag maps to the input.
+                    if (prototype.TagCode != null && prototype.CnlTypeID != KnownCnlTypes.Output)
                         cnls[prototype.TagCode] = cnlNum;
 
                     cnlNum += Math.Max(prototype.DataLen ?? 1, 1);

@@ -19,5 +19,6 @@ namespace Scada.Data.Models
     public static class KnownCnlTypes
     {
         public const int Input = 1;
+        public const int Output = 5;
     }
 }
