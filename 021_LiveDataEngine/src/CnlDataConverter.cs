@@ -1,6 +1,8 @@
+using System.Numerics;
 using System.Text;
 using Scada.Data.Models;
 using Scada.Extension;
+using Scada.Transport;
 
 namespace LiveData.Engine;
 
@@ -18,14 +20,23 @@ internal static class CnlDataConverter
         data[index].Payload?.Int64 ?? (long)GetDouble(data, index);
 
     public static double[] GetDoubleArray(CnlData[] data, int index, int length) =>
-        data[index].Payload?.DoubleArray ?? Elements(data, index, length).Select(i => GetDouble(data, i)).ToArray();
+        NumericArray(data[index].Payload) ?? Elements(data, index, length).Select(i => GetDouble(data, i)).ToArray();
 
     public static long[] GetInt64Array(CnlData[] data, int index, int length) =>
-        data[index].Payload?.Int64Array ?? Elements(data, index, length).Select(i => GetInt64(data, i)).ToArray();
+        data[index].Payload?.Int64Array ?? NumericArray(data[index].Payload)?.Select(x => (long)x).ToArray() ?? Elements(data, index, length).Select(i => GetInt64(data, i)).ToArray();
 
     public static string GetAscii(CnlData[] data, int index, int length) => GetString(data, index, length, Encoding.ASCII);
 
     public static string GetUnicode(CnlData[] data, int index, int length) => GetString(data, index, length, Encoding.Unicode);
+
+    /// <summary>
+    /// Gets a numeric array carried in the payload, whichever width fills it, widened to double.
+    /// </summary>
+    private static double[] NumericArray(Payload p) => p == null ? null :
+        p.DoubleArray ?? Widen(p.FloatArray) ?? Widen(p.Int64Array) ?? Widen(p.Int32Array) ?? Widen(p.Int16Array)
+        ?? Widen(p.UInt64Array) ?? Widen(p.UInt32Array) ?? Widen(p.UInt16Array) ?? Widen(p.Uint8Array);
+
+    private static double[] Widen<T>(T[] values) where T : INumberBase<T> => values?.Select(double.CreateTruncating).ToArray();
 
     /// <summary>
     /// Gets the indexes of a channel's elements that the data holds.

@@ -110,9 +110,9 @@ public class WebFixture : IAsyncLifetime
     /// <summary>
     /// Passes current data through the server as the communicator does.
     /// </summary>
-    public void WriteCurrentData(int cnlNum, double value) =>
+    public void WriteCurrentData(int cnlNum, object value) =>
         new CollectorInteraction(new ConnectionOptions { Port = server.Config.Port }, log).WriteCurrentData(
-            [new Slice(DateTime.UtcNow, [cnlNum], [new CnlData(value, 1, Payload.Create(value))])], WriteDataFlags.Default);
+            [new Slice(DateTime.UtcNow, [cnlNum], [new CnlData(value as double? ?? 0, 1, Payload.Create(value))])], WriteDataFlags.Default);
 
     public async Task<ClientWebSocket> OpenSocket(string path, object message)
     {

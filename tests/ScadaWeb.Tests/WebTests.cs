@@ -118,6 +118,10 @@ public class WebTests(WebFixture f) : IClassFixture<WebFixture>
         Assert.NotNull(await WebFixture.Receive(socket, m => Value(m, "102") == 1.5));
         f.WriteCurrentData(102, 2.5);
         Assert.NotNull(await WebFixture.Receive(socket, m => Value(m, "102") == 2.5));
+        // an array of floats, as the ACP driver gives a REAL array
+        f.WriteCurrentData(103, new[] { 21.5f, 22f, 23.25f });
+        Assert.NotNull(await WebFixture.Receive(socket, m => m.GetProperty("data").TryGetProperty("103", out var item)
+            && item.GetProperty("value").GetRawText() == "[21.5,22,23.25]"));
     }
 
     private static double? Value(JsonElement message, string cnlNum) =>
