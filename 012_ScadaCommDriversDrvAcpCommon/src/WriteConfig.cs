@@ -77,24 +77,7 @@ public class WriteConfig:FieldList
 		IsArray = xmlElem.GetAttrAsBool("isArray");
 		IsStruct = xmlElem.GetAttrAsBool("isStruct");
 		DataLen = xmlElem.GetAttrAsInt("dataLen");
-		
-		// 读取结构体变量
-		XmlElement fieldsElem = xmlElem["fields"];
-		if (fieldsElem != null)
-		{
-			// A missing fields element is allowed and leaves Fields unchanged. Each field found at
-			// any depth below it is appended, so entries already in Fields are kept.
-			foreach (XmlElement elem in fieldsElem.GetElementsByTagName("field"))
-			{
-				Field field = new Field
-				{
-					VarName = elem.GetAttrAsString("varName"),//变量名称
-					DataType = elem.GetAttrAsString("dataType"),//数据类型
-					DisplayName = elem.GetAttrAsString("displayName")//显示名
-				};
-				Fields.Add(field);
-			}
-		}
+		LoadFieldsFromXml(xmlElem);
 	}
 
 	public void SaveToXml(XmlElement xmlElem)
@@ -113,20 +96,7 @@ public class WriteConfig:FieldList
 		xmlElem.SetAttribute("isArray", IsArray);
 		xmlElem.SetAttribute("isStruct", IsStruct);
 		xmlElem.SetAttribute("dataLen", DataLen);
-	    XmlDocument xmlDoc = xmlElem.OwnerDocument;
-		
-	    // The fields element is written even when Fields is empty; loading such an element adds
-	    // nothing.
-	    XmlElement fieldsElem = xmlDoc.CreateElement("fields");
-	    xmlElem.AppendChild(fieldsElem);
-	    foreach (Field field in Fields)
-	    {
-		    XmlElement element = xmlDoc.CreateElement("field");
-		    element.SetAttribute("varName", field.VarName);
-		    element.SetAttribute("dataType", field.DataType);
-		    element.SetAttribute("displayName", field.DisplayName);
-		    fieldsElem.AppendChild(element);
-	    }
+		SaveFieldsToXml(xmlElem);
 	}
 
 	/// <summary>

@@ -26,29 +26,40 @@ public class FieldList
 
 	protected void LoadFieldsFromXml(XmlElement xmlElem)
 	{
-		Fields = new List<Field>();
-		foreach (XmlElement elem in xmlElem.SelectNodes("fields/field"))
+		// 读取结构体变量
+		XmlElement fieldsElem = xmlElem["fields"];
+		if (fieldsElem != null)
 		{
-			Fields.Add(new Field
+			// A missing fields element is allowed and leaves Fields unchanged. Each field found at
+			// any depth below it is appended, so entries already in Fields are kept.
+			foreach (XmlElement elem in fieldsElem.GetElementsByTagName("field"))
 			{
-				VarName = elem.GetAttrAsString("varName"),
-				DataType = elem.GetAttrAsString("dataType"),
-				DisplayName = elem.GetAttrAsString("displayName")
-			});
+				Field field = new Field
+				{
+					VarName = elem.GetAttrAsString("varName"),//变量名称
+					DataType = elem.GetAttrAsString("dataType"),//数据类型
+					DisplayName = elem.GetAttrAsString("displayName")//显示名
+				};
+				Fields.Add(field);
+			}
 		}
 	}
 
 	protected void SaveFieldsToXml(XmlElement xmlElem)
 	{
-		XmlElement fieldsElem = xmlElem.OwnerDocument.CreateElement("fields");
-		xmlElem.AppendChild(fieldsElem);
-		foreach (Field field in Fields)
-		{
-			XmlElement elem = xmlElem.OwnerDocument.CreateElement("field");
-			elem.SetAttribute("varName", field.VarName);
-			elem.SetAttribute("dataType", field.DataType);
-			elem.SetAttribute("displayName", field.DisplayName);
-			fieldsElem.AppendChild(elem);
-		}
+	    XmlDocument xmlDoc = xmlElem.OwnerDocument;
+		
+	    // The fields element is written even when Fields is empty; loading such an element adds
+	    // nothing.
+	    XmlElement fieldsElem = xmlDoc.CreateElement("fields");
+	    xmlElem.AppendChild(fieldsElem);
+	    foreach (Field field in Fields)
+	    {
+		    XmlElement element = xmlDoc.CreateElement("field");
+		    element.SetAttribute("varName", field.VarName);
+		    element.SetAttribute("dataType", field.DataType);
+		    element.SetAttribute("displayName", field.DisplayName);
+		    fieldsElem.AppendChild(element);
+	    }
 	}
 }
