@@ -50,7 +50,7 @@ public class DatabaseSinkTests
         var options = new DatabaseSinkOptions { DbType = DatabaseType.SQLite, ProjectName = "prj", RetentionDays = 2 };
         using var minuteDb = new FreeSqlBuilder().UseConnectionString(DataType.Sqlite,
             $"Data Source={Path.Combine(dirs.DataDir, "prj_MinuteSummary.db")}").UseAutoSyncStructure(true).Build();
-        var t = DateTime.UtcNow.AddMinutes(-2);
+        var t = Unit.Minute.Truncate(DateTime.UtcNow.AddMinutes(-2));
 
         using (var sink = new DatabaseSink.DatabaseSink(root, options, log))
         {
