@@ -59,7 +59,7 @@ public partial class ReadItem : ObservableObject
     /// </summary>
     public string GetDataTypeByArray()
     {
-        var str = string.Empty;
+        var str = DataType;
         // Scalar items are returned unchanged and are never modified.
         if (!IsArray) return DataType;
         if (KnownTypes.Types.TryGetValue(DataType, out var dest))
@@ -81,9 +81,8 @@ public partial class ReadItem : ObservableObject
             if (DataType.Equals("ARRAY_STRING")) str = "STRING";
         }
 
-        // This overwrites DataType. An array item whose type is not known, or is not one of the
-        // names listed, ends with an empty DataType. Calling this again on an array item also
-        // empties DataType, because the element name has no ARRAY_ prefix to match.
+        // This overwrites DataType only for the ARRAY_ names listed; any other type name, such as
+        // an element name left by an earlier call, is kept as it is.
         DataType = str;
         return str;
     }
@@ -132,7 +131,7 @@ public partial class WriteItem : ObservableObject
     /// </summary>
     public string GetDataTypeByArray()
     {
-        var str = string.Empty;
+        var str = DataType;
         if (!IsArray) return DataType;
         if (KnownTypes.Types.TryGetValue(DataType, out var dest))
         {

@@ -147,7 +147,7 @@ public partial class TreeNodeModel : ObservableObject
             var anyChildChecked = Parent.ChildrenNodes.Any(child => child.IsChecked == true || child.IsChecked == null);
             if (allChildrenChecked)
             {
-                Parent.IsChecked = null;
+                Parent.IsChecked = true;
             }
             else if (anyChildChecked)
             {
@@ -176,8 +176,8 @@ public partial class TreeNodeModel : ObservableObject
         // Skips nodes named "NULL" and everything below them.
         if (Name.Equals("NULL")) return cloneNodes;
         TreeNodeModel CloneRootNode = null;
-        // An unchecked node is not copied, but its children are still visited. They receive a null
-        // parent, so their copies become top-level nodes.
+        // An unchecked node is not copied, but its children are still visited. They receive the
+        // target parent, or with none a null parent, so their copies become top-level nodes.
         if (IsChecked == true)
         {
             CloneRootNode = new TreeNodeModel();
@@ -211,7 +211,7 @@ public partial class TreeNodeModel : ObservableObject
             if (ParentNode == null)
                 cloneNodes.AddRange(child.CloneAllCheckNodes(nodelType, CloneRootNode));
             else
-                child.CloneAllCheckNodes(nodelType, CloneRootNode);
+                child.CloneAllCheckNodes(nodelType, CloneRootNode ?? ParentNode);
         return cloneNodes;
     }
 

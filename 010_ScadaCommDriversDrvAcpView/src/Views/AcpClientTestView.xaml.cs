@@ -41,7 +41,12 @@ namespace Scada.Comm.Drivers.DrvAcp.View.Views
             tierIndex = 0;
             ACPConnectionOptions.IPAddress = this.ipaddress.Text;
             ACPConnectionOptions.Version = this.version.Text;
-            ACPConnectionOptions.Port = (ushort)int.Parse(this.prot.Text);
+            if (!ushort.TryParse(this.prot.Text, out var port))
+            {
+                MessageBox.Show("Port must be a number from 0 to 65535.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            ACPConnectionOptions.Port = port;
             // A new helper is built on each click from the options just read from the fields.
             acpClientHelper = new AcpClientHelper(this.ACPConnectionOptions);
             GetVatQuay(string.Empty);
