@@ -43,6 +43,7 @@ public partial class ItemConfigVm : ObservableObject
         xmlElem.SetAttribute("tagCode", TagCode);
         xmlElem.SetAttribute("dataType", DataTypeName);
         xmlElem.SetAttribute("isArray", IsArray);
+        xmlElem.SetAttribute("dataLen", DataLen);
         xmlElem.SetAttribute("explain", Explain);
         xmlElem.SetAttribute("nodepath", NodePath);
         xmlElem.SetAttribute("id", Id);

@@ -6,13 +6,14 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.Profiles
     {
         /// <summary>
         /// Binds two-way by default, so the view model receives the node the user selects in the
-        /// tree.
+        /// tree. The default is an object no bound value equals, so the first bound value, null
+        /// included, attaches the handler.
         /// </summary>
         public static readonly DependencyProperty SelectedItemProperty =
             DependencyProperty.RegisterAttached("SelectedItem",
                 typeof(object),
                 typeof(TreeViewHelper),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedItemChanged));
+                new FrameworkPropertyMetadata(new object(), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedItemChanged));
 
         public static object GetSelectedItem(DependencyObject obj) =>
             obj.GetValue(SelectedItemProperty);

@@ -380,6 +380,11 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 return;
             }
 
+            // An edited URL enables connect while a session is open; that session and its tree go first.
+            if (opcSession != null)
+            {
+                DisconnectFromOpcServer();
+            }
             if (await ConnectToOpcServer())
             {
                 BrowseServerNode(null);
@@ -917,7 +922,9 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         private void FillDeviceTree()
         {
 
-            bool IsPropertyNodeAllNotDef = false;
+            // Stays true only while every subscription has had its items added below it directly;
+            // the items of any other subscription are nested by their node paths.
+            bool IsPropertyNodeAllNotDef = true;
 
             ObservableCollection<TreeNodeModel> subscriptionsNodes = new ObservableCollection<TreeNodeModel> { };
             foreach (var subscription in deviceConfig.Subscriptions)
@@ -926,6 +933,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 subscriptionNode.Parent = DeviceNodes[0];
                 subscriptionsNodes.Add(subscriptionNode);
                 bool isAllNotDef = subscription.Items.All(s => s.Id == 0 && s.NodePath == 0);
+                IsPropertyNodeAllNotDef &= isAllNotDef;
                 if (isAllNotDef)
                 {
                     foreach (ItemConfig itemConfig in subscription.Items)
@@ -935,7 +943,6 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                         GetDeviceNodeImageByNodeType(itemNode);
                         subscriptionNode.ChildrenNodes.Add(itemNode);
                     }
-                    IsPropertyNodeAllNotDef = isAllNotDef;
                     continue;
                 }
 
@@ -967,6 +974,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 objectFileNode.Parent = DeviceNodes[1];
                 objectFilesNodes.Add(objectFileNode);
                 bool isAllNotDef = subscription.Items.All(s => s.Id == 0 && s.NodePath == 0);
+                IsPropertyNodeAllNotDef &= isAllNotDef;
                 if (isAllNotDef)
                 {
                     foreach (ItemConfig itemConfig in subscription.Items)
@@ -977,7 +985,6 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                         GetDeviceNodeImageByNodeType(itemNode);
                         objectFileNode.ChildrenNodes.Add(itemNode);
                     }
-                    IsPropertyNodeAllNotDef = isAllNotDef;
                     continue;
                 }
 
@@ -2313,7 +2320,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <param name="treeNode"></param>
         private void GetfolderNodeImageByChild(TreeNodeModel treeNode)
         {
-            if (treeNode.NodeType != NodeType.ServerParentNode || treeNode.NodeType != NodeType.DeviceCommandPatentNode || treeNode.NodeType != NodeType.SubscribeNode)
+            if (treeNode.NodeType != NodeType.ServerParentNode && treeNode.NodeType != NodeType.DeviceCommandPatentNode && treeNode.NodeType != NodeType.SubscribeNode)
             {
                 if (treeNode.ChildrenNodes.Count > 0)
                 {

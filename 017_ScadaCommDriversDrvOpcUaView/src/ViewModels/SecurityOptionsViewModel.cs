@@ -129,8 +129,8 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         }
 
         /// <summary>
-        /// Copies the values into the existing OpcConnectionVm rather than adopting the argument,
-        /// so the caller's object is never changed.
+        /// Copies the values into the current OpcConnectionVm rather than adopting the argument,
+        /// so the caller's object changes only when the caller has set it as OpcConnectionVm.
         /// </summary>
         public void SetSecurityOptions(OpcConnectionOptionsVm opcConnection)
         {
@@ -144,7 +144,8 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
 
 
             IsSave = false;
-            // Assumes OpcConnectionVm is not null; after CloseWin it is, so this line would throw.
+            // CloseWin leaves OpcConnectionVm null, so a dialog opened again gets a new object.
+            OpcConnectionVm ??= new OpcConnectionOptionsVm();
             OpcConnectionVm.ServerUrl = opcConnection.ServerUrl;
             OpcConnectionVm.SecurityMode = opcConnection.SecurityMode;
             OpcConnectionVm.SecurityPolicy = opcConnection.SecurityPolicy;
