@@ -362,8 +362,13 @@ namespace DrvLocalPersister.View.ViewModels
         public (bool, string) CanClose()
         {
             // CanClose is synchronous, so this waits for the prompt and any save to finish before
-            // it returns.
-            return (ConfirmProceedWithUnsavedChangesAsync().GetAwaiter().GetResult(), string.Empty);
+            // it returns. The dispatcher keeps running meanwhile, since the save continues on this
+            // thread; blocking it would wait forever.
+            var confirm = ConfirmProceedWithUnsavedChangesAsync();
+            var frame = new System.Windows.Threading.DispatcherFrame();
+            confirm.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
+            System.Windows.Threading.Dispatcher.PushFrame(frame);
+            return (confirm.GetAwaiter().GetResult(), string.Empty);
         }
 
         #endregion
