@@ -31,13 +31,13 @@ public partial class PageModel<T> : ObservableObject
     {
         _allItems.Clear();
         _allItems.AddRange(items);
-        CurrentPage = pageIndex;
 
+        // The size is set first, since a new size goes back to page 1.
         if (setSize.HasValue)
         {
             PageSize = setSize.Value;
         }
-        
+        CurrentPage = pageIndex;
         
         // Needed even though setting CurrentPage refreshes, because an unchanged page number
         // raises no change.
