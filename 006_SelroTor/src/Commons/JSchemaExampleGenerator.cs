@@ -50,11 +50,11 @@ namespace SelroTor.Commons
                     var obj = new JsonObject();
                     foreach (var prop in schema.Properties.Keys)
                     {
-                        // Each property is filled from its own subschema recursively, so nested
-                        // objects get nested defaults.
+                        // Each property is filled from its own subschema, or the definition it
+                        // references, recursively, so nested objects get nested defaults.
                         if (schema.Properties.TryGetValue(prop, out var subSchema))
                         {
-                            obj[prop] = GenerateDefaults(subSchema);
+                            obj[prop] = GenerateDefaults(subSchema.ActualSchema);
                         }
                     }
                 return obj;

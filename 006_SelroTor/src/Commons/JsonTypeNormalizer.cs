@@ -30,6 +30,9 @@ namespace SelroTor.Commons
         public static JsonNode NormalizeNode(JsonSchema schema, JsonNode node)
         {
             if (schema == null) return node;
+            // A reference such as {"$ref":"#/definitions/X"} has no type of its own, so the schema
+            // it names is used.
+            schema = schema.ActualSchema;
 
             // 处理 anyOf/oneOf 中的候选类型，优先尝试匹配
             var subSchemas = schema.OneOf?.Count > 0 ? schema.OneOf :
@@ -172,9 +175,9 @@ namespace SelroTor.Commons
                 // 1) enum 精确匹配
                 if (schema.Enumeration != null && schema.Enumeration.Count > 0)
                 {
-                    // Enum values that are neither string nor number are matched by their text, so
-                    // a boolean true matches only "True".
-                    var candidates = schema.Enumeration.Select(e => (object)(e is string ? (string)e : (e is int || e is long || e is double || e is decimal) ? e : e?.ToString()))
+                    // Enum values that are neither string, number nor boolean are turned into text;
+                    // a boolean is matched by its text, so true matches only "True", and stays a boolean.
+                    var candidates = schema.Enumeration.Select(e => (object)(e is string ? (string)e : (e is bool || e is int || e is long || e is double || e is decimal) ? e : e?.ToString()))
                         .FirstOrDefault(ev => IsEnumMatch(ev, raw));
                     if (candidates != null)
                         return ToJsonValue(candidates);
@@ -307,8 +310,9 @@ namespace SelroTor.Commons
             }
             else if (string.Equals(format, "date", StringComparison.OrdinalIgnoreCase))
             {
-                // Any time part is dropped, leaving only year-month-day.
-                if (DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d))
+                // Any time part is dropped, leaving only year-month-day as written, whatever the
+                // offset and the local zone.
+                if (DateTimeOffset.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d))
                     return d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             }
             else if (string.Equals(format, "time", StringComparison.OrdinalIgnoreCase))
