@@ -1,5 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -13,6 +15,9 @@ namespace SelroTor.Behaviors
     /// </summary>
     public static class DataGridColumnsBehavior
     {
+        // The handler each grid listens to its collection with, taken off when another collection is set.
+        private static readonly ConditionalWeakTable<DataGrid, NotifyCollectionChangedEventHandler> Handlers = new();
+
         public static readonly DependencyProperty BindableColumnsProperty =
             DependencyProperty.RegisterAttached(
                 "BindableColumns",
@@ -39,46 +44,55 @@ namespace SelroTor.Behaviors
 
             // 清空现有列
             dataGrid.Columns.Clear();
+            if (e.OldValue is ObservableCollection<DataGridColumn> oldColumns && Handlers.TryGetValue(dataGrid, out var oldHandler))
+                oldColumns.CollectionChanged -= oldHandler;
 
             // A null or non-ObservableCollection value leaves the grid with no columns.
             if (e.NewValue is ObservableCollection<DataGridColumn> columns)
             {
+                // Each template's copy in this grid, so a removed template takes its copy out.
+                var copies = new Dictionary<DataGridColumn, DataGridColumn>();
                 // 每次都重新创建列
                 foreach (var template in columns)
                 {
-                    // The initial columns are copied rather than added as-is, so each grid gets
-                    // its own column instances even when several grids share one template
-                    // collection.
+                    // The columns are copied rather than added as-is, so each grid gets its own
+                    // column instances even when several grids share one template collection.
                     var newColumn = CreateColumnFromTemplate(template);
+                    copies[template] = newColumn;
                     dataGrid.Columns.Add(newColumn);
                 }
 
                 // 监听集合变化
-                columns.CollectionChanged += (sender, args) =>
+                NotifyCollectionChangedEventHandler handler = (sender, args) =>
                 {
-                    // Later changes act on the instances in the collection itself. Move and
-                    // Replace actions are ignored.
+                    // Later changes are copied the same way. Move and Replace actions are ignored.
                     if (args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
                     {
                         foreach (DataGridColumn template in args.NewItems)
                         {
-                            dataGrid.Columns.Add(template); // 直接添加模板本身
+                            var newColumn = CreateColumnFromTemplate(template);
+                            copies[template] = newColumn;
+                            dataGrid.Columns.Add(newColumn);
                         }
                     }
                     else if (args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
                     {
                         foreach (DataGridColumn template in args.OldItems)
                         {
-                            dataGrid.Columns.Remove(template);
+                            if (copies.Remove(template, out var copy))
+                                dataGrid.Columns.Remove(copy);
                         }
                     }
                     else if (args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
                     {
                         // Reset only empties the grid. The collection is not read again, so no
                         // columns are re-added.
+                        copies.Clear();
                         dataGrid.Columns.Clear();
                     }
                 };
+                Handlers.AddOrUpdate(dataGrid, handler);
+                columns.CollectionChanged += handler;
             }
         }
 
@@ -98,7 +112,8 @@ namespace SelroTor.Behaviors
                         MaxWidth = textCol.MaxWidth,
                         MinWidth = textCol.MinWidth,
                         IsReadOnly = textCol.IsReadOnly,
-                        ElementStyle = textCol.ElementStyle
+                        ElementStyle = textCol.ElementStyle,
+                        EditingElementStyle = textCol.EditingElementStyle
                     };
 
                 case DataGridCheckBoxColumn checkCol:

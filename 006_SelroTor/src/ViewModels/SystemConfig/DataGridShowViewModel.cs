@@ -36,7 +36,7 @@ public class DataGridShowViewModel : ViewModelBase
 
     /// <summary>
     /// Refills the shown columns in the grid's order; the grid drops its columns on the reset and
-    /// takes the added ones as they are.
+    /// takes copies of the added ones.
     /// </summary>
     private void ShowSelected()
     {
