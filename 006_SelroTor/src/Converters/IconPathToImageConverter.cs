@@ -49,8 +49,9 @@ public class IconPathToImageConverter : IValueConverter
         try
         {
             var assembly = Assembly.GetExecutingAssembly();
-            // The returned files are not used.
-            assembly.GetFiles();
+            // The returned files are not used, and are closed again.
+            foreach (var file in assembly.GetFiles())
+                file.Dispose();
             using (var stream = assembly.GetManifestResourceStream(resourcePath))
             {
                 if (stream == null) return null;

@@ -95,8 +95,13 @@ public class PageSizeSelectStrToIntConverter : IValueConverter
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
         var str = value as string;
-        // Checks run in order, and "5" is tested before "10" and "20"; text with no match, "All"
-        // included, gives 5.
+        // A cleared selection, or a value that is no text, leaves the page size as it is.
+        if (str == null)
+        {
+            return Binding.DoNothing;
+        }
+        // Checks run in order, and "5" is tested before "10" and "20"; other text with no match
+        // gives 5.
         if (str.Contains("5"))
         {
             return 5;

@@ -46,7 +46,7 @@ public partial class MaterialListModel : ObservableObject
             {
                 Overview = MaterialLisJson.Length > 100
                     ? MaterialLisJson?.Substring(0, 99).Replace("\r", "").Replace("\n", "")
-                    : MaterialLisJson?.Substring(0, MaterialLisJson.Length - 1).Replace("\r", "").Replace("\n", "");
+                    : MaterialLisJson.Replace("\r", "").Replace("\n", "");
             }
         }
     }
