@@ -1,4 +1,5 @@
 using DataBaseStorage;
+using Microsoft.Data.Sqlite;
 using QualeNia.Services;
 using Scada.Data.Entities;
 
@@ -25,5 +26,23 @@ public class UserServiceTests
         Assert.Equal([1, 100, 102], users.Select(x => x.ID));
         Assert.Equal(("admin", "changed", true, "1"), (users[0].Name, users[0].Descr, users[0].Enabled, users[0].RolesStr));
         Assert.Equal(("op100", "changed", false, "2"), (users[1].Name, users[1].Descr, users[1].Enabled, users[1].RolesStr));
+    }
+
+    [Fact]
+    public async Task Submit_FailingUpdateKeepsNoInsert()
+    {
+        string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "StaticData.db");
+        File.WriteAllText(Path.ChangeExtension(file, ".json"), """{"User":[{"UserID":1,"Name":"admin","Enabled":true,"RolesStr":"1"}]}""");
+        var service = new UserService(new StaticDataContext(file));
+        using (var db = new SqliteConnection($"Data Source={file}"))
+        {
+            db.Open();
+            new SqliteCommand("""CREATE TRIGGER NoDescr BEFORE UPDATE OF Descr ON "User" BEGIN SELECT RAISE(ABORT, 'refused'); END""", db).ExecuteNonQuery();
+        }
+        User admin = (await service.Query(1, 10)).Items[0];
+        admin.Descr = "changed";
+
+        await Assert.ThrowsAnyAsync<Exception>(() => service.SubmitPageAsync([new User { ID = 100, Name = "op100" }], updateItems: [admin]));
+        Assert.Equal([1], (await service.Query(1, 10)).Items.Select(x => x.ID));
     }
 }

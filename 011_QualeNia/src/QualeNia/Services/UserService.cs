@@ -72,24 +72,26 @@ public class UserService(StaticDataContext context) : BaseStaticDataService<User
                                       List<User>? updateItems = null)
     {
         using var uow = repo.Orm.CreateUnitOfWork();
+        // Every command runs through the unit of work's repository, so a failure rolls them all back.
+        var uowRepo = uow.GetRepository<User>();
         try
         {
             if (newItems != null && newItems.Any())
             {
-                await repo.InsertAsync(newItems);
+                await uowRepo.InsertAsync(newItems);
             }
             // 对 ID >= 100 的数据进行删除操作
             List<int>? toDelete = deleteItems?.Where(x => x.ID >= 100).Select(x => x.ID).ToList();
             if (toDelete != null && toDelete.Any())
             {
                 // Soft delete: the row stays and only IsDeleted is set.
-                await repo.UpdateDiy.Where(x => toDelete.Contains(x.ID))
+                await uowRepo.UpdateDiy.Where(x => toDelete.Contains(x.ID))
                         .Set(x => x.IsDeleted, true)
                         .ExecuteAffrowsAsync();
             }
             if (updateItems != null && updateItems.Select(x => x.ID).Where(x => x >= 100).Any())
             {
-                await repo.UpdateDiy.SetSource(updateItems.Where(x => x.ID >= 100))
+                await uowRepo.UpdateDiy.SetSource(updateItems.Where(x => x.ID >= 100))
                         .UpdateColumns(x => new
                         {
                             x.Enabled,
@@ -102,7 +104,7 @@ public class UserService(StaticDataContext context) : BaseStaticDataService<User
             }
             if (updateItems != null && updateItems.Select(x => x.ID).Where(x => x < 100).Any())
             {
-                await repo.UpdateDiy.SetSource(updateItems.Where(x => x.ID < 100))
+                await uowRepo.UpdateDiy.SetSource(updateItems.Where(x => x.ID < 100))
                     .UpdateColumns(x => new
                     {
                         x.Password,
