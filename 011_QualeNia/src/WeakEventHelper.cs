@@ -24,7 +24,10 @@ public static class WeakEventHelper
             return;
 
         // 存储弱引用，防止内存泄漏
-        var weakRef = new WeakReference(source);
+        // The reference is to the subscriber (the callback's target); the handler keeps only it and the method,
+        // so a lambda that captures locals stops being called once nothing else holds it.
+        var weakRef = new WeakReference(onChanged.Target);
+        var method = onChanged.Method;
 
         // 获取属性名称
         string propertyName = GetPropertyName(propertyExpression);
@@ -47,11 +50,12 @@ public static class WeakEventHelper
             if (e.PropertyName != propertyName)
                 return;
 
-            // 检查弱引用是否仍然有效
-            if (weakRef.Target is T target)
+            // 检查弱引用是否仍然有效 (a static callback has no target to lose)
+            object? target = weakRef.Target;
+            if (target != null || method.IsStatic)
             {
                 // 执行回调
-                onChanged.Invoke();
+                method.Invoke(target, System.Reflection.BindingFlags.DoNotWrapExceptions, null, null, null);
             }
             else
             {

@@ -27,7 +27,8 @@ public static class JsonElementExt
             {
                 if (type == typeof(string))
                 {
-                    return element.GetRawText();
+                    // A JSON string gives its content; an object or array is passed on as its JSON text.
+                    return element.ValueKind == JsonValueKind.String ? element.GetString() : element.GetRawText();
                 }
 
                 if (type == typeof(int))

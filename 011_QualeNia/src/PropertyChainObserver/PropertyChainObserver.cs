@@ -44,6 +44,8 @@ namespace PropertyChainObserver
             UnbindAll();
 
             object? current = root;
+            // The object that holds the last property, read again when the final value changes.
+            object? owner = null;
 
             // 处理中间属性
             for (int i = 0; i < _chain.Count; i++)
@@ -58,6 +60,7 @@ namespace PropertyChainObserver
 
                 var prop = _chain[i];
                 var obj = current;
+                owner = obj;
 
                 var next = prop.GetValue(obj);
 
@@ -91,7 +94,7 @@ namespace PropertyChainObserver
                     var lastProp = _chain[_chain.Count - 1];
 
 
-                    var newValue = lastProp.GetValue(current);
+                    var newValue = lastProp.GetValue(owner);
 
 
                     _onChanged(newValue);
