@@ -292,11 +292,12 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor.Forms
 
         /// <summary>
         /// The content-changed message is sent only after the save finishes, so listeners read the
-        /// saved file.
+        /// saved file. Before the web view has started there is nothing to save and nothing is sent.
         /// </summary>
         public async void Save()
         {
-            await handler?.SaveChangesAsync();
+            if (handler == null) return;
+            await handler.SaveChangesAsync();
             WeakReferenceMessenger.Default.Send(new SelroTor.ViewModels.Messages.DocumentMessage.Views.ViewContentChangedMessage(Meta));
         }
 

@@ -137,7 +137,6 @@ public class WebViewRouter
             catch (Exception ex)
             {
                 e.Response = WebViewRouteResult.Json(_core, ApiResult.Fail(ex.Message));
-                throw;
             }
 
             return;

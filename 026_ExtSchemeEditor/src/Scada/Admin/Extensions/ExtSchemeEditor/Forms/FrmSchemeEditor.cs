@@ -272,8 +272,10 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor.Forms
         /// </summary>
         public async void Save()
         {
-            // Writes the editor's last posted scheme to disk and clears the modified flag.
-            await handler?.SaveChangesAsync();
+            // Writes the editor's last posted scheme to disk and clears the modified flag; before the
+            // web view has started there is nothing to save.
+            if (handler == null) return;
+            await handler.SaveChangesAsync();
         }
 
         #endregion
