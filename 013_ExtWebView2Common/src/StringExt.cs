@@ -48,6 +48,10 @@ public static class StringExt
 
         var words = input.Split(new[] {' ', '-', '_'}, StringSplitOptions.RemoveEmptyEntries);
 
+        // Only separators: no word is left
+        if (words.Length == 0)
+            return string.Empty;
+
         // If there is only one word, make the first letter lowercase
         if (words.Length == 1)
             return char.ToLowerInvariant(words[0][0]) + words[0].Substring(1);

@@ -108,6 +108,8 @@ public abstract class WebView2InteractionHandler: IDisposable
 
     public void Dispose()
     {
+        if (WebView != null)
+            WebView.WebMessageReceived -= WebMessageReceived;
     }
 
     private class ActionInfo

@@ -39,7 +39,7 @@ public class TimedCache<TKey, TValue>
             }
             else
             {
-                _cache.TryRemove(key, out _); // 过期则移除
+                _cache.TryRemove(new KeyValuePair<TKey, CacheItem>(key, item)); // 过期则移除
             }
         }
 
@@ -58,7 +58,7 @@ public class TimedCache<TKey, TValue>
         {
             if (kvp.Value.ExpireAt < now)
             {
-                _cache.TryRemove(kvp.Key, out _);
+                _cache.TryRemove(kvp);
             }
         }
     }

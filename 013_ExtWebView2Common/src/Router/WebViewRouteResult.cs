@@ -37,6 +37,7 @@ public static class WebViewRouteResult
             200,
             "OK",
             $"Content-Type: {mimeType}");
+        AddCors(response);
         return response;
     }
 

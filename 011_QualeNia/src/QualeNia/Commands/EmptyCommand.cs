@@ -14,5 +14,10 @@ namespace QualeNia.Commands
         public override void Execute(object? paramter = null)
         {
         }
+
+        /// <summary>
+        /// The base command, which IXvisualCommand.ExecuteCommand returns, reads Disabled as well.
+        /// </summary>
+        public override bool CanExecute(object? parameter) => Disabled;
     }
 }
