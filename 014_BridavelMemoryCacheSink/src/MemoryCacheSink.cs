@@ -304,7 +304,8 @@ public class MemoryCacheSink : IMemoryCacheSink
             }
 
             // 转换为字典以使用极速查找
-            var dataDict = channelHistory.ToDictionary(x => x.Timestamp, x => x.Data);
+            // The write path can store two samples with the same timestamp; the later one is used.
+            var dataDict = channelHistory.GroupBy(x => x.Timestamp).ToDictionary(g => g.Key, g => g.Last().Data);
             var channelData = new List<double>(timestamps.Count);
 
             // 这里的 dt 是唯一的物理时间戳，绝对能对齐！
