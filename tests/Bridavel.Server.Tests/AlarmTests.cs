@@ -90,7 +90,8 @@ public class AlarmTests
         var context = new TestServerContext((101, "Temperature"));
         using var container = ServerContainer(TempDirs());
         var events = container.Resolve<IEventCenterFacade>();
-        var logic = new AlarmLogic(new(() => context), new AlarmRulesDataServer(), new(() => events), new LogFile());
+        var logFile = Path.Combine(Path.GetTempPath(), $"bridavel-{Guid.NewGuid():N}.log");
+        var logic = new AlarmLogic(new(() => context), new AlarmRulesDataServer(), new(() => events), new LogFile(logFile));
         logic.OnServiceStart();
 
         logic.OnCurrentDataProcessing(Slice(DateTime.UtcNow, (101, 20.0)));
@@ -101,5 +102,10 @@ public class AlarmTests
         Assert.Equal("High temperature: Temperature:90.5", evt.Description);
         Assert.Equal(EventType.Alarm, evt.EventType);
         Assert.Equal(EventLevel.Warning, evt.EventLevel);
+
+        // an event store that fails the add leaves a log line
+        container.Dispose();
+        logic.OnCurrentDataProcessing(Slice(DateTime.UtcNow, (101, 95.0)));
+        Assert.Contains("Failed while storing event", File.ReadAllText(logFile));
     }
 }

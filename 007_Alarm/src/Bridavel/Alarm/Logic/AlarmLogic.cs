@@ -165,8 +165,10 @@ namespace Bridavel.Alarm.Logic
                             };
 
                             // The add is not awaited, so its failure is not caught by the handler
-                            // below.
-                            _eventCenter?.Value.AddAsync(eventLog);
+                            // below; the continuation logs it instead.
+                            _eventCenter?.Value.AddAsync(eventLog).ContinueWith(
+                                t => _errLogger.Log(t.Exception.GetBaseException(), trig?.Config?.Guid.ToString(), "storing event"),
+                                TaskContinuationOptions.OnlyOnFaulted | TaskContinuationOptions.ExecuteSynchronously);
                         }
                     }
                     catch (Exception ex)
