@@ -149,8 +149,11 @@ internal static class RuleValueExtractor
             return false;
 
         // Malformed JSON throws JsonException to the caller rather than returning false.
-        var doc = JsonDocument.Parse(payload.Json);
-        return TryTraverseJsonPath(doc.RootElement, propertyPath, out element);
+        using var doc = JsonDocument.Parse(payload.Json);
+        if (!TryTraverseJsonPath(doc.RootElement, propertyPath, out element)) return false;
+        // Cloned, so the element outlives the document, whose pooled buffers are returned here.
+        element = element.Clone();
+        return true;
     }
 
     private static bool TryTraverseJsonPath(JsonElement root, string path, out JsonElement result)

@@ -87,8 +87,8 @@ namespace Bridavel.Alarm.Logic
             }
             catch (Exception)
             {
-                // Any exception counts as not matched, so a broken rule stays silent here.
-                return false;
+                // Rethrown, so the caller logs a broken rule and counts it as not matched.
+                throw;
             }
         }
 
