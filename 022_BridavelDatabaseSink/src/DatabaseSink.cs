@@ -135,8 +135,8 @@ public class DatabaseSink : IDatabaseSink, ICurrentDataSink, IDisposable
     /// <returns></returns>
     public async Task PreloadRecentSummariesAsync(int preloadMinutes)
     {
-        // Uses local time while the rest of the code uses UTC timestamps.
-        DateTime now = DateTime.Now;
+        // UTC, like the minute timestamps it is compared with.
+        DateTime now = DateTime.UtcNow;
         var end = now.AddMinutes(-preloadMinutes);
         var recentlyMin = await _minRepo.GetRecentAsync(end);
         // Preloaded rows come in clean, so they are only flushed again once a new point updates

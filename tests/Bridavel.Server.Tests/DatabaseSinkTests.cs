@@ -13,6 +13,11 @@ using static Bridavel.Server.Tests.TestData;
 
 namespace Bridavel.Server.Tests;
 
+/// <summary>
+/// Runs alone: the sinks share one scheduler name, and a test sets the process's time zone.
+/// </summary>
+[CollectionDefinition(nameof(DatabaseSinkTests), DisableParallelization = true)]
+[Collection(nameof(DatabaseSinkTests))]
 public class DatabaseSinkTests
 {
     private class Done : JobListenerSupport
@@ -39,6 +44,15 @@ public class DatabaseSinkTests
         scheduler.ListenerManager.AddJobListener(done, KeyMatcher<JobKey>.KeyEquals(key));
         await scheduler.TriggerJob(key);
         await done.Task.Task.WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
+    /// <summary>
+    /// Waits until the scheduler of a disposed sink has finished shutting down in the background.
+    /// </summary>
+    private static async Task SchedulerShutDown()
+    {
+        while (await new StdSchedulerFactory().GetScheduler("DatabaseSink_Scheduler") != null)
+            await Task.Delay(10);
     }
 
     [Fact]
@@ -88,5 +102,47 @@ public class DatabaseSinkTests
         Assert.Equal(4, days.ResultSet["101.SUM"][days.Timestamp.IndexOf(Unit.Day.Truncate(t))]);
 
         Assert.Equal(1, minuteDb.Select<MinuteSummary>().Where(x => x.Ts < t.AddHours(-1)).Count());
+    }
+
+    [Fact]
+    public async Task StoredMinute_KeepsCounting_AfterCacheCleanupAndRestart_InZoneAheadOfUtc()
+    {
+        var dirs = TempDirs();
+        using var root = ServerContainer(dirs);
+        var log = root.Resolve<ILog>();
+        var options = new DatabaseSinkOptions { DbType = DatabaseType.SQLite, ProjectName = "prj", RetentionDays = 2 };
+        var t = Unit.Minute.Truncate(DateTime.UtcNow.AddMinutes(-2));
+        string tz = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            await SchedulerShutDown();
+            using (var sink = new DatabaseSink.DatabaseSink(root, options, log))
+            {
+                await sink.StartSchedulerAsync();
+                await sink.WriteAsync([Item(101, 1.0)], t);
+                await RunJob("MinuteSummaryFlushJob");
+                await RunJob("CacheCleanupJob");
+                await sink.WriteAsync([Item(101, 2.0)], t);
+                await RunJob("MinuteSummaryFlushJob");
+            }
+            await SchedulerShutDown();
+            using (var sink = new DatabaseSink.DatabaseSink(root, options, log))
+            {
+                await sink.StartSchedulerAsync();
+                await sink.WriteAsync([Item(101, 3.0)], t);
+                await RunJob("MinuteSummaryFlushJob");
+            }
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", tz);
+            TimeZoneInfo.ClearCachedData();
+        }
+
+        using var minuteDb = new FreeSqlBuilder().UseConnectionString(DataType.Sqlite,
+            $"Data Source={Path.Combine(dirs.DataDir, "prj_MinuteSummary.db")}").Build();
+        Assert.Equal(3, minuteDb.Select<MinuteSummary>().Where(x => x.CnlNum == "101").First().Cnt);
     }
 }

@@ -22,7 +22,7 @@ public class CacheCleanupJob : IJob
     {
         try
         {
-            var cutoff = DateTime.Now;
+            var cutoff = DateTime.UtcNow;
             // Five minutes matches the flush window, so entries still eligible for flushing are
             // kept.
             _cache.RemoveOldClean(cutoff.AddMinutes(-5));
