@@ -1,6 +1,8 @@
 using Autofac;
 using Bridavel.DatabaseSink.Entities;
+using Bridavel.DatabaseSink.Extensions;
 using Bridavel.DatabaseSink.Infrastructure;
+using Bridavel.DatabaseSink.Services;
 using FreeSql;
 using Quartz;
 using Quartz.Impl;
@@ -144,5 +146,24 @@ public class DatabaseSinkTests
         using var minuteDb = new FreeSqlBuilder().UseConnectionString(DataType.Sqlite,
             $"Data Source={Path.Combine(dirs.DataDir, "prj_MinuteSummary.db")}").Build();
         Assert.Equal(3, minuteDb.Select<MinuteSummary>().Where(x => x.CnlNum == "101").First().Cnt);
+    }
+
+    [Fact]
+    public void MinuteCache_KeepsUpdatesMadeDuringAFlush_AndMergesIntoPooledFigures()
+    {
+        var cache = new MinuteSummaryCache();
+        var t = new DateTime(2025, 1, 1, 10, 0, 0, DateTimeKind.Utc);
+        cache.AddOrUpdate(Item(101, 1.0), t);
+        var written = cache.GetDirtySummaries([t]);
+        cache.AddOrUpdate(Item(101, 3.0), t); // arrives while the flush writes
+        cache.MarkClean(written);
+        Assert.Equal(1, Assert.Single(written).Cnt);
+        Assert.Equal(2, Assert.Single(cache.GetDirtySummaries([t])).Cnt);
+
+        cache.AddOrUpdate(Item(101, 5.0), t.AddMinutes(1));
+        cache.AddOrUpdate(Item(101, 7.0), t.AddMinutes(1));
+        var hour = cache.GetPendingSummaries().Aggregate(t);
+        Assert.Equal([5.0, 84.0], [hour.Var, hour.S2s]);
+        Assert.Equal(Math.Sqrt(5), hour.Std, 12);
     }
 }

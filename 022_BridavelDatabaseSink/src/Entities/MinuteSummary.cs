@@ -9,4 +9,6 @@ public class MinuteSummary : SummaryBase
     /// Used only in memory to track unsaved changes; it is never stored as a column.
     /// </summary>
     [Column(IsIgnore = true)] public bool IsDirty { get; set; } = false;
+
+    public MinuteSummary Copy() => (MinuteSummary)MemberwiseClone();
 }

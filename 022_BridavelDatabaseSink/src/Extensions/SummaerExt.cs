@@ -33,12 +33,12 @@ public static class SummaerExt
         // Change over the whole span, for example first 10 and last 14 give 4.
         var dlt = lst - fst;
 
-        // 以cnt为权重的加权方差、标准差、平均平方
-        var varSum = ordered.Sum(x => x.Var * x.Cnt);
-        // Averages are weighted by Cnt, for example Std 2 over 10 samples and Std 4 over 30 give
-        // (20 + 120) / 40 = 3.5.
-        var stdSum = ordered.Sum(x => x.Std * x.Cnt);
-        var s2sSum = ordered.Sum(x => x.S2s * x.Cnt);
+        // Pooled population variance: each item's variance plus the spread of its mean around the
+        // overall mean, weighted by Cnt. Values 1, 3 in one item and 5, 7 in another give
+        // (2 * (1 + 4) + 2 * (1 + 4)) / 4 = 5. S2s is a sum of squares, so the items' sums add up.
+        var mean = totalCnt > 0 ? totalSum / totalCnt : 0;
+        var varSum = ordered.Sum(x => x.Cnt > 0 ? x.Cnt * (x.Var + Math.Pow(x.Sum / x.Cnt - mean, 2)) : 0);
+        var s2sSum = ordered.Sum(x => x.S2s);
 
         return new TOut
         {
@@ -53,8 +53,8 @@ public static class SummaerExt
             Lst = lst,
             Dlt = dlt,
             Var = totalCnt > 0 ? varSum / totalCnt : 0,
-            Std = totalCnt > 0 ? stdSum / totalCnt : 0,
-            S2s = totalCnt > 0 ? s2sSum / totalCnt : 0
+            Std = totalCnt > 0 && varSum > 0 ? Math.Sqrt(varSum / totalCnt) : 0,
+            S2s = s2sSum
         };
     }
 }

@@ -46,7 +46,7 @@ internal class MinuteSummaryFlushJob : IJob
         {
             await _repository.InsertOrUpdateAsync(dirty);
             // Entries are marked clean only after a successful write, so failed ones are retried
-            // on the next run.
+            // on the next run; an entry updated during the write stays dirty for the next run.
             _cache.MarkClean(dirty);
         }
         catch (Exception ex)

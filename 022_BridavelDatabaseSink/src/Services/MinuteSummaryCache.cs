@@ -43,8 +43,11 @@ public class MinuteSummaryCache
                Std = 0,
                IsDirty = true
            },
-           (_, agg) =>                              // 命中旧值时合并
+           (_, old) =>                              // 命中旧值时合并
            {
+               // A copy is updated and swapped in, so a concurrent update retries on the newer
+               // entry and a flush keeps the whole summary it took.
+               var agg = old.Copy();
                agg.Sum += val;
                agg.Cnt += 1;
                agg.Min = Math.Min(agg.Min, val);
@@ -60,8 +63,6 @@ public class MinuteSummaryCache
                          ? agg.S2s / agg.Cnt - Math.Pow(agg.Sum / agg.Cnt, 2)
                          : 0;
                agg.Std = agg.Var > 0 ? Math.Sqrt(agg.Var) : 0;
-               // The update delegate changes the shared instance in place, so a reader can see a
-               // summary while it is only half updated.
                agg.IsDirty = true;
                return agg;
            });
@@ -77,12 +78,13 @@ public class MinuteSummaryCache
         .ToList();
     /// <summary>
     /// 将 MinuteSummaryCache 中指定实体的 IsDirty 标记为 false，表示它们已经被处理或持久化。
+    /// An entry updated since it was taken is no longer the same instance and stays dirty.
     /// </summary>
     /// <param name="summaries">需要标记为非脏状态的 MinuteSummary 实体集合。可以是一批实体。</param>
     public void MarkClean(IEnumerable<MinuteSummary> summaries)
     {
         foreach (var agg in summaries)
-            if (_cache.TryGetValue((agg.CnlNum, agg.Ts), out var cached))
+            if (_cache.TryGetValue((agg.CnlNum, agg.Ts), out var cached) && ReferenceEquals(cached, agg))
                 cached.IsDirty = false;
     }
     /// <summary>
