@@ -54,8 +54,8 @@ class FreeSqlManager : IFreeSqlManager
                 break;
 
             case DatabaseType.MySql:
-                // MySQL and PostgreSQL share one IFreeSql instance under both keys, so the hooks
-                // below are attached to it twice.
+                // MySQL and PostgreSQL share one IFreeSql instance under both keys; the hooks below
+                // are attached once per instance.
                 sqlDict[nameof(HourSummary)] = sqlDict[nameof(MinuteSummary)] =new FreeSqlBuilder()
                     .UseConnectionString(DataType.MySql, ConnectionStringHelper.BuildMySqlConnection(
                         new DatabaseParameters(options.DataBaseName, options.Address, options.Port ?? 3306, options.UserName, options.Password)))
@@ -76,7 +76,7 @@ class FreeSqlManager : IFreeSqlManager
         // Tables are synced once up front, so later writes do not have to wait for the schema.
         sqlDict[nameof(HourSummary)].CodeFirst.SyncStructure<HourSummary>();
         sqlDict[nameof(MinuteSummary)].CodeFirst.SyncStructure<MinuteSummary>();
-        sqlDict.Values.ForEach(x =>
+        sqlDict.Values.Distinct().ForEach(x =>
         {
             x.Aop.CommandAfter += (_, e) =>
             {
