@@ -77,6 +77,9 @@ namespace Bridavel.InfluxDBSink
 
         public void Dispose()
         {
+            // Disposing the child scope stops the scheduler and lets WriteService write what is
+            // still queued.
+            _scope.Dispose();
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
+using Autofac;
 using Bridavel.InfluxDBSink.Jobs;
 using Scada.Data.Dto.DataQuery;
+using Scada.Log;
 using static Bridavel.InfluxDBSink.Tests.InfluxSinkFixture;
 
 namespace Bridavel.InfluxDBSink.Tests;
@@ -56,5 +58,25 @@ public class InfluxDBSinkTests(InfluxSinkFixture f) : IClassFixture<InfluxSinkFi
         await f.Run<CleanupJob>();
 
         Assert.Equal([2.0], (await f.Sink.QueryStatistics(request)).ResultSet["301"]);
+    }
+
+    [Fact]
+    public async Task Dispose_WritesQueuedPoints()
+    {
+        var t0 = DateTime.UtcNow.AddMinutes(-3);
+        t0 = t0.AddTicks(-(t0.Ticks % TimeSpan.TicksPerSecond));
+        var builder = new ContainerBuilder();
+        builder.RegisterInstance(f.Options);
+        builder.RegisterInstance(new LogFile()).As<ILog>();
+        using var root = builder.Build();
+        var sink = new InfluxDBSink(root, f.Options, root.Resolve<ILog>());
+        await sink.WriteAsync([Item(401, 4.0)], t0);
+        sink.Dispose();
+
+        var r = await f.Sink.QueryStatistics(new QuerySeriesRequest
+        {
+            Cnls = ["401"], Mode = QueryMode.Range, TimeStart = t0, TimeEnd = t0.AddSeconds(1)
+        });
+        Assert.Equal([4.0], r.ResultSet["401"]);
     }
 }
