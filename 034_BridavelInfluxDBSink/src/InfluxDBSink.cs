@@ -19,7 +19,7 @@ namespace Bridavel.InfluxDBSink
     /// Implementation of the SCADA-Server current data sink
     /// Реализация приёмника текущих данных SCADA-Сервера
     /// </summary>
-    public class InfluxDBSink : IInfluxDBSink
+    public class InfluxDBSink : IInfluxDBSink, IDisposable
     {
         private readonly ILifetimeScope _scope;
         private readonly WriteService _writeService;

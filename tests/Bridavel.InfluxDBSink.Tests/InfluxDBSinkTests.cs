@@ -61,17 +61,16 @@ public class InfluxDBSinkTests(InfluxSinkFixture f) : IClassFixture<InfluxSinkFi
     }
 
     [Fact]
-    public async Task Dispose_WritesQueuedPoints()
+    public async Task DisposingTheHostContainer_WritesQueuedPoints()
     {
         var t0 = DateTime.UtcNow.AddMinutes(-3);
         t0 = t0.AddTicks(-(t0.Ticks % TimeSpan.TicksPerSecond));
         var builder = new ContainerBuilder();
         builder.RegisterInstance(f.Options);
         builder.RegisterInstance(new LogFile()).As<ILog>();
-        using var root = builder.Build();
-        var sink = new InfluxDBSink(root, f.Options, root.Resolve<ILog>());
-        await sink.WriteAsync([Item(401, 4.0)], t0);
-        sink.Dispose();
+        builder.RegisterType<InfluxDBSink>().SingleInstance();
+        using (var root = builder.Build())
+            await root.Resolve<InfluxDBSink>().WriteAsync([Item(401, 4.0)], t0);
 
         var r = await f.Sink.QueryStatistics(new QuerySeriesRequest
         {
