@@ -48,7 +48,6 @@ public class LiveDataController : ControllerBase
                    // across messages on this socket.
                    if (!_tokenService.IsAllowed(clientMessage.Token, ref sessionId, ref userId))
                    {
-                       HttpContext.Response.StatusCode = 401;
                        return;
                    }
                   
@@ -57,7 +56,6 @@ public class LiveDataController : ControllerBase
                    // stays open.
                    if (!int.TryParse(userId, out var userIdInt) || !int.TryParse(clientMessage.ViewId, out var viewIdInt) || !_accessRightsControl.CanAccessView(userIdInt, viewIdInt))
                    {
-                       HttpContext.Response.StatusCode = 401;
                        return;
                    }
                    await _subscriptionManager.OnClientSubscribedAsync(clientMessage.ViewId, webSocket, sessionId);

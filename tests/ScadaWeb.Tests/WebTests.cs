@@ -124,6 +124,22 @@ public class WebTests(WebFixture f) : IClassFixture<WebFixture>
             && item.GetProperty("value").GetRawText() == "[21.5,22,23.25]"));
     }
 
+    [Fact]
+    public async Task LiveSockets_StayOpenAfterARejectedMessage()
+    {
+        foreach (var (path, rejected, good) in new (string, object, object)[]
+        {
+            ("/LiveData", new { viewId = "1", token = "x" }, new { viewId = "1", token = f.Token }),
+            ("/LiveData", new { viewId = "2", token = f.Token }, new { viewId = "1", token = f.Token }),
+            ("/LiveEventlog", new { token = "x", init = true }, new { token = f.Token, init = true })
+        })
+        {
+            using var socket = await f.OpenSocket(path, rejected);
+            await socket.SendAsync(JsonSerializer.SerializeToUtf8Bytes(good), System.Net.WebSockets.WebSocketMessageType.Text, true, CancellationToken.None);
+            Assert.NotNull(await WebFixture.Receive(socket, _ => true));
+        }
+    }
+
     private static double? Value(JsonElement message, string cnlNum) =>
         message.GetProperty("data").TryGetProperty(cnlNum, out var item) ? item.GetProperty("value").GetDouble() : null;
 

@@ -46,9 +46,8 @@ public class LiveDataController : ControllerBase
                 // access then throws, ending the connection.
                 if (!_jwtTokenService.IsAllowed(cm!.Token, out sessionId, out userId))
                 {
-                    // The response has already been upgraded, so the status code has no effect;
-                    // the socket stays open and the message is ignored.
-                    HttpContext.Response.StatusCode = 401;
+                    // The response has already been upgraded, so no status code can be set; the
+                    // socket stays open and the message is ignored.
                     return;
                 }
 
@@ -56,7 +55,6 @@ public class LiveDataController : ControllerBase
                 // token.
                 if (!int.TryParse(userId, out var _))
                 {
-                    HttpContext.Response.StatusCode = 401;
                     return;
                 }
                 await _subscriptionManager.OnClientSubscribedAsync(cm.ViewId!, websocket, sessionId);

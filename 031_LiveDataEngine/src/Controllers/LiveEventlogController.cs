@@ -46,16 +46,14 @@ public class LiveEventlogController : ControllerBase
                 var options = System.Text.Json.JsonSerializer.Deserialize<EventlogSubscribeOptions>(message);
                 if (!_jwtTokenService.IsAllowed(options!.Token, ref sessionId, ref userId))
                 {
-                    // Once upgraded, setting the status code does nothing; a rejected client gets
-                    // no reply and keeps the socket.
-                    HttpContext.Response.StatusCode = 401;
+                    // Once upgraded, no status code can be set; a rejected client gets no reply
+                    // and keeps the socket.
                     return;
                 }
 
                 // userId must parse as an int before the client is subscribed.
                 if (!int.TryParse(userId, out var _))
                 {
-                    HttpContext.Response.StatusCode = 401;
                     return;
                 }
                 await _eventlogSubscriptionManager.OnClientSubscribedAsync(websocket, sessionId, options);
