@@ -159,3 +159,30 @@ public class WebTests(WebFixture f) : IClassFixture<WebFixture>
         Assert.True(doc.GetProperty("paths").TryGetProperty("/Api/Query/Trend", out _));
     }
 }
+
+/// <summary>
+/// The web's services that need no server.
+/// </summary>
+public class WebServiceTests
+{
+    [Fact]
+    public void RefreshId_IsAcceptedOnce_ByConcurrentChecks()
+    {
+        var store = new Scada.Web.Services.DatabaseService();
+        int accepted = 0;
+        for (int i = 0; i < 20000; i++)
+        {
+            string sid = "sid" + i;
+            store.AddSession(sid);
+            using var barrier = new Barrier(2);
+            Parallel.Invoke(Check, Check);
+            void Check()
+            {
+                barrier.SignalAndWait();
+                if (store.CheckAndRemoveSid(sid))
+                    Interlocked.Increment(ref accepted);
+            }
+        }
+        Assert.Equal(20000, accepted);
+    }
+}

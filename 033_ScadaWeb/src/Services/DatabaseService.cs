@@ -54,10 +54,9 @@ namespace Scada.Web.Services
                 if (DateTime.UtcNow - creationTime <= _sessionExpiration)
                 {
                     // 会话有效，删除后返回true
-                    _sessionCache.TryRemove(sid, out _);
-                    // The SID is removed on success, so a second check with the same SID returns
-                    // false.
-                    return true;
+                    // Only the check that removes the SID gets true, so a second check with the
+                    // same SID returns false, also when both read the entry at the same moment.
+                    return _sessionCache.TryRemove(sid, out _);
                 }
                 else
                 {
