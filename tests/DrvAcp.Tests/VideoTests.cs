@@ -1,8 +1,14 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
+using Google.Protobuf;
+using SixLabors.ImageSharp.Diagnostics;
+using sinsegye.acpsharp.acp;
+using VideoProvider.Common.Config;
+using VideoProviderACP.Logic;
 
 namespace DrvAcp.Tests;
 
@@ -96,5 +102,31 @@ public class VideoTests(WebFixture f) : IClassFixture<WebFixture>
     {
         Assert.Equal(HttpStatusCode.BadRequest, (await f.Http.GetAsync("/api/Mjpeg")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await f.Http.GetAsync("/api/Mjpeg?sn=CAM-99")).StatusCode);
+    }
+}
+
+public class VideoPlayerTests
+{
+    [Fact]
+    public void RawFrames_AreCachedAsJpeg_AndReleaseTheirImages()
+    {
+        var player = new AcpImagePlayer(new AcpHelper(new AcpClientConfig { DeviceID = "127.0.0.1.1.1" }), new ACPProviderConfig { Sn = "RAW-1" }).Start();
+        long undisposed = MemoryDiagnostics.TotalUndisposedAllocationCount;
+        foreach (uint channels in new uint[] { 1, 3 })
+        {
+            byte[] frame = new ImageDisplayFrameInfo
+            {
+                TransType = TransmitType.Raw,
+                RawImageInfo = new RawImageInfo { Width = 64, Height = 48, Channels = channels },
+                ImageData = ByteString.CopyFrom(new byte[64 * 48 * channels])
+            }.ToByteArray();
+            nint buffer = Marshal.AllocHGlobal(frame.Length);
+            Marshal.Copy(frame, 0, buffer, frame.Length);
+            AcpHelper.subwinscriberCallback(0, 0, "RAW-1", buffer, (uint)frame.Length, 0);
+            Marshal.FreeHGlobal(buffer);
+            Assert.Equal([0xFF, 0xD8], player.GetNextFrame(0, 0).Span[..2].ToArray());
+        }
+        Assert.Equal(undisposed, MemoryDiagnostics.TotalUndisposedAllocationCount);
+        player.Dispose();
     }
 }

@@ -280,11 +280,12 @@ namespace VideoProviderACP.Logic
             // One channel is treated as grayscale and three as RGB; any other channel count leaves
             // the previous frame in place. The buffer must hold at least width*height*channels
             // bytes, or loading throws and the callback swallows the error.
-            using var rgba = channels == 1
-                ? Image.LoadPixelData<L8>(bytes, width, height).CloneAs<Rgba32>()
+            using Image pixels = channels == 1
+                ? Image.LoadPixelData<L8>(bytes, width, height)
                 : (channels == 3
-                    ? Image.LoadPixelData<Rgb24>(bytes, width, height).CloneAs<Rgba32>()
+                    ? Image.LoadPixelData<Rgb24>(bytes, width, height)
                     : null);
+            using var rgba = pixels?.CloneAs<Rgba32>();
             if (rgba == null) return;
 
             rgba.Mutate(x => { x.AutoOrient(); });
