@@ -250,12 +250,14 @@ namespace VideoProviderACP.Logic
 
             // 解析响应消息
             IpSetResponse ipResp = new IpSetResponse();
-            // Without a response, both result flags stay false.
+            // Without a response, both result flags stay false and error stays Failed; with one,
+            // error is Success when both parts were set.
             if (response != null)
             {
                 ipResp.MergeFrom(response);
                 ipSetResult = ipResp.BSetIp;
                 maskSetResult = ipResp.BSetMask;
+                error = ipSetResult && maskSetResult ? Error.Success : Error.Failed;
             }
             return ret;
         }
