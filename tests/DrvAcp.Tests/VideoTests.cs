@@ -14,7 +14,8 @@ namespace DrvAcp.Tests;
 
 /// <summary>
 /// Runs the web as "dotnet ScadaWeb.dll" from a copy of its build folder whose VideoProvider.json
-/// enables the stand-in camera CAM-01 of Config/AcpDevices.json, on a free loopback port.
+/// enables the stand-in camera CAM-01 of Config/AcpDevices.json and a second camera CAM-02 added
+/// there, on a free loopback port.
 /// </summary>
 public class WebFixture : IAsyncLifetime
 {
@@ -35,8 +36,15 @@ public class WebFixture : IAsyncLifetime
             File.Copy(file, target);
         }
         File.WriteAllText(Path.Combine(dir, "Config", "VideoProvider.json"), """
-            { "enabled": true, "acpConfigs": [ { "address": "127.0.0.1.1.1", "sn": "CAM-01", "deviceType": 2, "controlDevice": true } ] }
+            { "enabled": true, "acpConfigs": [ { "address": "127.0.0.1.1.1", "sn": "CAM-01", "deviceType": 2, "controlDevice": true },
+              { "address": "127.0.0.1.1.1", "sn": "CAM-02", "deviceType": 2, "controlDevice": true } ] }
             """);
+        string devices = Path.Combine(dir, "Config", "AcpDevices.json");
+        File.WriteAllText(devices, File.ReadAllText(devices).Replace("""
+            "cameras": [
+            """, """
+            "cameras": [ { "sn": "CAM-02", "fps": 10, "running": true, "frames": [ "AcpCam3.jpg" ] },
+            """));
 
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -78,7 +86,24 @@ public class VideoTests(WebFixture f) : IClassFixture<WebFixture>
         string config = await f.Http.GetStringAsync("/api/Mjpeg/config");
         Assert.Contains("\"sn\":\"CAM-01\"", config);
 
-        using var response = await f.Http.GetAsync("/api/Mjpeg?sn=CAM-01", HttpCompletionOption.ResponseHeadersRead);
+        var jpegs = await Jpegs("CAM-01");
+        Assert.All(jpegs, jpeg => Assert.True(jpeg.StartsWith("\xFF\xD8") && jpeg.EndsWith("\xFF\xD9")));
+        Assert.True(jpegs.Distinct().Count() > 1, "The stream does not follow the camera");
+    }
+
+    [Fact]
+    public async Task Mjpeg_StreamsEachCameraItsOwnFrames()
+    {
+        // CAM-02 shows one picture only, while CAM-01 shows three
+        Assert.Single((await Jpegs("CAM-02")).Distinct());
+    }
+
+    /// <summary>
+    /// Reads the first 8 JPEG frames of a camera's stream.
+    /// </summary>
+    private async Task<List<string>> Jpegs(string sn)
+    {
+        using var response = await f.Http.GetAsync("/api/Mjpeg?sn=" + sn, HttpCompletionOption.ResponseHeadersRead);
         Assert.Equal("multipart/x-mixed-replace", response.Content.Headers.ContentType.MediaType);
         using Stream stream = await response.Content.ReadAsStreamAsync();
         using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(15));
@@ -87,14 +112,12 @@ public class VideoTests(WebFixture f) : IClassFixture<WebFixture>
         while (Regex.Count(Encoding.Latin1.GetString(data.ToArray()), "--frame\r\n") < 9)
             data.Write(buffer, 0, await stream.ReadAsync(buffer, cts.Token));
 
-        var jpegs = Encoding.Latin1.GetString(data.ToArray()).Split("--frame\r\n", StringSplitOptions.RemoveEmptyEntries)[..8].Select(part =>
+        return Encoding.Latin1.GetString(data.ToArray()).Split("--frame\r\n", StringSplitOptions.RemoveEmptyEntries)[..8].Select(part =>
         {
             Assert.StartsWith("Content-Type: image/jpeg\r\n", part);
             int length = int.Parse(Regex.Match(part, @"Content-Length: (\d+)").Groups[1].Value);
             return part.Substring(part.IndexOf("\r\n\r\n") + 4, length);
         }).ToList();
-        Assert.All(jpegs, jpeg => Assert.True(jpeg.StartsWith("\xFF\xD8") && jpeg.EndsWith("\xFF\xD9")));
-        Assert.True(jpegs.Distinct().Count() > 1, "The stream does not follow the camera");
     }
 
     [Fact]

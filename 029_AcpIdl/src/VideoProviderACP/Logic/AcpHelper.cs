@@ -1,6 +1,7 @@
 using sinsegye.acpsharp.acp.native;
 
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -477,7 +478,7 @@ namespace VideoProviderACP.Logic
         /// </summary>
         public AcpErrorCode ACPSubTopic(String Topic, Action<ImageDisplayFrameInfo> callback)
         {
-            _callbacks = callback;
+            _callbacks[Topic] = callback;
             return acpClient.libacp_Subscribe(Topic, subwinscriberCallback);
         }
 
@@ -486,16 +487,17 @@ namespace VideoProviderACP.Logic
         /// </summary>
         public AcpErrorCode ACPSubHeartTopic(String Topic, Action<HeartMessage> callback)
         {
-            _heartCallbacks = callback;
+            _heartCallbacks[Topic] = callback;
             return acpClient.libacp_Subscribe(Topic, subHeartscriberCallback);
         }
 
         /// <summary>
-        /// These handlers are static and shared by every AcpHelper instance, so a later ACPSubTopic
-        /// or ACPSubHeartTopic call replaces the handler for all earlier subscriptions.
+        /// These handlers are static and shared by every AcpHelper instance, keyed by topic, so each
+        /// message reaches the handler of its own topic; a later ACPSubTopic or ACPSubHeartTopic
+        /// call on the same topic replaces that topic's handler.
         /// </summary>
-        public static Action<ImageDisplayFrameInfo> _callbacks;
-        public static Action<HeartMessage> _heartCallbacks;
+        public static readonly ConcurrentDictionary<string, Action<ImageDisplayFrameInfo>> _callbacks = new();
+        public static readonly ConcurrentDictionary<string, Action<HeartMessage>> _heartCallbacks = new();
 
         public AcpErrorCode ACPUnSubTopic(String Topic)
         {
@@ -514,8 +516,10 @@ namespace VideoProviderACP.Logic
             {
                 response.MergeFrom(requestBody);
             }
-            // Frames that arrive before any handler is registered are parsed and then dropped.
-            _callbacks?.Invoke(response);
+            // Frames that arrive before a handler is registered for their topic are parsed and then
+            // dropped.
+            if (_callbacks.TryGetValue(szTopic, out var callback))
+                callback(response);
         }
 
         static void MsgHeartHandler(uint idGroup, uint idOffset, string szTopic, nint req, uint req_len, nint lpContext)
@@ -527,7 +531,8 @@ namespace VideoProviderACP.Logic
             {
                 response.MergeFrom(requestBody);
             }
-            _heartCallbacks?.Invoke(response);
+            if (_heartCallbacks.TryGetValue(szTopic, out var callback))
+                callback(response);
 
         }
         #endregion
