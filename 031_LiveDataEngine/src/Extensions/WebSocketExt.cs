@@ -72,8 +72,9 @@ public static class WebSocketExt
         try
         {
             // A 4096-byte buffer; a longer message or one split over frames arrives as several
-            // parts, each passed on its own.
+            // parts, gathered until the end of the message.
             var buffer = new byte[4096];
+            using var received = new MemoryStream();
 
             while (webSocket.State == WebSocketState.Open && !cancellationToken.IsCancellationRequested)
             {
@@ -85,10 +86,15 @@ public static class WebSocketExt
                     // Binary frames are ignored without closing the connection.
                     if (result.MessageType == WebSocketMessageType.Text)
                     {
-                        // Each frame is decoded alone, so a multi-byte UTF-8 character split at a
-                        // frame edge gives broken text.
-                        string message = Encoding.UTF8.GetString(buffer, 0, result.Count);
-                        await onMessageReceived(message);
+                        // The whole message is decoded at once, so a multi-byte UTF-8 character
+                        // split at a frame edge stays whole.
+                        received.Write(buffer, 0, result.Count);
+                        if (result.EndOfMessage)
+                        {
+                            string message = Encoding.UTF8.GetString(received.GetBuffer(), 0, (int)received.Length);
+                            received.SetLength(0);
+                            await onMessageReceived(message);
+                        }
                     }
                     else if (result.MessageType == WebSocketMessageType.Close)
                     {
