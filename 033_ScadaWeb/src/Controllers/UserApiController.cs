@@ -76,7 +76,7 @@ public class UserApiController : ControllerBase
             UserID = (int)userEntity.ID,
             RoleName = "",
             Username = userEntity.Name,
-            TimeZone = userEntity.ID == bx.UserEntity!.ID ? bx.TimeZone.DisplayName : Scada.Lang.CommonPhrases.UndefinedSign
+            TimeZone = userEntity.ID == bx.UserEntity?.ID ? bx.TimeZone.DisplayName : Scada.Lang.CommonPhrases.UndefinedSign
         };
         return userProfile;
     }
