@@ -20,8 +20,10 @@ internal class ConnectionManager : IConnectionManager
     public async Task AddSocketAsync(WebSocket socket, string sessionId, string viewId)
     {
         // The set passed to GetOrAdd is only stored when the key is new; otherwise the existing
-        // set is used.
-        _subscriptions.GetOrAdd(viewId, new ConcurrentHashSet<WebSocket>()).Add(socket);
+        // set is used. The lock keeps this add out of a set that a removal has just found empty
+        // and dropped.
+        lock (_subscriptions)
+            _subscriptions.GetOrAdd(viewId, new ConcurrentHashSet<WebSocket>()).Add(socket);
         _sessions.GetOrAdd(sessionId, new ConcurrentHashSet<WebSocket>()).Add(socket);
     }
     /// <summary>
@@ -34,9 +36,12 @@ internal class ConnectionManager : IConnectionManager
         foreach (var (viewId, sockets) in _subscriptions)
         {
             sockets.Remove(socket);
-            if (sockets.IsEmpty)
+            lock (_subscriptions)
             {
-                _subscriptions.TryRemove(viewId, out _);
+                if (sockets.IsEmpty)
+                {
+                    _subscriptions.TryRemove(KeyValuePair.Create(viewId, sockets));
+                }
             }
         }
 
@@ -71,9 +76,12 @@ internal class ConnectionManager : IConnectionManager
                 foreach (var (viewId, subscribedSockets) in _subscriptions)
                 {
                     subscribedSockets.Remove(socket);
-                    if (subscribedSockets.IsEmpty)
+                    lock (_subscriptions)
                     {
-                        _subscriptions.TryRemove(viewId, out _);
+                        if (subscribedSockets.IsEmpty)
+                        {
+                            _subscriptions.TryRemove(KeyValuePair.Create(viewId, subscribedSockets));
+                        }
                     }
                 }
                 // If the socket is still open, close it.
