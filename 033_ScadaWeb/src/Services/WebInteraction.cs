@@ -56,14 +56,17 @@ internal sealed class WebInteraction : IWebInteraction, IDisposable
     // 控制重连频率
     private bool Reconnect()
     {
-        // This read is outside the lock, so two threads can both pass the rate check. The
-        // timestamp is updated only after a successful rebuild, so a failed attempt can be retried
-        // at once.
+        // This read is outside the lock, so two threads can both pass the rate check; it is made
+        // again under the lock, so only the first rebuilds the channel and the other keeps the new
+        // one. The timestamp is updated only after a successful rebuild, so a failed attempt can be
+        // retried at once.
         if ((DateTime.UtcNow - _lastReconnectAttempt).TotalSeconds < ReconnectIntervalSec)
             return false;
 
         lock (_sync)
         {
+            if ((DateTime.UtcNow - _lastReconnectAttempt).TotalSeconds < ReconnectIntervalSec)
+                return false;
             try
             {
                 _log.WriteWarning("[WebInteraction] Reconnecting channel...");
