@@ -124,6 +124,22 @@ public class WebTests(WebFixture f) : IClassFixture<WebFixture>
             && item.GetProperty("value").GetRawText() == "[21.5,22,23.25]"));
     }
 
+    [Fact]
+    public async Task LiveSockets_StayOpenAfterARejectedMessage()
+    {
+        foreach (var (path, rejected, good) in new (string, object, object)[]
+        {
+            ("/LiveData", new { viewId = "1", token = "x" }, new { viewId = "1", token = f.Token }),
+            ("/LiveData", new { viewId = "2", token = f.Token }, new { viewId = "1", token = f.Token }),
+            ("/LiveEventlog", new { token = "x", init = true }, new { token = f.Token, init = true })
+        })
+        {
+            using var socket = await f.OpenSocket(path, rejected);
+            await socket.SendAsync(JsonSerializer.SerializeToUtf8Bytes(good), System.Net.WebSockets.WebSocketMessageType.Text, true, CancellationToken.None);
+            Assert.NotNull(await WebFixture.Receive(socket, _ => true));
+        }
+    }
+
     private static double? Value(JsonElement message, string cnlNum) =>
         message.GetProperty("data").TryGetProperty(cnlNum, out var item) ? item.GetProperty("value").GetDouble() : null;
 
@@ -141,5 +157,32 @@ public class WebTests(WebFixture f) : IClassFixture<WebFixture>
     {
         var doc = await f.Http.GetFromJsonAsync<JsonElement>("/swagger/v1/swagger.json");
         Assert.True(doc.GetProperty("paths").TryGetProperty("/Api/Query/Trend", out _));
+    }
+}
+
+/// <summary>
+/// The web's services that need no server.
+/// </summary>
+public class WebServiceTests
+{
+    [Fact]
+    public void RefreshId_IsAcceptedOnce_ByConcurrentChecks()
+    {
+        var store = new Scada.Web.Services.DatabaseService();
+        int accepted = 0;
+        for (int i = 0; i < 20000; i++)
+        {
+            string sid = "sid" + i;
+            store.AddSession(sid);
+            using var barrier = new Barrier(2);
+            Parallel.Invoke(Check, Check);
+            void Check()
+            {
+                barrier.SignalAndWait();
+                if (store.CheckAndRemoveSid(sid))
+                    Interlocked.Increment(ref accepted);
+            }
+        }
+        Assert.Equal(20000, accepted);
     }
 }
