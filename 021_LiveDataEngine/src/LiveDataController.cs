@@ -48,6 +48,7 @@ public class LiveDataController : ControllerBase
                    // across messages on this socket.
                    if (!_tokenService.IsAllowed(clientMessage.Token, ref sessionId, ref userId))
                    {
+                       if (!HttpContext.Response.HasStarted) HttpContext.Response.StatusCode = 401;
                        return;
                    }
                   
@@ -56,6 +57,7 @@ public class LiveDataController : ControllerBase
                    // stays open.
                    if (!int.TryParse(userId, out var userIdInt) || !int.TryParse(clientMessage.ViewId, out var viewIdInt) || !_accessRightsControl.CanAccessView(userIdInt, viewIdInt))
                    {
+                       if (!HttpContext.Response.HasStarted) HttpContext.Response.StatusCode = 401;
                        return;
                    }
                    await _subscriptionManager.OnClientSubscribedAsync(clientMessage.ViewId, webSocket, sessionId);

@@ -46,8 +46,9 @@ public class LiveDataController : ControllerBase
                 // access then throws, ending the connection.
                 if (!_jwtTokenService.IsAllowed(cm!.Token, out sessionId, out userId))
                 {
-                    // The response has already been upgraded, so no status code can be set; the
-                    // socket stays open and the message is ignored.
+                    // The response has already been upgraded, so no status code is set; the socket
+                    // stays open and the message is ignored.
+                    if (!HttpContext.Response.HasStarted) HttpContext.Response.StatusCode = 401;
                     return;
                 }
 
@@ -55,6 +56,7 @@ public class LiveDataController : ControllerBase
                 // token.
                 if (!int.TryParse(userId, out var _))
                 {
+                    if (!HttpContext.Response.HasStarted) HttpContext.Response.StatusCode = 401;
                     return;
                 }
                 await _subscriptionManager.OnClientSubscribedAsync(cm.ViewId!, websocket, sessionId);

@@ -46,14 +46,16 @@ public class LiveEventlogController : ControllerBase
                 var options = System.Text.Json.JsonSerializer.Deserialize<EventlogSubscribeOptions>(message);
                 if (!_jwtTokenService.IsAllowed(options!.Token, ref sessionId, ref userId))
                 {
-                    // Once upgraded, no status code can be set; a rejected client gets no reply
-                    // and keeps the socket.
+                    // Once upgraded, no status code is set; a rejected client gets no reply and
+                    // keeps the socket.
+                    if (!HttpContext.Response.HasStarted) HttpContext.Response.StatusCode = 401;
                     return;
                 }
 
                 // userId must parse as an int before the client is subscribed.
                 if (!int.TryParse(userId, out var _))
                 {
+                    if (!HttpContext.Response.HasStarted) HttpContext.Response.StatusCode = 401;
                     return;
                 }
                 await _eventlogSubscriptionManager.OnClientSubscribedAsync(websocket, sessionId, options);
