@@ -107,7 +107,7 @@ public class DataSourceContext : IDisposable
 
     public async Task SaveDataAsync(List<DataPoint> entities)
     {
-        var unw = _freeSql.CreateUnitOfWork();
+        using var unw = _freeSql.CreateUnitOfWork();
 
         var repo = unw.GetRepository<DataPoint>();
         repo.UnitOfWork.Commit();
@@ -121,7 +121,7 @@ public class DataSourceContext : IDisposable
 
     public async Task UpdatePageAsync(List<DataPoint>? add = null, List<DataPoint>? update = null, List<DataPoint>? delete = null)
     {
-        var unw = _freeSql.CreateUnitOfWork();
+        using var unw = _freeSql.CreateUnitOfWork();
 
         var repo = unw.GetRepository<DataPoint>();
         if (add?.Any() == true)
@@ -130,10 +130,11 @@ public class DataSourceContext : IDisposable
             add.ForEach(x => x.Id = 0);
             // An added point with no value starts from its Default.
             add.Where(x => string.IsNullOrEmpty(x.Value)).ForEach(x => x.Value = x.Default);
+            // A point with no Default takes its value as Default.
             add.ForEach(x =>
             {
                 if (string.IsNullOrEmpty(x.Default))
-                    x.Value = x.Default;
+                    x.Default = x.Value;
             });
             await repo.InsertAsync(add);
         }
@@ -152,13 +153,14 @@ public class DataSourceContext : IDisposable
             update.ForEach(x =>
             {
                 if (string.IsNullOrEmpty(x.Default))
-                    x.Value = x.Default;
+                    x.Default = x.Value;
             });
             // LastUpdate is left out so a page edit does not overwrite the stored timestamp.
             await repo.UpdateDiy.SetSource(update).IgnoreColumns(x => x.LastUpdate).ExecuteAffrowsAsync();
         }
 
-        // Inserts, deletions and updates are committed together in one unit of work.
+        // Inserts, deletions and updates are committed together in one unit of work; on an error
+        // disposing it rolls them back and frees its connection.
         unw.Commit();
     }
 }

@@ -26,4 +26,17 @@ public class LocalPersisterStoreTests
         Assert.Equal(("B", "3.5"), (point.Name, point.Value));
         Assert.Equal(b.Id.ToString("D4"), Assert.Single(saved.GetCnlPrototypes()).TagCode);
     }
+
+    [Fact]
+    public async Task PointWithValueButNoDefault_KeepsValue_WhenAddedAndUpdated()
+    {
+        using var context = new DataSourceContext(Path.GetTempFileName()).Init();
+        await context.UpdatePageAsync(add: [new DataPoint { Name = "A", DataType = PayloadType.INT64, Value = "4" }]);
+        DataPoint point = Assert.Single(await context.SelectAllAsync());
+        Assert.Equal("4", point.Value);
+
+        (point.Value, point.Default) = ("5", "");
+        await context.UpdatePageAsync(update: [point]);
+        Assert.Equal("5", Assert.Single(await context.SelectAllAsync()).Value);
+    }
 }
