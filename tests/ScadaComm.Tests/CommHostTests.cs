@@ -37,11 +37,7 @@ public class CommHostTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
+        int port = FreePort();
         server = new ServerHost(new ServerHostConfig
         {
             ProjectName = "Test" + Guid.NewGuid().ToString("N"),
@@ -84,10 +80,19 @@ public class CommHostTests : IAsyncLifetime
         context.UpdatePageAsync(add: points.Select(p => new DataPoint { Name = p.Value, DataType = p.Type, Default = p.Value }).ToList()).Wait();
     }
 
-    private DeviceLogic StartMqtt(int num, string topic)
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    private DeviceLogic StartMqtt(int num, string topic, int port = 1883)
     {
         File.WriteAllText(Path.Combine(ConfigDir, MQTTLineConfig.GetFileName(num)),
-            """<MQTTLineConfig><ConnectionOptions ipAddress="127.0.0.1" port="1883" useTls="false" /></MQTTLineConfig>""");
+            $"""<MQTTLineConfig><ConnectionOptions ipAddress="127.0.0.1" port="{port}" useTls="false" /></MQTTLineConfig>""");
         File.WriteAllText(Path.Combine(ConfigDir, MQTTDeviceConfig.GetFileName(num)), $"""
             <MQTTDeviceConfig>
               <SubConfigs>
@@ -180,5 +185,29 @@ public class CommHostTests : IAsyncLifetime
             mqtt.PublishStringAsync(topic + "/num", "7").Wait();
             return Equals(Value(device, "Num"), 7.0);
         });
+    }
+
+    [Fact]
+    public async Task Mqtt_SubscribesTopics_WhenBrokerComesUpAfterLineStart()
+    {
+        string topic = "test/" + Guid.NewGuid().ToString("N");
+        int port = FreePort();
+        var device = (DevMqttLogic)StartMqtt(23, topic, port);
+        using Process broker = Process.Start("mosquitto", $"-p {port}");
+        try
+        {
+            Until(() => device.IsConnected);
+            using IMqttClient client = new MqttClientFactory().CreateMqttClient();
+            await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).Build());
+            Until(() =>
+            {
+                client.PublishStringAsync(topic + "/num", "8").Wait();
+                return Equals(Value(device, "Num"), 8.0);
+            });
+        }
+        finally
+        {
+            broker.Kill();
+        }
     }
 }

@@ -118,7 +118,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.Logic
                 Log.WriteError("Failed to load config: " + errMsg);
             }
             // Topics are subscribed only after a successful connect. If the connect fails, Session
-            // retries it, but the list is still empty then, so nothing gets resubscribed.
+            // retries it and subscribes the topics then.
             if (mqttClientHelper.Connect())
             {
                 SubscribeToTopics();
@@ -198,6 +198,8 @@ namespace Scada.Comm.Drivers.DrvMqtt.Logic
                     if (mqttClientHelper.Connect())
                     {
                         ResubscribeAll();
+                        // Topics not yet accepted, all of them when the first connect failed.
+                        SubscribeToTopics();
                     }
                 }
                 FinishRequest();
@@ -260,9 +262,9 @@ namespace Scada.Comm.Drivers.DrvMqtt.Logic
                     catch (Exception ex)
                     {
                         Log.WriteLine("JSON serialization error: " + ex.Message);
-                        // After a serialization error the message is still published, but with an
-                        // empty payload.
-                        payload = Array.Empty<byte>();
+                        // Nothing is published after a serialization error; FinishCommand still
+                        // runs in the finally block.
+                        return;
                     }
                 }
 
