@@ -30,7 +30,7 @@ internal sealed class OpcObjectAggregator
 
         // Reverse index: leaf variable NodeId -> multiple DataPaths
         public Dictionary<string, List<string>> VarToPaths { get; } =
-            new(StringComparer.OrdinalIgnoreCase);
+            new(StringComparer.Ordinal);
 
         // JSON-state dictionary (hierarchical key bracket)
         public Dictionary<string, object> State { get; } =
@@ -94,11 +94,11 @@ internal sealed class OpcObjectAggregator
                 .ToList();
 
             // 2) Warm-check which uniq NodeIDs are Object
-            var uniqRoots = allItems.Select(it => it.NodeID).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+            var uniqRoots = allItems.Select(it => it.NodeID).Distinct(StringComparer.Ordinal).ToList();
             var objMap = UaReadHelper.WarmObjectFlags(session, uniqRoots);
 
             // 3) Recursive browse variable and mapping
-            var dyn = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            var dyn = new HashSet<string>(StringComparer.Ordinal);
 
             foreach (var it in allItems)
             {
@@ -144,25 +144,30 @@ internal sealed class OpcObjectAggregator
 
                 // 5) Read first value from assembled state
                 var first = UaReadHelper.ReadValues(session, dyn, TimestampsToReturn.Neither);
-                foreach (var kv in first)
+                // Notifications already arrive on the subscription's thread, and HandleValue
+                // takes the same lock before it changes a state.
+                lock (_objects)
                 {
-                    var dv = kv.Value;
-                    if (!StatusCode.IsGood(dv.StatusCode)) continue;
-
-                    // We need to know which object/path the dynamic leaf belongs to, to emit state to the correct object.
-                    foreach (var (objEntry, paths) in FindOwners(kv.Key))
+                    foreach (var kv in first)
                     {
-                        foreach (var p in paths)
+                        var dv = kv.Value;
+                        if (!StatusCode.IsGood(dv.StatusCode)) continue;
+
+                        // We need to know which object/path the dynamic leaf belongs to, to emit state to the correct object.
+                        foreach (var (objEntry, paths) in FindOwners(kv.Key))
                         {
-                            var parts = p.Split('.');
-                            OpcJsonHelper.Upsert(objEntry.State, parts, dv.Value);
+                            foreach (var p in paths)
+                            {
+                                var parts = p.Split('.');
+                                OpcJsonHelper.Upsert(objEntry.State, parts, dv.Value);
+                            }
                         }
                     }
-                }
 
-                // First emit
-                foreach (var e in _objects.Values)
-                    EmitObjectStateToDeviceData(e);
+                    // First emit
+                    foreach (var e in _objects.Values)
+                        EmitObjectStateToDeviceData(e);
+                }
             }
 
             _log.Debug($"[OpcObjectAgg] Wiring ok. objects={_objects.Count}, dynamicVars={dyn.Count}");
@@ -190,7 +195,8 @@ internal sealed class OpcObjectAggregator
             _subHelper.Close(session); // unwire callbacks & drop monitored items
             // _initOnce is not cleared here, so EnsureWiring does nothing again until Reset is
             // called.
-            _objects.Clear();
+            lock (_objects)
+                _objects.Clear();
             _log.Debug("[OpcObjectAgg] Closed and resources released.");
         }
         catch (Exception ex)
@@ -210,18 +216,21 @@ internal sealed class OpcObjectAggregator
             if (nodeId == null) return;
             var varNodeId = nodeId.ToString();
 
-            foreach (var (objEntry, paths) in FindOwners(varNodeId))
+            lock (_objects)
             {
-                // If status is bad, write null — do NOT emit stale value with a Quality flag.
-                var value = StatusCode.IsGood(dv.StatusCode) ? dv.Value : null;
-                foreach (var p in paths)
+                foreach (var (objEntry, paths) in FindOwners(varNodeId))
                 {
-                    var parts = p.Split('.');
-                    OpcJsonHelper.Upsert(objEntry.State, parts, value);
-                }
+                    // If status is bad, write null — do NOT emit stale value with a Quality flag.
+                    var value = StatusCode.IsGood(dv.StatusCode) ? dv.Value : null;
+                    foreach (var p in paths)
+                    {
+                        var parts = p.Split('.');
+                        OpcJsonHelper.Upsert(objEntry.State, parts, value);
+                    }
 
-                // Each change rebuilds and emits the whole JSON of every owning object.
-                EmitObjectStateToDeviceData(objEntry);
+                    // Each change rebuilds and emits the whole JSON of every owning object.
+                    EmitObjectStateToDeviceData(objEntry);
+                }
             }
         }
         catch (Exception ex)

@@ -19,9 +19,8 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
             int depth)
         {
             var result = new List<(string, string[])>();
-            // Visited keys are NodeId strings compared case-insensitively, so two ids differing
-            // only in case count as one node and the second is never browsed.
-            var visited = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            // Visited keys are NodeId strings compared exactly, as node ids are case-sensitive.
+            var visited = new HashSet<string>(StringComparer.Ordinal);
 
             bool unlimited = depth < 0;
 
@@ -81,7 +80,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
                 throw new ArgumentNullException(nameof(objectNodeId));
 
             var tuples = new List<(NodeId, string[])>();
-            var visited = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            var visited = new HashSet<string>(StringComparer.Ordinal);
             bool unlimited = depth < 0;
 
             void Recurse(NodeId parent, List<string> prefix, int remainingDepth)

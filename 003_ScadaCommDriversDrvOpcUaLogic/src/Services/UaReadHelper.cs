@@ -14,9 +14,10 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
     ISession session,
     IEnumerable<string> nodeIds)
         {
-            // Duplicates differing only in case are read once, so results index i matches ids i.
-            var ids = nodeIds.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
-            var map = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+            // Duplicates are read once, so results index i matches ids i; node ids are
+            // case-sensitive, so ids differing in case are both read.
+            var ids = nodeIds.Distinct(StringComparer.Ordinal).ToList();
+            var map = new Dictionary<string, bool>(StringComparer.Ordinal);
             if (ids.Count == 0) return map;
 
             var toRead = new ReadValueIdCollection();
@@ -46,8 +47,8 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
         IEnumerable<string> nodeIds,
         TimestampsToReturn ttr = TimestampsToReturn.Neither)
         {            
-            var ids = nodeIds.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
-            var map = new Dictionary<string, DataValue>(StringComparer.OrdinalIgnoreCase);
+            var ids = nodeIds.Distinct(StringComparer.Ordinal).ToList();
+            var map = new Dictionary<string, DataValue>(StringComparer.Ordinal);
             if (ids.Count == 0) return map;
 
             var toRead = new ReadValueIdCollection();

@@ -43,9 +43,18 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
             };
 
             // The subscription must be added to the session before Create, which creates it on the
-            // server.
+            // server. One the server refuses is removed again, so the next call creates a new one.
             session.AddSubscription(_sub);
-            _sub.Create();
+            try
+            {
+                _sub.Create();
+            }
+            catch
+            {
+                session.RemoveSubscription(_sub);
+                _sub = null;
+                throw;
+            }
 
             _log.Debug($"[UaSub] Created subscription '{displayName}'");
             return _sub;
@@ -80,14 +89,14 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
         {
             if (_sub is null) throw new InvalidOperationException("Subscription not created.");
 
-            // Items already monitored are matched by StartNodeId text, case-insensitively, so
-            // calling again with the same ids adds nothing.
+            // Items already monitored are matched by StartNodeId text, exactly, so calling again
+            // with the same ids adds nothing.
             var existing = new HashSet<string>(
                 _sub.MonitoredItems.Select(i => i.StartNodeId?.ToString() ?? ""),
-                StringComparer.OrdinalIgnoreCase);
+                StringComparer.Ordinal);
 
             var toAdd = new List<MonitoredItem>();
-            foreach (var id in nodeIds.Distinct(StringComparer.OrdinalIgnoreCase))
+            foreach (var id in nodeIds.Distinct(StringComparer.Ordinal))
             {
                 if (existing.Contains(id)) continue;
 
