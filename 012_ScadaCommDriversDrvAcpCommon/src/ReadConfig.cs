@@ -80,13 +80,13 @@ public class ReadConfig : FieldList
 
 	/// <summary>
 	/// Stores the ARRAY_ name of an array's element type into DataType, as WriteConfig does; a type
-	/// without one leaves DataType empty.
+	/// without one, an ARRAY_ name included, is kept.
 	/// </summary>
 	public string GetArrayTypeNameAndArray()
 	{
 		if (!IsArray)
 			return DataType;
-		DataType = KnownTypes.Types.ContainsKey(DataType) && KnownTypes.Types.ContainsKey("ARRAY_" + DataType) ? "ARRAY_" + DataType : string.Empty;
+		DataType = KnownTypes.Types.ContainsKey(DataType) && KnownTypes.Types.ContainsKey("ARRAY_" + DataType) ? "ARRAY_" + DataType : DataType;
 		return DataType;
 	}
 }

@@ -124,12 +124,11 @@ public class WriteConfig:FieldList
 
 	/// <summary>
 	/// Converts a plain name to its ARRAY_ form and stores the result back into DataType, so INT
-	/// becomes ARRAY_INT. A second call sees ARRAY_INT, matches no branch and leaves DataType
-	/// empty.
+	/// becomes ARRAY_INT. A name with no ARRAY_ form, ARRAY_INT itself on a second call, is kept.
 	/// </summary>
 	public string GetArrayTypeNameAndArray()
 	{
-		string unsafeStr = string.Empty;
+		string unsafeStr = DataType;
 		// Settings that are not arrays return DataType and are not modified.
 		if (!IsArray)
 		{
@@ -199,8 +198,7 @@ public class WriteConfig:FieldList
 				unsafeStr = "ARRAY_STRING";
 			}
 		}
-		// Every array setting reaches this line, so a name that is unknown or not listed, BYTE for
-		// one, overwrites DataType with an empty string.
+		// A name that is unknown or not listed, BYTE for one, is stored back unchanged.
 		DataType = unsafeStr;
 		return unsafeStr;
 	}
@@ -208,11 +206,11 @@ public class WriteConfig:FieldList
 	/// <summary>
 	/// Inverse of GetArrayTypeNameAndArray: ARRAY_INT becomes INT and is stored into DataType. The
 	/// conversion only applies when KnownTypes.Types has an entry under the ARRAY_ name itself;
-	/// otherwise DataType becomes empty.
+	/// otherwise DataType is kept.
 	/// </summary>
 	public string GetDataTypeByArray()
 	{
-		string unsafeStr = string.Empty;
+		string unsafeStr = DataType;
 		if (!IsArray)
 		{
 			return DataType;

@@ -91,9 +91,15 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                         continue;
                     }
 
-                    // The read error is discarded, so a failed read still publishes whatever the
+                    // A failed read makes the tag undefined instead of publishing whatever the
                     // freshly created instance holds.
-                    _helper.Client.ReadVar(readConfig.VarName, plcOpenValue, out _);
+                    _helper.Client.ReadVar(readConfig.VarName, plcOpenValue, out string readError);
+                    if (readError != null)
+                    {
+                        Log.WriteLine("Acp ReadVar Error {0}:{1}", readConfig.VarName, readError);
+                        DeviceData.Set(readConfig.TagCode, null, 0);
+                        continue;
+                    }
                     if (readConfig.IsArray)
                     {
                         var type = plcOpenValue.GetType();
@@ -145,10 +151,11 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                     }
                 }
 
-                // FinishRequest and FinishSession run only when every variable has been processed;
-                // an exception skips them and is rethrown to the caller.
+                // FinishRequest, FinishSession and the polling delay run only when every variable
+                // has been processed; an exception skips them and is rethrown to the caller.
                 FinishRequest();
                 FinishSession();
+                SleepPollingDelay();
             }
             catch (Exception ex)
             {
@@ -296,18 +303,17 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                         var json = (System.Text.Json.JsonElement)val;
 
                         // The _ACP suffix is swapped for _CS to find the companion class whose
-                        // properties list the fields to fill.
-                        var csharpCustom = _customizeAssembly.GetType(plcdataType.Replace("ACP", "CS"));
+                        // properties list the fields to fill; an ACP inside the name stays.
+                        var csharpCustom = _customizeAssembly.GetType(plcdataType[..^"ACP".Length] + "CS");
                         var obj1 = Activator.CreateInstance(csharpCustom) ?? throw new Exception("实例化 CsharpCustom 失败");
 
                         var obj = Activator.CreateInstance(targetClrType) ?? throw new Exception("实例化 targetClrType 失败");
                         foreach (var prop in csharpCustom.GetProperties())
                         {
                             {
-                                // JSON keys are matched to the lower-cased property name, so a
-                                // payload key keeping its original case is not found and that
-                                // field keeps its default.
-                                if (json.TryGetProperty(prop.Name.ToLower(), out var element))
+                                // JSON keys are matched to the property name as the read side
+                                // gives it, else to the lower-cased name.
+                                if (json.TryGetProperty(prop.Name, out var element) || json.TryGetProperty(prop.Name.ToLower(), out element))
                                 {
                                     JsonAssignmentHelper.SetPropertyValue(prop, element, targetClrType, obj);
                                 }
@@ -577,9 +583,9 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
             }
             catch (Exception ex)
             {
-                // A conversion failure is only logged, leaving that field as it was, and the write
-                // still goes ahead.
+                // A conversion failure is logged and passed on, so the struct is not written.
                 Console.WriteLine($"赋值错误: 属性={prop.Name}, 类型={prop.PropertyType}, 错误={ex.Message}");
+                throw;
             }
         }
     }

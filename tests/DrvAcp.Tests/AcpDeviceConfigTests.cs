@@ -17,4 +17,19 @@ public class AcpDeviceConfigTests
         Assert.NotEmpty(config.ReadConfigs);
         Assert.All(config.ReadConfigs, readConfig => Assert.Equal(VarQueryNodeType.Leaf, readConfig.QueryNodeType));
     }
+
+    [Fact]
+    public void ArrayTypeNameConversions_KeepTypesTheyDoNotList_AndRepeatSafely()
+    {
+        var write = new WriteConfig { IsArray = true, DataType = "BYTE" };
+        Assert.Equal("BYTE", write.GetArrayTypeNameAndArray());
+        Assert.Equal("BYTE", write.GetDataTypeByArray());
+        Assert.Equal("BYTE", new ReadConfig { IsArray = true, DataType = "BYTE" }.GetArrayTypeNameAndArray());
+
+        write.DataType = "INT";
+        write.GetArrayTypeNameAndArray();
+        Assert.Equal("ARRAY_INT", write.GetArrayTypeNameAndArray());
+        write.GetDataTypeByArray();
+        Assert.Equal("INT", write.GetDataTypeByArray());
+    }
 }

@@ -85,6 +85,16 @@ public class AcpDriverTests : IAsyncLifetime
     }
 
     [Fact]
+    public void Sessions_KeepThePollingDelay()
+    {
+        Until("Speed", _ => true);
+        var sessionTimes = new HashSet<DateTime>();
+        for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 1000; Thread.Sleep(1))
+            sessionTimes.Add(device.LastSessionTime);
+        Assert.InRange(sessionTimes.Count, 1, 6);
+    }
+
+    [Fact]
     public async Task Commands_WriteScalarAndStructFromJson()
     {
         await SendCommand("Setpoint", "35.5");
@@ -104,5 +114,34 @@ public class AcpDriverTests : IAsyncLifetime
 
         await SendCommand("Counters", "\"[4, 5, 6]\"");
         Until("Counters", v => ((short[])v).SequenceEqual(new short[] { 4, 5, 6 }));
+    }
+
+    [Fact]
+    public async Task StructCommand_TakesReadSideKeys_WritesNothingOnBadField_AndFailedReadIsUndefined()
+    {
+        const string Fields = """<fields><field varName="X" dataType="LREAL" /><field varName="Y" dataType="LREAL" /><field varName="Label" dataType="STRING" /></fields>""";
+        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Config", "DrvAcp_026.xml"), $"""
+            <AcpDeviceConfig>
+              <ReadConfigs>
+                <ReadConfig tagCode="Missing" varName="GVL.Missing" dataType="REAL" />
+                <ReadConfig tagCode="Setpoint" varName="GVL.Setpoint" dataType="LREAL" />
+                <ReadConfig tagCode="Target" varName="Axis.Target" dataType="STRUCT" isStruct="true">{Fields}</ReadConfig>
+              </ReadConfigs>
+              <WriteConfigs><WriteConfig cmdCode="SetTarget" varName="Axis.Target" dataType="STRUCT" isStruct="true">{Fields}</WriteConfig></WriteConfigs>
+            </AcpDeviceConfig>
+            """);
+        comm.Stop();
+        comm = new CommHost(new CommHostConfig { Server = { Host = "127.0.0.1", Port = server.Config.Port },
+            Lines = [new() { CommLineNum = 25, Driver = "DrvAcp", Devices = [new() { DeviceNum = 26 }] }] }, AppContext.BaseDirectory, log);
+        comm.Start();
+        device = comm.Devices[0];
+
+        await SendCommand("SetTarget", """{ "X": 3.5, "Y": 4, "Label": "Mixed" }""");
+        await SendCommand("SetTarget", """{ "X": "far", "Y": 5, "Label": "Bad" }""");
+        await SendCommand("Setpoint", "9");
+        Until("Setpoint", v => v is 9.0);
+        JsonElement target = Json(Until("Target", _ => true));
+        Assert.Equal((3.5, "Mixed"), (target.GetProperty("X").GetDouble(), target.GetProperty("Label").GetString()));
+        Assert.True(device.DeviceData.TryGet("Missing", out _, out int stat) && stat == 0);
     }
 }
