@@ -27,7 +27,7 @@ public class WebFixture : IAsyncLifetime
     public async Task InitializeAsync()
     {
         var outDir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
-        string webDir = Path.Combine(outDir.FullName, "..", "..", "..", "..", "..", "033_ScadaWeb", "bin", outDir.Parent.Name, "net10.0");
+        string webDir = Path.Combine(outDir.FullName, "..", "..", "..", "..", "..", "ScadaWeb", "bin", outDir.Parent.Name, "net10.0");
         foreach (string file in Directory.GetFiles(webDir, "*", SearchOption.AllDirectories)
             .Where(file => !Path.GetRelativePath(webDir, file).StartsWith("Log")))
         {

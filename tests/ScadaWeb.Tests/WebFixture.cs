@@ -54,7 +54,7 @@ public class WebFixture : IAsyncLifetime
 
         // bin/<configuration>/net10.0 of this project and of the web
         var outDir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
-        string webDir = Path.Combine(outDir.FullName, "..", "..", "..", "..", "..", "033_ScadaWeb", "bin", outDir.Parent.Name, "net10.0");
+        string webDir = Path.Combine(outDir.FullName, "..", "..", "..", "..", "..", "ScadaWeb", "bin", outDir.Parent.Name, "net10.0");
         int webPort = FreePort();
         web = Process.Start(new ProcessStartInfo("dotnet",
             $"ScadaWeb.dll --urls http://127.0.0.1:{webPort} --ConnectionOptions:Port={server.Config.Port} --LiveData:RefreshIntervalMs=200")
