@@ -17,13 +17,12 @@ public static class WebViewRouteResult
     
     public static CoreWebView2WebResourceResponse Svg(CoreWebView2 core, string content, string id)
     {
-        var mimeType = "image/svg+xml";
         var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(content));
         var response = core.Environment.CreateWebResourceResponse(
             stream,
             200,
             "OK",
-            $"Content-Type: {mimeType}");
+            "Content-Type: image/svg+xml");
         AddCors(response);
         return response;
     }
