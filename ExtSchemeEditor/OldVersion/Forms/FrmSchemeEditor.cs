@@ -17,7 +17,7 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor.Forms
     /// Child form that hosts the web scheme editor for one file, in a control taken from
     /// WebView2Factory.
     /// </summary>
-    public class FrmSchemeEditor : Form, IChildForm, IViweChildForm
+    public class FrmSchemeEditor : Form, IChildForm, IViewChildForm
     {
         #region Property
 

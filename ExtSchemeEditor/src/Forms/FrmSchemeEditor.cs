@@ -35,7 +35,7 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor.Forms
     /// Document window for one view: hosts the web diagram editor in WebView2 and answers its
     /// requests for pages, images, the view tree, the saved view and the API list.
     /// </summary>
-    public class FrmSchemeEditor : Form, IChildForm, IViweChildForm, IDocumentForm, INotifyPropertyChanged
+    public class FrmSchemeEditor : Form, IChildForm, IViewChildForm, IDocumentForm, INotifyPropertyChanged
     {
         private readonly DryIoc.IContainer _container;
         private WebViewRouter _router;

@@ -5,7 +5,7 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor
     /// <summary>
     /// A child form that edits a view of the project.
     /// </summary>
-    public interface IViweChildForm : IChildForm
+    public interface IViewChildForm : IChildForm
     {
     }
 }
