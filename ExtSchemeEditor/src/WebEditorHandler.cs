@@ -164,14 +164,14 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor
 
         public async Task<string> LoadPassageAsync()
         {
-            return await LoadSessionStroage(ID);
+            return await LoadSessionStorage(ID);
         }
 
         /// <summary>
         /// The key is serialized as a JSON string literal so quotes in it cannot alter the script.
         /// A missing item comes back as "null" and yields null.
         /// </summary>
-        private async Task<string> LoadSessionStroage(string key)
+        private async Task<string> LoadSessionStorage(string key)
         {
             string script = $"sessionStorage.getItem({JsonSerializer.Serialize(key)});";
             var result = await WebView.ExecuteScriptAsync(script);
