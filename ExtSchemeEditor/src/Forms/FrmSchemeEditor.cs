@@ -226,22 +226,22 @@ namespace Scada.Admin.Extensions.ExtSchemeEditor.Forms
                 Padding = new Padding(10, 0, 10, 0)
             });
 
-            var toolStripItem = new ToolStripButton("LoadPassage");
+            var loadPassageButton = new ToolStripButton("LoadPassage");
 
-            toolStrip.Items.Add(toolStripItem);
+            toolStrip.Items.Add(loadPassageButton);
             Controls.Add(toolStrip);
             toolStrip.Dock = DockStyle.Top;
 
-            toolStripItem.Click += async (s, e) =>
+            loadPassageButton.Click += async (s, e) =>
             {
                 MessageBox.Show(await handler?.LoadPassageAsync());
             };
 
-            var toolStripItem2 = new ToolStripButton("LoadCnl");
-            toolStrip.Items.Add(toolStripItem2);
+            var loadCnlButton = new ToolStripButton("LoadCnl");
+            toolStrip.Items.Add(loadCnlButton);
             Controls.Add(toolStrip);
             toolStrip.Dock = DockStyle.Top;
-            toolStripItem2.Click += async (s, e) =>
+            loadCnlButton.Click += async (s, e) =>
             {
                 var list = AdminDataBaseHelper.GetCnlDto(adminContext.CurrentProject.ConfigDatabase);
                 MessageBox.Show(JsonSerializer.Serialize(list));
