@@ -62,9 +62,8 @@ public class PlateStatusWebViewModule : IWebViewModule
     {
         router.MapPost<PlateRenderInput>(
             "/api/PlateStatus/render",
-            e =>
+            input =>
             {
-                var input = e;
                 // A body that deserializes to null gets a failure result instead of reaching the
                 // builder.
                 if (input is null) return WebViewRouteResult.Json(core, ApiResult.Fail("Invalid or empty input."));
@@ -80,14 +79,14 @@ public class PlateStatusWebViewModule : IWebViewModule
 
                 // CenterX, CenterY and Num are read after Build() on the same builder, so they
                 // match the cached drawing.
-                var res1 = new RenderResult()
+                var result = new RenderResult()
                 {
                     Id = diagId,
                     CenterX = builder.CenterX,
                     CenterY = builder.CenterY,
                     Num = builder.GraphicNum
                 };
-                return WebViewRouteResult.Json(core, res1);
+                return WebViewRouteResult.Json(core, result);
             });
 
         router.MapGet(
