@@ -93,7 +93,7 @@ public class PlateStatusWebViewModule : IWebViewModule
             "/api/PlateStatus/svg/{id}", routeParams =>
             {
                 // Both GET routes share one handler; this path carries the id in the URL.
-                return CoreWebView2WebResourceResponse(core, routeParams);
+                return GetSvgResponse(core, routeParams);
             });
 
         router.MapGet(
@@ -101,11 +101,11 @@ public class PlateStatusWebViewModule : IWebViewModule
             {
                 // This path has no {id} segment, so it only finds a drawing if the router puts an
                 // "id" entry into routeParams by some other means.
-                return CoreWebView2WebResourceResponse(core, routeParams);
+                return GetSvgResponse(core, routeParams);
             });
     }
 
-    private CoreWebView2WebResourceResponse CoreWebView2WebResourceResponse(CoreWebView2 core,
+    private CoreWebView2WebResourceResponse GetSvgResponse(CoreWebView2 core,
         Dictionary<string, string> routeParams)
     {
         // Извлекаем ID диаграммы из URL (например, из /api/PlateStatus/svg/8f7b2a)
