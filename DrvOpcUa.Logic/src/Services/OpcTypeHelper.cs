@@ -12,13 +12,13 @@ internal static class OpcTypeHelper
 
         // ByteString arrays map to an array of byte arrays (byte[][]).
         if (meta.BuiltInType == Opc.Ua.BuiltInType.ByteString &&
-            (meta.ValueRank >= 1 || (meta.ArrayDimensions != null && meta.ArrayDimensions.Length > 0)))
+            (meta.ValueRank >= Opc.Ua.ValueRanks.OneDimension || (meta.ArrayDimensions != null && meta.ArrayDimensions.Length > 0)))
         {
             return typeof(byte[][]);
         }
 
         // Regular arrays: return native array (e.g. Int32[] for Int32 with rank >= 1)
-        if (meta.ValueRank >= 1 || (meta.ArrayDimensions != null && meta.ArrayDimensions.Length > 0))
+        if (meta.ValueRank >= Opc.Ua.ValueRanks.OneDimension || (meta.ArrayDimensions != null && meta.ArrayDimensions.Length > 0))
         {
             return baseType.MakeArrayType();
         }

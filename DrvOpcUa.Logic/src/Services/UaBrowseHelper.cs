@@ -151,7 +151,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
                 if (StatusCode.IsGood(dv0.StatusCode) && dv0.Value is NodeId nid) dataTypeId = nid;
 
                 // A failed or non-int ValueRank read leaves -1, the scalar rank.
-                int valueRank = -1;
+                int valueRank = ValueRanks.Scalar;
                 if (StatusCode.IsGood(dv1.StatusCode) && dv1.Value is int vr) valueRank = vr;
 
                 uint[]? dims = null;

@@ -34,7 +34,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
                 // NodeClass arrives as an int; value 1 is Object in the OPC UA NodeClass
                 // enumeration.
                 if (dv.Value is int bits)
-                    map[ids[i]] = bits == 1; // NodeClass.Object
+                    map[ids[i]] = bits == (int)NodeClass.Object;
             }
             return map;
         }

@@ -43,7 +43,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.models
         /// <summary>
         /// Показывает, есть ли массив
         /// </summary>
-        public bool IsArray => ValueRank >= 0;
+        public bool IsArray => ValueRank >= ValueRanks.OneOrMoreDimensions;
         /// <summary>
         /// Показывает длину массива, если это 1D
         /// </summary>
