@@ -57,7 +57,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
                         if (unlimited || remainingDepth > 0)
                         {
                             var newPrefix = new List<string>(prefix) { name };
-                            Recurse((NodeId)childId, newPrefix, unlimited ? -1 : (remainingDepth - 1));
+                            Recurse(childId, newPrefix, unlimited ? -1 : (remainingDepth - 1));
                         }
                     }
                 }
