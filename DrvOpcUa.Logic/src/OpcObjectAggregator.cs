@@ -158,8 +158,7 @@ internal sealed class OpcObjectAggregator
                         {
                             foreach (var p in paths)
                             {
-                                var parts = p.Split('.');
-                                OpcJsonHelper.Upsert(objEntry.State, parts, dv.Value);
+                                OpcJsonHelper.Upsert(objEntry.State, p.Split('.'), dv.Value);
                             }
                         }
                     }
@@ -224,8 +223,7 @@ internal sealed class OpcObjectAggregator
                     var value = StatusCode.IsGood(dv.StatusCode) ? dv.Value : null;
                     foreach (var p in paths)
                     {
-                        var parts = p.Split('.');
-                        OpcJsonHelper.Upsert(objEntry.State, parts, value);
+                        OpcJsonHelper.Upsert(objEntry.State, p.Split('.'), value);
                     }
 
                     // Each change rebuilds and emits the whole JSON of every owning object.

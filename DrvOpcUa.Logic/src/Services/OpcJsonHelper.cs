@@ -24,8 +24,7 @@ internal static class OpcJsonHelper
             {
                 // New levels match keys case-insensitively, but root keeps whatever comparer the
                 // caller gave it.
-                var d = new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase);
-                cur[key] = d;
+                cur[key] = new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase);
             }
             cur = (Dictionary<string, object?>)cur[key]!;
         }
@@ -161,8 +160,7 @@ internal static class OpcJsonHelper
             int target = (int)dims[0];
             if (arr.Length != target)
             {
-                var arrType = arr.GetType();
-                var elemType = arrType.GetElementType() ?? typeof(object);
+                var elemType = arr.GetType().GetElementType() ?? typeof(object);
                 var fixed_ = Array.CreateInstance(elemType, target);
 
                 int n = Math.Min(arr.Length, target);

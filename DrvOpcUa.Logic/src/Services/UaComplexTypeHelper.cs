@@ -146,9 +146,8 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
             using (var w = new Utf8JsonWriter(ms))
                 Write(elem, w);
 
-            var doc = JsonDocument.Parse(ms.ToArray());
             // Clone makes the element independent of the JsonDocument.
-            return doc.RootElement.Clone();
+            return JsonDocument.Parse(ms.ToArray()).RootElement.Clone();
         }
 
         public bool TryDumpToJson(ExtensionObject ex, out JsonElement json)

@@ -100,7 +100,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
             {
                 if (existing.Contains(id)) continue;
 
-                var mi = new MonitoredItem(_sub.DefaultItem)
+                toAdd.Add(new MonitoredItem(_sub.DefaultItem)
                 {
                     StartNodeId = new NodeId(id),
                     AttributeId = Attributes.Value,
@@ -108,8 +108,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.Logic.Services
                     QueueSize = 10,
                     DiscardOldest = true,
                     MonitoringMode = MonitoringMode.Reporting
-                };
-                toAdd.Add(mi);
+                });
             }
 
             if (toAdd.Count > 0)
