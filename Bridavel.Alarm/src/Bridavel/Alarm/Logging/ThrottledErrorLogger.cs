@@ -43,13 +43,13 @@ namespace Bridavel.Alarm.Logging
         {
             if (ex == null) { return; }
 
-            string t = string.IsNullOrWhiteSpace(triggerId) ? "unknown-trigger" : triggerId;
-            string id = ShortId(t);
+            string trigger = string.IsNullOrWhiteSpace(triggerId) ? "unknown-trigger" : triggerId;
+            string id = ShortId(trigger);
             string exType = ex.GetType().FullName ?? "Exception";
             string exMsg = ex.Message ?? string.Empty;
             // The message text is part of the key, so errors whose message embeds a changing value
             // each get their own bucket.
-            string key = $"{t}|{context}|{exType}|{exMsg}";
+            string key = $"{trigger}|{context}|{exType}|{exMsg}";
 
             // GetOrAdd can run the factory twice under contention, but only one bucket is stored
             // and returned.

@@ -54,13 +54,13 @@ namespace Bridavel.Alarm.Logic
                 string msg;
                 if (_rulesData.LoadFormFileName(((AppDirs)ServerContext.AppDirs).ConfigDir, out msg))
                 {
-                    var siteName = _rulesData.alarmDataSetting.AlarmDatas;
+                    var alarmConfigs = _rulesData.alarmDataSetting.AlarmDatas;
                     // Rules with no channel number are resolved from SiteName once here, before
                     // triggers copy their channel lists; later edits to CnlID are not seen by
                     // Cnls.
-                    foreach (var ard in siteName.SelectMany(x => x.AlarmRules).Where(x => x.CnlID == 0))
+                    foreach (var ard in alarmConfigs.SelectMany(x => x.AlarmRules).Where(x => x.CnlID == 0))
                         ard.CnlID = GetCnlNum(ard.SiteName);
-                    foreach (AlarmDataConfig config in siteName)
+                    foreach (AlarmDataConfig config in alarmConfigs)
                     {
                         var trig = new AlarmTrigger(config);
                         _triggers.Add(trig);
