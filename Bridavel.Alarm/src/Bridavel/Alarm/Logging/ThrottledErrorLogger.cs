@@ -123,10 +123,9 @@ namespace Bridavel.Alarm.Logging
             // Only the last 8 characters of the trigger id appear in the message; the full id is
             // still used in the key.
             if (s.Length <= 8) { return s; }
-            string t = s;
-            int len = t.Length;
+            int len = s.Length;
             int start = len - 8;
-            return t.Substring(start, len - start);
+            return s.Substring(start, len - start);
         }
 
         private sealed class Bucket

@@ -52,7 +52,7 @@ namespace Bridavel.Alarm.Logic
                 // Keyed by number; when numbers repeat, the first row's name wins.
                 cnlNameDic = ServerContext.ConfigDatabase.CnlTable.ToLookup(x => x.CnlNum).ToDictionary(x => x.Key, x => x.FirstOrDefault()?.Name);
                 string msg;
-                if (_rulesData.LoadFormFileName(((AppDirs)ServerContext.AppDirs).ConfigDir, out msg))
+                if (_rulesData.LoadFormFileName(ServerContext.AppDirs.ConfigDir, out msg))
                 {
                     var alarmConfigs = _rulesData.alarmDataSetting.AlarmDatas;
                     // Rules with no channel number are resolved from SiteName once here, before
@@ -62,8 +62,7 @@ namespace Bridavel.Alarm.Logic
                         ard.CnlID = GetCnlNum(ard.SiteName);
                     foreach (AlarmDataConfig config in alarmConfigs)
                     {
-                        var trig = new AlarmTrigger(config);
-                        _triggers.Add(trig);
+                        _triggers.Add(new AlarmTrigger(config));
                     }
                     // Initialize triggers after all are created
                     _triggers.ForEach(trig => trig.Init(cnlID => GetCurrentData(cnlID)));

@@ -35,8 +35,7 @@ namespace Bridavel.Alarm.Logic
         public AlarmTrigger Init(Func<int, CnlData> getCurrentData)
         {
             _getCurrentData = getCurrentData;
-            var ch = Config.AlarmRules.Select(x => x.CnlID).ToList();
-            Cnls = new ReadOnlyCollection<int>(ch);
+            Cnls = new ReadOnlyCollection<int>(Config.AlarmRules.Select(x => x.CnlID).ToList());
             return this;
         }
 
