@@ -17,7 +17,7 @@ namespace Bridavel.EventCenter
                 .AsSelf()
                 .As<IStartable>()
                 .AutoActivate();
-            builder.RegisterType<EventCenterFacadeFacade>().As<IEventCenterFacade>().SingleInstance();
+            builder.RegisterType<EventCenterFacade>().As<IEventCenterFacade>().SingleInstance();
             return builder;
         }
     }

@@ -26,8 +26,8 @@ namespace Bridavel.EventCenter.DataBase
         internal IFreeSql Build()
         {
             // With no config or project name the file is named default_eventlog.db.
-            var prj = _config?.GeneralOptions;
-            var prjName = prj?.ProjectName ?? "default";
+            var generalOptions = _config?.GeneralOptions;
+            var prjName = generalOptions?.ProjectName ?? "default";
             var file = Path.Combine(_dirs.DataDir, $"{prjName}_eventlog.db");
 
             // The data directory is created if absent because SQLite will create the file but not

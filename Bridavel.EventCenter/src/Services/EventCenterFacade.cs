@@ -12,7 +12,7 @@ namespace Bridavel.EventCenter.Services
     /// <summary>
     /// EventCenter 模块对宿主暴露的唯一门面类
     /// </summary>
-    internal sealed class EventCenterFacadeFacade : IEventCenterFacade
+    internal sealed class EventCenterFacade : IEventCenterFacade
     {
         /// <summary>
         /// Depends on the host rather than the container, so every call resolves from the live
@@ -21,7 +21,7 @@ namespace Bridavel.EventCenter.Services
         private readonly EventCenterScopeHost _host;
 
         /// <summary>依赖宿主注入，而非直接拿 Autofac 容器</summary>
-        public EventCenterFacadeFacade(EventCenterScopeHost host) => _host = host;
+        public EventCenterFacade(EventCenterScopeHost host) => _host = host;
 
         /// <summary>直接解析仓储</summary>
         private EventLogRepository Repo => _host.Scope.Resolve<EventLogRepository>();
