@@ -31,7 +31,7 @@ namespace Bridavel.EventCenter.Services
         private const int BufferLength = 5000;
          
         public Task<(List<EventLog> Events, bool IsInitial)> ReadSinceAsync(
-           Guid? fromEventId, int max = 5000)
+           Guid? fromEventId, int max = BufferLength)
         {
 
             // Served synchronously from memory; IsInitial comes from the buffer when the cursor is
@@ -39,7 +39,7 @@ namespace Bridavel.EventCenter.Services
             var (events, isInitial) = _buffer.ReadSince(fromEventId, max);
             return Task.FromResult((events.ToList(), isInitial));
         }
-        public async Task<List<EventLog>> ReadRecentAsync(Guid? fromEventId, int max = 5000)
+        public async Task<List<EventLog>> ReadRecentAsync(Guid? fromEventId, int max = BufferLength)
         {
             // Same read with the IsInitial flag dropped.
             var (list, _) = await ReadSinceAsync(fromEventId, max).ConfigureAwait(false);
