@@ -95,9 +95,9 @@ class FreeSqlManager : IFreeSqlManager
         // does nothing if it already exists.
         var dir = dataDirInfo.Parent.CreateSubdirectory("Data");
         // The file name is the project name plus the summary type name.
-        var text = ConnectionStringHelper.BuildSQLiteConnection(new EmbeddedParameters(options.ProjectName + "_" + typeName, dir.FullName));
+        var connectionString = ConnectionStringHelper.BuildSQLiteConnection(new EmbeddedParameters(options.ProjectName + "_" + typeName, dir.FullName));
         return new FreeSqlBuilder()
-              .UseConnectionString(DataType.Sqlite, text)
+              .UseConnectionString(DataType.Sqlite, connectionString)
               .UseAutoSyncStructure(true)
               .Build();
     }

@@ -22,10 +22,10 @@ public class CacheCleanupJob : IJob
     {
         try
         {
-            var cutoff = DateTime.UtcNow;
+            var now = DateTime.UtcNow;
             // Five minutes matches the flush window, so entries still eligible for flushing are
             // kept.
-            _cache.RemoveOldClean(cutoff.AddMinutes(-5));
+            _cache.RemoveOldClean(now.AddMinutes(-5));
         }
         catch (Exception ex)
         {

@@ -52,11 +52,11 @@ internal class QueryServices
         if (request.WindowUnit == Unit.Minute)
         {
             // This uses the same half-open window [StartTime, EndTime) as the repository query.
-            var pendingMinutes1 = _minuteCache.GetPendingSummaries(x => codes.Contains(x.CnlNum)
+            var pendingMinutes = _minuteCache.GetPendingSummaries(x => codes.Contains(x.CnlNum)
                                                                         && x.Ts < range.EndTime
                                                                         && x.Ts >= range.StartTime);
 
-            historyList.AddRange(pendingMinutes1);
+            historyList.AddRange(pendingMinutes);
         }
 
         var response = new QueryStatisticsResponse();

@@ -20,11 +20,11 @@ internal class SummaryRepository<T> where T : SummaryBase
     private readonly IFreeSql _db;
 
     // Constructor obtains the IFreeSql instance from the manager
-    public SummaryRepository(IFreeSqlManager iFreeSqlManager, Scada.Log.ILog log)
+    public SummaryRepository(IFreeSqlManager freeSqlManager, Scada.Log.ILog log)
     {
         // The connection is picked per entity type, so minute and hour summaries may live in
         // different databases.
-        _db = iFreeSqlManager.Get<T>();
+        _db = freeSqlManager.Get<T>();
     }
 
     // Insert a new record

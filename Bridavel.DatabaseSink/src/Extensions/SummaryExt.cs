@@ -5,7 +5,7 @@ using Bridavel.DatabaseSink.Entities;
 
 namespace Bridavel.DatabaseSink.Extensions;
 
-public static class SummaerExt
+public static class SummaryExt
 {
     /// <summary>
     /// Merges summaries of one channel into one stamped with ts, as Aggregate&lt;TIn, TOut&gt; does.
