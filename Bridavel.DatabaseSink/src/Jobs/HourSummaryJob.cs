@@ -81,8 +81,7 @@ internal class HourSummaryJob : IJob
                 if (hourAggCache.TryGetValue(cacheKey, out var cachedTime) && lastUpdateTime <= cachedTime)
                     continue;
 
-                var result = SummaryExt.Aggregate<MinuteSummary, HourSummary>(group, hourStart);
-                grouped.Add(result);
+                grouped.Add(SummaryExt.Aggregate<MinuteSummary, HourSummary>(group, hourStart));
                 // The cache is updated before the upsert, so if the write fails this data is
                 // skipped until newer minutes arrive.
                 hourAggCache[cacheKey] = lastUpdateTime;

@@ -105,8 +105,7 @@ internal class QueryServices
                 if (response != null)
                     response.ResultSet?.ForEach(x =>
                     {
-                        var list = x.Value;
-                        list?.TrimToCount(limit);
+                        x.Value?.TrimToCount(limit);
                     });
             }
         }
