@@ -8,9 +8,9 @@ namespace Bridavel.InfluxDBSink.Jobs
     {
         private readonly WriteService _service;
 
-        public BatchWriteJob(WriteService _service)
+        public BatchWriteJob(WriteService service)
         {
-            this._service = _service;
+            _service = service;
         }
 
         public async Task Execute(IJobExecutionContext context)

@@ -63,9 +63,9 @@ namespace Bridavel.InfluxDBSink.Services
 
             var newData = new List<DataWithRetry>(batch.Count);
 
-            foreach (var x in batch)
+            foreach (var item in batch)
             {
-                string cnlNum = x.CnlNum;
+                string cnlNum = item.CnlNum;
                 int interval = _options.SampleIntervalMs;
 
                 bool needWrite = true;
@@ -82,7 +82,7 @@ namespace Bridavel.InfluxDBSink.Services
 
                 if (needWrite)
                 {
-                    if (TryToPoint(x, sliceTimestamp, out var point))
+                    if (TryToPoint(item, sliceTimestamp, out var point))
                     {
                         newData.Add(new DataWithRetry(point, sliceTimestamp));
                         // The last write time is updated only for readings that became points, so
@@ -204,18 +204,18 @@ namespace Bridavel.InfluxDBSink.Services
             }
         }
 
-        private bool TryToPoint(CnlDataItem x, DateTime sliceTimestamp, out Point point)
+        private bool TryToPoint(CnlDataItem item, DateTime sliceTimestamp, out Point point)
         {
             point = null;
             var fields = new Dictionary<string, object>();
             var measurementName = "default";
 
-            if (x.Data.TryGetNumber(out var number))
+            if (item.Data.TryGetNumber(out var number))
             {
                 fields["Val"] = number;
                 measurementName = "Numeric";
             }
-            else if (_options.SaveTextData && x.Data.TryGetString(out var text))
+            else if (_options.SaveTextData && item.Data.TryGetString(out var text))
             {
                 fields["Val"] = text;
                 measurementName = "Text";
@@ -230,7 +230,7 @@ namespace Bridavel.InfluxDBSink.Services
                 Name = measurementName,
                 Fields = fields,
                 Tags = new Dictionary<string, object> {
-                    { "Cnl", x.CnlNum }
+                    { "Cnl", item.CnlNum }
                 },
                 Timestamp = sliceTimestamp.ToUniversalTime()
             };
