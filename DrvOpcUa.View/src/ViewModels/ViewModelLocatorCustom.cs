@@ -20,7 +20,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             var services = new ServiceCollection();
 
             // Add AutoMapper profiles
-            services.AddAutoMapper(typeof(DrvUpcUAViewMapperProfile));
+            services.AddAutoMapper(typeof(DrvOpcUaViewMapperProfile));
 
             // Register ViewModels
             services.AddTransient<DeviceConfigViewModel>();

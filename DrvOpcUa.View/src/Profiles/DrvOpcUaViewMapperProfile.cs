@@ -6,9 +6,9 @@ using System.Collections.ObjectModel;
 
 namespace Scada.Comm.Drivers.DrvOpcUa.View.Profiles
 {
-    public class DrvUpcUAViewMapperProfile : Profile
+    public class DrvOpcUaViewMapperProfile : Profile
     {
-        public DrvUpcUAViewMapperProfile()
+        public DrvOpcUaViewMapperProfile()
         {
             CreateMap<ItemConfig, ItemConfigVm>();
             CreateMap<ItemConfigVm, ItemConfig>();
