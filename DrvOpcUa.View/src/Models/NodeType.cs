@@ -8,10 +8,10 @@ public enum NodeType
     ItemNode,
     CommandNode,
     SubscribeNode,
-    EmptyMode,
+    EmptyNode,
     ServerParentNode,
     DeviceSubscribeParentNode,
-    DeviceCommandPatentNode,
+    DeviceCommandParentNode,
     ObjectFileParentNode,
     ObjectFileNode,
     ObjectNode

@@ -19,21 +19,21 @@ public partial class TreeNodeModel : ObservableObject
     }
 
     /// <summary>
-    /// Copies the display and server data of treeNode into a node under PatentNode. Children are not
+    /// Copies the display and server data of treeNode into a node under parentNode. Children are not
     /// copied.
     /// </summary>
-    public TreeNodeModel(int id, NodeType nodelType, TreeNodeModel treeNode, TreeNodeModel PatentNode)
+    public TreeNodeModel(int id, NodeType nodeType, TreeNodeModel treeNode, TreeNodeModel parentNode)
     {
         Id = id;
         Name = treeNode.Name;
         IconPath = treeNode.IconPath;
         IsSelect = treeNode.IsSelect;
-        Parent = PatentNode;
+        Parent = parentNode;
         NodeTag = treeNode.NodeTag;
-        NodeType = nodelType;
+        NodeType = nodeType;
         Nodeclass = treeNode.Nodeclass;
         BackgroundColor = new SolidColorBrush(Colors.Transparent);
-        SetNodePath(PatentNode);
+        SetNodePath(parentNode);
     }
 
     public bool? IsChecked
@@ -136,7 +136,7 @@ public partial class TreeNodeModel : ObservableObject
     /// Clones the checked nodes of this subtree as nodes of the given type: a checked node with its
     /// checked descendants below it, the checked descendants of an unchecked node as new roots.
     /// </summary>
-    public ObservableCollection<TreeNodeModel> CloneAllCheckNodes(NodeType nodelType, TreeNodeModel ParentNode = null)
+    public ObservableCollection<TreeNodeModel> CloneAllCheckNodes(NodeType nodeType, TreeNodeModel ParentNode = null)
     {
         var cloneNodes = new ObservableCollection<TreeNodeModel>();
         // Skips the placeholders of unbrowsed children.
@@ -145,7 +145,7 @@ public partial class TreeNodeModel : ObservableObject
         if (IsChecked == true)
         {
             CloneRootNode = CreateClone(false);
-            CloneRootNode.NodeType = nodelType;
+            CloneRootNode.NodeType = nodeType;
             CloneRootNode.Parent = ParentNode;
             if (ParentNode != null)
             {
@@ -161,9 +161,9 @@ public partial class TreeNodeModel : ObservableObject
 
         foreach (var child in ChildrenNodes)
             if (CloneRootNode == null)
-                cloneNodes.AddRange(child.CloneAllCheckNodes(nodelType, ParentNode));
+                cloneNodes.AddRange(child.CloneAllCheckNodes(nodeType, ParentNode));
             else
-                child.CloneAllCheckNodes(nodelType, CloneRootNode);
+                child.CloneAllCheckNodes(nodeType, CloneRootNode);
         return cloneNodes;
     }
 

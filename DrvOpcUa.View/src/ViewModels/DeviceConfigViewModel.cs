@@ -71,7 +71,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <summary>
         /// 项目的关联的原始设备配置
         /// </summary>
-        public DeviceConfig OrginDeviceConfig { get; set; }
+        public DeviceConfig OriginDeviceConfig { get; set; }
         /// <summary>
         /// 图片字典，用于存储与图片文件路径关联的ImageSource对象
         /// </summary>
@@ -468,7 +468,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             }
             if (DeviceConfigModified)
             {
-                UpdataDeviceConfig();
+                UpdateDeviceConfig();
                 if (deviceConfig.Save(deviceConfigFileName, out string errMsg))
                 {
                     DeviceConfigModified = false;
@@ -489,7 +489,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// 更新Device配置属性
         /// </summary>
         /// <returns></returns>
-        private bool UpdataDeviceConfig()
+        private bool UpdateDeviceConfig()
         {
             bool Flag = false;
             deviceConfig.Subscriptions.Clear();
@@ -501,17 +501,17 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 {
                     foreach (var subscribeNode in deviceNodeItem.ChildrenNodes)
                     {
-                        deviceConfig.Subscriptions.Add(GetSubscriptionFormTreeNode(subscribeNode));
+                        deviceConfig.Subscriptions.Add(GetSubscriptionFromTreeNode(subscribeNode));
                     }
                 }
                 else if (deviceNodeItem.NodeType == NodeType.ObjectFileParentNode)
                 {
                     foreach (var objectFileNode in deviceNodeItem.ChildrenNodes)
                     {
-                        deviceConfig.ObjectSubscriptions.Add(GetSubscriptionFormTreeNode(objectFileNode));
+                        deviceConfig.ObjectSubscriptions.Add(GetSubscriptionFromTreeNode(objectFileNode));
                     }
                 }
-                else if (deviceNodeItem.NodeType == NodeType.DeviceCommandPatentNode)
+                else if (deviceNodeItem.NodeType == NodeType.DeviceCommandParentNode)
                 {
                     deviceConfig.Commands.AddRange(GetCommandConfigs(deviceNodeItem.ChildrenNodes).ToList());
                 }
@@ -833,7 +833,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             await SaveConfig();
         }
         [RelayCommand]
-        private void BtnCancle()
+        private void BtnCancel()
         {
             CloseWin();
             WeakReferenceMessenger.Default.Send(new CloseDeviceConfigViewMessage(true));
@@ -847,13 +847,13 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <param name="_appDirs"></param>
         /// <param name="_lineNum"></param>
         /// <param name="_deviceNum"></param>
-        /// <param name="OrginDevice"></param>
-        public void Initialize(AppDirs _appDirs, int _lineNum, int _deviceNum, DeviceConfig OrginDevice)
+        /// <param name="originDevice"></param>
+        public void Initialize(AppDirs _appDirs, int _lineNum, int _deviceNum, DeviceConfig originDevice)
         {
             appDirs = _appDirs;
             lineNum = _lineNum;
             deviceNum = _deviceNum;
-            OrginDeviceConfig = OrginDevice;
+            OriginDeviceConfig = originDevice;
             DeviceConfigModified = false;
             LineConfigModified = false;
             DeviceNodeId = 0;
@@ -862,14 +862,14 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             DeviceSearchEn = false;
             ServerSearchEn = false;
             InitLang();
-            InitImagedDic();
+            InitImagesDic();
             InitDeviceNodes();
             DeviceConfig_Load();
         }
         /// <summary>
         /// 初始化UI上包含的图片组件
         /// </summary>
-        private void InitImagedDic()
+        private void InitImagesDic()
         {
             ImagesDic.Clear();
             ImagesDic.Add("obj.png", LoadImageFromResource("pack://application:,,,/DrvOpcUa.View;component/Resources/obj.png"));
@@ -929,7 +929,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             ObservableCollection<TreeNodeModel> subscriptionsNodes = new ObservableCollection<TreeNodeModel> { };
             foreach (var subscription in deviceConfig.Subscriptions)
             {
-                TreeNodeModel subscriptionNode = CreatTreeNoFormsubscription(subscription);
+                TreeNodeModel subscriptionNode = CreateTreeNodeFromSubscription(subscription);
                 subscriptionNode.Parent = DeviceNodes[0];
                 subscriptionsNodes.Add(subscriptionNode);
                 bool isAllNotDef = subscription.Items.All(s => s.Id == 0 && s.NodePath == 0);
@@ -938,7 +938,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 {
                     foreach (ItemConfig itemConfig in subscription.Items)
                     {
-                        TreeNodeModel itemNode = CreatTreeNodeFormItemConfig(itemConfig);
+                        TreeNodeModel itemNode = CreateTreeNodeFromItemConfig(itemConfig);
                         itemNode.Parent = subscriptionNode;
                         GetDeviceNodeImageByNodeType(itemNode);
                         subscriptionNode.ChildrenNodes.Add(itemNode);
@@ -948,7 +948,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
 
                 foreach (ItemConfig itemConfig in subscription.Items)
                 {
-                    TreeNodeModel itemNode = CreatTreeNodeFormItemConfig(itemConfig);
+                    TreeNodeModel itemNode = CreateTreeNodeFromItemConfig(itemConfig);
                     GetDeviceNodeImageByNodeType(itemNode);
                     subscriptionsNodes.Add(itemNode);
                 }
@@ -969,7 +969,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             ObservableCollection<TreeNodeModel> objectFilesNodes = new ObservableCollection<TreeNodeModel> { };
             foreach (var subscription in deviceConfig.ObjectSubscriptions)
             {
-                TreeNodeModel objectFileNode = CreatTreeNoFormsubscription(subscription);
+                TreeNodeModel objectFileNode = CreateTreeNodeFromSubscription(subscription);
                 objectFileNode.NodeType = NodeType.ObjectFileNode;
                 objectFileNode.Parent = DeviceNodes[1];
                 objectFilesNodes.Add(objectFileNode);
@@ -979,7 +979,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 {
                     foreach (ItemConfig itemConfig in subscription.Items)
                     {
-                        TreeNodeModel itemNode = CreatTreeNodeFormItemConfig(itemConfig);
+                        TreeNodeModel itemNode = CreateTreeNodeFromItemConfig(itemConfig);
                         itemNode.NodeType = NodeType.ObjectNode;
                         itemNode.Parent = objectFileNode;
                         GetDeviceNodeImageByNodeType(itemNode);
@@ -994,7 +994,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     {
                         itemConfig.IsStruct = true;
                     }
-                    TreeNodeModel itemNode = CreatTreeNodeFormItemConfig(itemConfig);
+                    TreeNodeModel itemNode = CreateTreeNodeFromItemConfig(itemConfig);
                     itemNode.NodeType = NodeType.ObjectNode;
                     GetDeviceNodeImageByNodeType(itemNode);
                     objectFilesNodes.Add(itemNode);
@@ -1013,12 +1013,12 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 DeviceNodes[1].ChildrenNodes.AddRange(objectFilesNodes);
             }
             ObservableCollection<TreeNodeModel> commandNodes = new ObservableCollection<TreeNodeModel> { };
-            AddDeviceCommandPatentNodes();
+            AddDeviceCommandParentNodes();
             if (deviceConfig.Commands.Count > 0)
             {
                 foreach (CommandConfig commandConfig in deviceConfig.Commands)
                 {
-                    TreeNodeModel commandNode = CreatTreeNodeFormCommandConfig(commandConfig);
+                    TreeNodeModel commandNode = CreateTreeNodeFromCommandConfig(commandConfig);
                     commandNode.Parent = DeviceNodes[2];
                     GetDeviceNodeImageByNodeType(commandNode);
                     commandNodes.Add(commandNode);
@@ -1045,7 +1045,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         private void SetServerUrl()
         {
             ServerUrl = !string.IsNullOrEmpty(lineConfig.ConnectionOptions.ServerUrl) ? lineConfig.ConnectionOptions.ServerUrl
-                        : OrginDeviceConfig?.StrAddress;
+                        : OriginDeviceConfig?.StrAddress;
             ConnectEn = true;
             if (lineConfig.ConnectionOptions.ServerUrl != ServerUrl)
             {
@@ -1087,7 +1087,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             {
                 return;
             }
-            if (SelectDeviceNode.GetAncestors(true).Any(item => item.NodeType == NodeType.DeviceSubscribeParentNode || item.NodeType == NodeType.DeviceCommandPatentNode))
+            if (SelectDeviceNode.GetAncestors(true).Any(item => item.NodeType == NodeType.DeviceSubscribeParentNode || item.NodeType == NodeType.DeviceCommandParentNode))
             {
                 return;
             }
@@ -1140,7 +1140,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     parentNode = SelectDeviceNode;
                     nodeType = NodeType.ItemNode;
                 }
-                else if (SelectDeviceNode.NodeType == NodeType.DeviceCommandPatentNode)
+                else if (SelectDeviceNode.NodeType == NodeType.DeviceCommandParentNode)
                 {
                     parentNode = SelectDeviceNode;
                     nodeType = NodeType.CommandNode;
@@ -1491,13 +1491,13 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                         SubscriptionConfigVm config1 = treeNode.Tag as SubscriptionConfigVm;
                         ViewModelLocatorCustom.CtrlSubscriptionVm.SetSubscriptionConfigVm(config1);
                         break;
-                    case NodeType.EmptyMode:
+                    case NodeType.EmptyNode:
                         CurrentConnect = _emptyItemView;
                         break;
                     case NodeType.DeviceSubscribeParentNode:
                         CurrentConnect = _emptyItemView;
                         break;
-                    case NodeType.DeviceCommandPatentNode:
+                    case NodeType.DeviceCommandParentNode:
                         CurrentConnect = _emptyItemView;
                         break;
                     case NodeType.ObjectFileParentNode:
@@ -1542,7 +1542,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         {
             if (treeNode != null)
             {
-                if (treeNode.NodeType == NodeType.SubscribeNode || treeNode.NodeType == NodeType.DeviceSubscribeParentNode || treeNode.NodeType == NodeType.DeviceCommandPatentNode)
+                if (treeNode.NodeType == NodeType.SubscribeNode || treeNode.NodeType == NodeType.DeviceSubscribeParentNode || treeNode.NodeType == NodeType.DeviceCommandParentNode)
                 {
                     if (treeNode.IsExpanded)
                     {
@@ -1602,13 +1602,13 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// 递归遍历服务端指定节点的子目录，将符合条件的节点高亮显示
         /// </summary>
         /// <param name="treeNode"></param>
-        /// <param name="serachText"></param>
+        /// <param name="searchText"></param>
         /// <returns></returns>
-        private bool SearchServer(TreeNodeModel treeNode, string serachText)
+        private bool SearchServer(TreeNodeModel treeNode, string searchText)
         {
             bool isMatch = false;
             IsExpandedServerNode(treeNode);
-            if (treeNode.Name.Contains(serachText))
+            if (treeNode.Name.Contains(searchText))
             {
                 treeNode.BackgroundColor = SearchColor;
                 isMatch = true;
@@ -1622,7 +1622,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 bool subMatch = false;
                 foreach (var childNode in treeNode.ChildrenNodes)
                 {
-                    subMatch = SearchServer(childNode, serachText);
+                    subMatch = SearchServer(childNode, searchText);
                     if (subMatch)
                     {
                         isMatch = subMatch;
@@ -1640,12 +1640,12 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// 递归遍历设备树指定节点的子目录，将符合条件的节点高亮显示
         /// </summary>
         /// <param name="treeNode"></param>
-        /// <param name="serachText"></param>
+        /// <param name="searchText"></param>
         /// <returns></returns>
-        private bool SearchDevice(TreeNodeModel treeNode, string serachText)
+        private bool SearchDevice(TreeNodeModel treeNode, string searchText)
         {
             bool isMatch = false;
-            if (treeNode.Name.Contains(serachText))
+            if (treeNode.Name.Contains(searchText))
             {
                 treeNode.BackgroundColor = SearchColor;
                 isMatch = true;
@@ -1659,7 +1659,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 bool subMatch = false;
                 foreach (var childNode in treeNode.ChildrenNodes)
                 {
-                    subMatch = SearchDevice(childNode, serachText);
+                    subMatch = SearchDevice(childNode, searchText);
                     if (subMatch)
                     {
                         isMatch = subMatch;
@@ -1896,12 +1896,12 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <summary>
         /// 额外添加的方法节点
         /// </summary>
-        private void AddDeviceCommandPatentNodes()
+        private void AddDeviceCommandParentNodes()
         {
             TreeNodeModel deviceNodeFolder = new TreeNodeModel(DeviceNodeId);
             deviceNodeFolder.Name = LangDeviceConfig["CommandsNode"];
             deviceNodeFolder.IsExpanded = true;
-            deviceNodeFolder.NodeType = NodeType.DeviceCommandPatentNode;
+            deviceNodeFolder.NodeType = NodeType.DeviceCommandParentNode;
             deviceNodeFolder.IconPath = ImagesDic.GetValueOrDefault("folder_closed.png");
             deviceNodeFolder.NodeExpanded += IsExpandedDeviceNodeEvent;
             AddDeviceNodeEvent(deviceNodeFolder);
@@ -1932,7 +1932,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         {
             TreeNodeModel nullNode = new TreeNodeModel(ServerNodeId);
             nullNode.Name = "NULL";
-            nullNode.NodeType = NodeType.EmptyMode;
+            nullNode.NodeType = NodeType.EmptyNode;
             AddDeviceNodeEvent(nullNode);
             return nullNode;
         }
@@ -2245,7 +2245,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         /// <param name="itemConfig"></param>
         /// <returns></returns>
-        private TreeNodeModel CreatTreeNodeFormItemConfig(ItemConfig itemConfig)
+        private TreeNodeModel CreateTreeNodeFromItemConfig(ItemConfig itemConfig)
         {
             TreeNodeModel itemNode = new TreeNodeModel(itemConfig.Id);
             itemNode.NodeType = NodeType.ItemNode;
@@ -2267,7 +2267,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         /// <param name="subscription"></param>
         /// <returns></returns>
-        private TreeNodeModel CreatTreeNoFormsubscription(SubscriptionConfig subscription)
+        private TreeNodeModel CreateTreeNodeFromSubscription(SubscriptionConfig subscription)
         {
             TreeNodeModel subscriptionNode = new TreeNodeModel(subscription.Id);
             subscriptionNode.NodeType = NodeType.SubscribeNode;
@@ -2283,7 +2283,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         /// <param name="commandConfig"></param>
         /// <returns></returns>
-        private TreeNodeModel CreatTreeNodeFormCommandConfig(CommandConfig commandConfig)
+        private TreeNodeModel CreateTreeNodeFromCommandConfig(CommandConfig commandConfig)
         {
             TreeNodeModel subscriptionNode = new TreeNodeModel(commandConfig.Id);
             subscriptionNode.NodeType = NodeType.CommandNode;
@@ -2320,7 +2320,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <param name="treeNode"></param>
         private void GetfolderNodeImageByChild(TreeNodeModel treeNode)
         {
-            if (treeNode.NodeType != NodeType.ServerParentNode && treeNode.NodeType != NodeType.DeviceCommandPatentNode && treeNode.NodeType != NodeType.SubscribeNode)
+            if (treeNode.NodeType != NodeType.ServerParentNode && treeNode.NodeType != NodeType.DeviceCommandParentNode && treeNode.NodeType != NodeType.SubscribeNode)
             {
                 if (treeNode.ChildrenNodes.Count > 0)
                 {
@@ -2354,13 +2354,13 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     {
                         return ImagesDic.GetValueOrDefault("folder_closed.png");
                     }
-                case NodeType.EmptyMode:
+                case NodeType.EmptyNode:
                     return null;
                 case NodeType.ServerParentNode:
                     return ImagesDic.GetValueOrDefault("folder_closed.png");
                 case NodeType.DeviceSubscribeParentNode:
                     return ImagesDic.GetValueOrDefault("folder_closed.png");
-                case NodeType.DeviceCommandPatentNode:
+                case NodeType.DeviceCommandParentNode:
                     return ImagesDic.GetValueOrDefault("folder_closed.png");
                 case NodeType.ObjectFileParentNode:
                     return ImagesDic.GetValueOrDefault("folder_closed.png");
@@ -2378,7 +2378,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         /// <param name="treeNode"></param>
         /// <returns></returns>
-        private SubscriptionConfig GetSubscriptionFormTreeNode(TreeNodeModel treeNode)
+        private SubscriptionConfig GetSubscriptionFromTreeNode(TreeNodeModel treeNode)
         {
             if (treeNode.Tag is SubscriptionConfigVm config1)
             {

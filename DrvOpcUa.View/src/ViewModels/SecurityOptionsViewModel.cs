@@ -96,7 +96,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         }
 
         [RelayCommand]
-        void AuthenticpModeChanged()
+        void AuthenticationModeChanged()
         {
             if (OpcConnectionVm == null) return;
             // Only Anonymous disables the user name and password fields; every other mode enables
@@ -139,7 +139,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             // Detach first so repeated calls never attach the handler twice.
             if (_OpcConnectionVm != null)
             {
-                _OpcConnectionVm.PropertyChanged -= OnopcConnectionObjPropertyChanged;
+                _OpcConnectionVm.PropertyChanged -= OnOpcConnectionVmPropertyChanged;
             }
 
 
@@ -156,7 +156,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             // Reset after the copies, and the handler is attached only afterwards, so loading
             // values never marks the form modified.
             IsModified = false;
-            _OpcConnectionVm.PropertyChanged += OnopcConnectionObjPropertyChanged;
+            _OpcConnectionVm.PropertyChanged += OnOpcConnectionVmPropertyChanged;
         }
 
         public ObservableCollection<string> EnumToStringList<T>() where T : Enum
@@ -168,7 +168,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <summary>
         /// Any property change, even one that sets the same value again, marks the form modified.
         /// </summary>
-        private void OnopcConnectionObjPropertyChanged(object? sender, PropertyChangedEventArgs e)
+        private void OnOpcConnectionVmPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             IsModified = true;
         }
@@ -181,7 +181,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         {
             if (_OpcConnectionVm != null)
             {
-                _OpcConnectionVm.PropertyChanged -= OnopcConnectionObjPropertyChanged;
+                _OpcConnectionVm.PropertyChanged -= OnOpcConnectionVmPropertyChanged;
             }
 
             OpcConnectionVm = null;

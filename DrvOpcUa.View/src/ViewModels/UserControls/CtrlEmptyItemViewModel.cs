@@ -6,13 +6,13 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels.UserControls
     public partial class CtrlEmptyItemViewModel : SelroTor.ViewModels.ViewModelBase
     {
         [ObservableProperty]
-        private string _EmprySelectItem;
+        private string _EmptySelectItem;
         public CtrlEmptyItemViewModel()
         {
             // The language dictionary is looked up by the control's full type name, so renaming
             // the control class means renaming this key too.
             LangCtrlCommand = SelroTor.ViewModels.IOCHelper.Container.Resolve<QualeNia.Language.ILanguageManager>()["Scada.Comm.Drivers.DrvOpcUa.View.Controls.CtrlEmptyItem"];
-            EmprySelectItem = LangCtrlCommand["lblNotSelected"];
+            EmptySelectItem = LangCtrlCommand["lblNotSelected"];
         }
         public QualeNia.Language.ILanguageDictionary LangCtrlCommand { get; set; }
     }

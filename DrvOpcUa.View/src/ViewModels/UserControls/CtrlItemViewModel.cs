@@ -48,7 +48,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels.UserControls
         }
 
         [RelayCommand]
-        private void IsArryChanged()
+        private void IsArrayChanged()
         {
             RefreshCnlType();
         }

@@ -32,20 +32,20 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels.UserControls
             // or rename the node.
             if(_SubscriptionConfigObj!=null)
             {
-                _SubscriptionConfigObj.PropertyChanged -= OnuSubConfigObjPropertyChanged;
+                _SubscriptionConfigObj.PropertyChanged -= OnSubscriptionConfigObjPropertyChanged;
             }
             SubscriptionConfigObj=configVm;
             // Reset the flag before subscribing, so that assigning the subscription is not itself
             // counted as an edit.
             IsModified = false;
-            _SubscriptionConfigObj.PropertyChanged += OnuSubConfigObjPropertyChanged;
+            _SubscriptionConfigObj.PropertyChanged += OnSubscriptionConfigObjPropertyChanged;
         }
 
         /// <summary>
         /// Any change to the subscription marks the device configuration as modified and makes its
         /// display name the current node name.
         /// </summary>
-        private void OnuSubConfigObjPropertyChanged(object? sender, PropertyChangedEventArgs e)
+        private void OnSubscriptionConfigObjPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             IsModified = true;
             ViewModelLocatorCustom.DeviceConfigVm.SetDeviceCurrentNodeName(SubscriptionConfigObj.DisplayName);
@@ -59,7 +59,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels.UserControls
         {
             if(_SubscriptionConfigObj!=null)
             {
-                _SubscriptionConfigObj.PropertyChanged -= OnuSubConfigObjPropertyChanged;
+                _SubscriptionConfigObj.PropertyChanged -= OnSubscriptionConfigObjPropertyChanged;
             }
             SubscriptionConfigObj = null;
         }
