@@ -247,9 +247,9 @@ public partial class TreeNodeModel : ObservableObject
 
 public class NodeEventArgs : EventArgs
 {
-    public NodeEventArgs(TreeNodeModel expandedNode)
+    public NodeEventArgs(TreeNodeModel node)
     {
-        Node = expandedNode;
+        Node = node;
     }
 
     public TreeNodeModel Node { get; }

@@ -453,7 +453,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <returns></returns>
         private async Task<bool> SaveConfig()
         {
-            bool Flag = true;
+            bool allSaved = true;
             if (LineConfigModified)
             {
                 if (lineConfig.Save(lineConfigFileName, out string errMsg))
@@ -462,7 +462,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 }
                 else
                 {
-                    Flag = false;
+                    allSaved = false;
                     XvisualControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
                 }
             }
@@ -475,15 +475,15 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 }
                 else
                 {
-                    Flag = false;
+                    allSaved = false;
                     XvisualControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
                 }
             }
-            if (Flag)
+            if (allSaved)
             {
                 XvisualControls.Helper.DialogHelperControl.ShowInfo(LangDeviceConfig["SaveSuccessfully"], LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
             }
-            return Flag;
+            return allSaved;
         }
         /// <summary>
         /// 更新Device配置属性
@@ -960,7 +960,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     SetAllNodesToParentNodes(subscriptionsNodes);
                     foreach (var node in subscriptionsNodes)
                     {
-                        GetfolderNodeImageByChild(node);
+                        SetFolderNodeImageByChild(node);
                     }
                 }
                 DeviceNodes[0].ChildrenNodes.AddRange(subscriptionsNodes);
@@ -1007,7 +1007,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     SetAllNodesToParentNodes(objectFilesNodes);
                     foreach (var node in objectFilesNodes)
                     {
-                        GetfolderNodeImageByChild(node);
+                        SetFolderNodeImageByChild(node);
                     }
                 }
                 DeviceNodes[1].ChildrenNodes.AddRange(objectFilesNodes);
@@ -1033,7 +1033,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             }
             foreach (var node in DeviceNodes)
             {
-                GetfolderNodeImageByChild(node);
+                SetFolderNodeImageByChild(node);
                 SetTreeNodesIdAndNodePath(node);
             }
             SetDeviceButtonsEnabled();
@@ -1488,8 +1488,8 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     case NodeType.SubscribeNode:
                         CurrentConnect = _subscriptionView;
                         CurrentTreeNode = treeNode;
-                        SubscriptionConfigVm config1 = treeNode.Tag as SubscriptionConfigVm;
-                        ViewModelLocatorCustom.CtrlSubscriptionVm.SetSubscriptionConfigVm(config1);
+                        SubscriptionConfigVm subscriptionConfigVm = treeNode.Tag as SubscriptionConfigVm;
+                        ViewModelLocatorCustom.CtrlSubscriptionVm.SetSubscriptionConfigVm(subscriptionConfigVm);
                         break;
                     case NodeType.EmptyNode:
                         CurrentConnect = _emptyItemView;
@@ -1506,14 +1506,14 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     case NodeType.ObjectFileNode:
                         CurrentConnect = _subscriptionView;
                         CurrentTreeNode = treeNode;
-                        SubscriptionConfigVm config2 = treeNode.Tag as SubscriptionConfigVm;
-                        ViewModelLocatorCustom.CtrlSubscriptionVm.SetSubscriptionConfigVm(config2);
+                        SubscriptionConfigVm objectSubscriptionConfigVm = treeNode.Tag as SubscriptionConfigVm;
+                        ViewModelLocatorCustom.CtrlSubscriptionVm.SetSubscriptionConfigVm(objectSubscriptionConfigVm);
                         break;
                     case NodeType.ObjectNode:
                         CurrentConnect = _ItemView;
                         CurrentTreeNode = treeNode;
-                        ItemConfigVm config3 = treeNode.Tag as ItemConfigVm;
-                        ViewModelLocatorCustom.CtrlItemVm.SetItemConfigVm(config3);
+                        ItemConfigVm objectItemConfigVm = treeNode.Tag as ItemConfigVm;
+                        ViewModelLocatorCustom.CtrlItemVm.SetItemConfigVm(objectItemConfigVm);
                         break;
                     default:
                         break;
@@ -1563,8 +1563,8 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         private void SetServerButtonsEnabled()
         {
-            bool flag = ServerNodes.Any(s => s.IsChecked == true || s.IsChecked == null);
-            AddNodeBn = flag;
+            bool anyChecked = ServerNodes.Any(s => s.IsChecked == true || s.IsChecked == null);
+            AddNodeBn = anyChecked;
 
             if (opcSession != null)
             {
@@ -1584,8 +1584,8 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         private void SetDeviceButtonsEnabled()
         {
-            bool flag = DeviceNodes.Any(s => s.IsChecked == true || s.IsChecked == null);
-            RemoveNodeBn = flag;
+            bool anyChecked = DeviceNodes.Any(s => s.IsChecked == true || s.IsChecked == null);
+            RemoveNodeBn = anyChecked;
             if (DeviceNodes.Count > 0)
             {
                 if (DeviceNodes[0].ChildrenNodes.Count > 0 || DeviceNodes[1].ChildrenNodes.Count > 0)
@@ -2131,7 +2131,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <param name="treeNodes"></param>
         private bool RemoveNotObjectNode(ObservableCollection<TreeNodeModel> treeNodes)
         {
-            bool Flag = false;
+            bool hasObjectNode = false;
             for (int i = treeNodes.Count - 1; i >= 0; i--)
             {
                 bool IsHaveChildItem = false;
@@ -2139,7 +2139,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 {
                     if (RemoveNotObjectNode(treeNodes[i].ChildrenNodes))
                     {
-                        Flag = true;
+                        hasObjectNode = true;
                         IsHaveChildItem = true;
                     }
                 }
@@ -2149,10 +2149,10 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 }
                 else
                 {
-                    Flag = true;
+                    hasObjectNode = true;
                 }
             }
-            return Flag;
+            return hasObjectNode;
         }
         /// <summary>
         /// 根据节点的配置类型和树节点类型，将服务端树的自动生成设备树的节点
@@ -2285,16 +2285,16 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <returns></returns>
         private TreeNodeModel CreateTreeNodeFromCommandConfig(CommandConfig commandConfig)
         {
-            TreeNodeModel subscriptionNode = new TreeNodeModel(commandConfig.Id);
-            subscriptionNode.NodeType = NodeType.CommandNode;
-            subscriptionNode.Tag = CommandConfigToViewModel(commandConfig);
-            subscriptionNode.Name = commandConfig.DisplayName;
-            subscriptionNode.Nodeclass = commandConfig.Nodeclass;
-            subscriptionNode.IconPath = GetCommandImageByNodeClass(commandConfig.Nodeclass);
-            subscriptionNode.IsExpanded = true;
-            subscriptionNode.NodePath = commandConfig.NodePath;
-            AddDeviceNodeEvent(subscriptionNode);
-            return subscriptionNode;
+            TreeNodeModel commandNode = new TreeNodeModel(commandConfig.Id);
+            commandNode.NodeType = NodeType.CommandNode;
+            commandNode.Tag = CommandConfigToViewModel(commandConfig);
+            commandNode.Name = commandConfig.DisplayName;
+            commandNode.Nodeclass = commandConfig.Nodeclass;
+            commandNode.IconPath = GetCommandImageByNodeClass(commandConfig.Nodeclass);
+            commandNode.IsExpanded = true;
+            commandNode.NodePath = commandConfig.NodePath;
+            AddDeviceNodeEvent(commandNode);
+            return commandNode;
         }
         /// <summary>
         /// 将nodeModels节点集合根据内部的相互Nodepath关系从数组中移动到父节点上
@@ -2318,7 +2318,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// 根据子节点的数量，渲染父节点是否的Icon
         /// </summary>
         /// <param name="treeNode"></param>
-        private void GetfolderNodeImageByChild(TreeNodeModel treeNode)
+        private void SetFolderNodeImageByChild(TreeNodeModel treeNode)
         {
             if (treeNode.NodeType != NodeType.ServerParentNode && treeNode.NodeType != NodeType.DeviceCommandParentNode && treeNode.NodeType != NodeType.SubscribeNode)
             {
@@ -2380,9 +2380,9 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <returns></returns>
         private SubscriptionConfig GetSubscriptionFromTreeNode(TreeNodeModel treeNode)
         {
-            if (treeNode.Tag is SubscriptionConfigVm config1)
+            if (treeNode.Tag is SubscriptionConfigVm subscriptionConfigVm)
             {
-                SubscriptionConfig subscriptionConfig = ViewModelToConfig(config1);
+                SubscriptionConfig subscriptionConfig = ViewModelToConfig(subscriptionConfigVm);
                 subscriptionConfig.Id = treeNode.Id;
                 subscriptionConfig.Items.Clear();
                 ObservableCollection<ItemConfig> itemConfigs = GetItemConfigs(treeNode.ChildrenNodes);
@@ -2402,11 +2402,11 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             bool IsStruct = false;
             foreach (var itemNode in treeNodes)
             {
-                if (itemNode.Tag is ItemConfigVm config2)
+                if (itemNode.Tag is ItemConfigVm itemConfigVm)
                 {
-                    config2.NodePath = itemNode.NodePath;
-                    IsStruct = config2.IsStruct;
-                    itemConfigs.Add(ViewModelToConfig(config2));
+                    itemConfigVm.NodePath = itemNode.NodePath;
+                    IsStruct = itemConfigVm.IsStruct;
+                    itemConfigs.Add(ViewModelToConfig(itemConfigVm));
                 }
                 if (itemNode.ChildrenNodes.Count > 0 && !IsStruct)
                 {
@@ -2422,20 +2422,20 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <returns></returns>
         private ObservableCollection<CommandConfig> GetCommandConfigs(ObservableCollection<TreeNodeModel> treeNodes)
         {
-            ObservableCollection<CommandConfig> itemConfigs = new ObservableCollection<CommandConfig>();
+            ObservableCollection<CommandConfig> commandConfigs = new ObservableCollection<CommandConfig>();
             foreach (var node in treeNodes)
             {
-                if (node.Tag is CommandConfigVm config3)
+                if (node.Tag is CommandConfigVm commandConfigVm)
                 {
-                    config3.NodePath = node.NodePath;
-                    itemConfigs.Add(ViewModelToCommandConfig(config3));
+                    commandConfigVm.NodePath = node.NodePath;
+                    commandConfigs.Add(ViewModelToCommandConfig(commandConfigVm));
                 }
                 if (node.ChildrenNodes.Count > 0)
                 {
-                    itemConfigs.AddRange(GetCommandConfigs(node.ChildrenNodes));
+                    commandConfigs.AddRange(GetCommandConfigs(node.ChildrenNodes));
                 }
             }
-            return itemConfigs;
+            return commandConfigs;
         }
         /// <summary>
         /// 移除树结构所有节点的事件

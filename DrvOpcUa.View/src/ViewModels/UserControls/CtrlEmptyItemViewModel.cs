@@ -11,9 +11,9 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels.UserControls
         {
             // The language dictionary is looked up by the control's full type name, so renaming
             // the control class means renaming this key too.
-            LangCtrlCommand = SelroTor.ViewModels.IOCHelper.Container.Resolve<QualeNia.Language.ILanguageManager>()["Scada.Comm.Drivers.DrvOpcUa.View.Controls.CtrlEmptyItem"];
-            EmptySelectItem = LangCtrlCommand["lblNotSelected"];
+            LangCtrlEmptyItem = SelroTor.ViewModels.IOCHelper.Container.Resolve<QualeNia.Language.ILanguageManager>()["Scada.Comm.Drivers.DrvOpcUa.View.Controls.CtrlEmptyItem"];
+            EmptySelectItem = LangCtrlEmptyItem["lblNotSelected"];
         }
-        public QualeNia.Language.ILanguageDictionary LangCtrlCommand { get; set; }
+        public QualeNia.Language.ILanguageDictionary LangCtrlEmptyItem { get; set; }
     }
 }
