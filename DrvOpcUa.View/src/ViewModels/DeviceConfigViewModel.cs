@@ -647,7 +647,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     if (SelectDeviceNode.NodeType == NodeType.ObjectFileParentNode || SelectDeviceNode.NodeType == NodeType.ObjectFileNode || SelectDeviceNode.NodeType == NodeType.ObjectNode)
                     {
                         subscriptionNode.NodeType = NodeType.ObjectFileNode;
-                        (DeviceNodes[1]).ChildrenNodes.Add(subscriptionNode);
+                        DeviceNodes[1].ChildrenNodes.Add(subscriptionNode);
                     }
                     else
                     {
@@ -2510,7 +2510,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             if (treeNode.ChildrenNodes.Count > 0)
             {
                 List<TreeNodeModel> treeNodes = (from item in treeNode.ChildrenNodes
-                                                 where (bool)(item.IsChecked == true)
+                                                 where item.IsChecked == true
                                                  select item).ToList();
 
                 if (treeNodes.Count > 0)
