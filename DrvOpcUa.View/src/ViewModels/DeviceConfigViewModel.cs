@@ -71,7 +71,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <summary>
         /// 项目的关联的原始设备配置
         /// </summary>
-        public DeviceConfig OrginDeviceConfig { get; set; }
+        public DeviceConfig OriginDeviceConfig { get; set; }
         /// <summary>
         /// 图片字典，用于存储与图片文件路径关联的ImageSource对象
         /// </summary>
@@ -453,7 +453,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <returns></returns>
         private async Task<bool> SaveConfig()
         {
-            bool Flag = true;
+            bool allSaved = true;
             if (LineConfigModified)
             {
                 if (lineConfig.Save(lineConfigFileName, out string errMsg))
@@ -462,34 +462,34 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 }
                 else
                 {
-                    Flag = false;
+                    allSaved = false;
                     XvisualControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
                 }
             }
             if (DeviceConfigModified)
             {
-                UpdataDeviceConfig();
+                UpdateDeviceConfig();
                 if (deviceConfig.Save(deviceConfigFileName, out string errMsg))
                 {
                     DeviceConfigModified = false;
                 }
                 else
                 {
-                    Flag = false;
+                    allSaved = false;
                     XvisualControls.Helper.DialogHelperControl.ShowInfo(errMsg, LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
                 }
             }
-            if (Flag)
+            if (allSaved)
             {
                 XvisualControls.Helper.DialogHelperControl.ShowInfo(LangDeviceConfig["SaveSuccessfully"], LangEditingOptions["Message"], LangEditingOptions["btnOK"]);
             }
-            return Flag;
+            return allSaved;
         }
         /// <summary>
         /// 更新Device配置属性
         /// </summary>
         /// <returns></returns>
-        private bool UpdataDeviceConfig()
+        private bool UpdateDeviceConfig()
         {
             bool Flag = false;
             deviceConfig.Subscriptions.Clear();
@@ -501,17 +501,17 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 {
                     foreach (var subscribeNode in deviceNodeItem.ChildrenNodes)
                     {
-                        deviceConfig.Subscriptions.Add(GetSubscriptionFormTreeNode(subscribeNode));
+                        deviceConfig.Subscriptions.Add(GetSubscriptionFromTreeNode(subscribeNode));
                     }
                 }
                 else if (deviceNodeItem.NodeType == NodeType.ObjectFileParentNode)
                 {
                     foreach (var objectFileNode in deviceNodeItem.ChildrenNodes)
                     {
-                        deviceConfig.ObjectSubscriptions.Add(GetSubscriptionFormTreeNode(objectFileNode));
+                        deviceConfig.ObjectSubscriptions.Add(GetSubscriptionFromTreeNode(objectFileNode));
                     }
                 }
-                else if (deviceNodeItem.NodeType == NodeType.DeviceCommandPatentNode)
+                else if (deviceNodeItem.NodeType == NodeType.DeviceCommandParentNode)
                 {
                     deviceConfig.Commands.AddRange(GetCommandConfigs(deviceNodeItem.ChildrenNodes).ToList());
                 }
@@ -647,7 +647,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     if (SelectDeviceNode.NodeType == NodeType.ObjectFileParentNode || SelectDeviceNode.NodeType == NodeType.ObjectFileNode || SelectDeviceNode.NodeType == NodeType.ObjectNode)
                     {
                         subscriptionNode.NodeType = NodeType.ObjectFileNode;
-                        (DeviceNodes[1]).ChildrenNodes.Add(subscriptionNode);
+                        DeviceNodes[1].ChildrenNodes.Add(subscriptionNode);
                     }
                     else
                     {
@@ -833,7 +833,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             await SaveConfig();
         }
         [RelayCommand]
-        private void BtnCancle()
+        private void BtnCancel()
         {
             CloseWin();
             WeakReferenceMessenger.Default.Send(new CloseDeviceConfigViewMessage(true));
@@ -847,13 +847,13 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <param name="_appDirs"></param>
         /// <param name="_lineNum"></param>
         /// <param name="_deviceNum"></param>
-        /// <param name="OrginDevice"></param>
-        public void Initialize(AppDirs _appDirs, int _lineNum, int _deviceNum, DeviceConfig OrginDevice)
+        /// <param name="originDevice"></param>
+        public void Initialize(AppDirs _appDirs, int _lineNum, int _deviceNum, DeviceConfig originDevice)
         {
             appDirs = _appDirs;
             lineNum = _lineNum;
             deviceNum = _deviceNum;
-            OrginDeviceConfig = OrginDevice;
+            OriginDeviceConfig = originDevice;
             DeviceConfigModified = false;
             LineConfigModified = false;
             DeviceNodeId = 0;
@@ -862,14 +862,14 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             DeviceSearchEn = false;
             ServerSearchEn = false;
             InitLang();
-            InitImagedDic();
+            InitImagesDic();
             InitDeviceNodes();
             DeviceConfig_Load();
         }
         /// <summary>
         /// 初始化UI上包含的图片组件
         /// </summary>
-        private void InitImagedDic()
+        private void InitImagesDic()
         {
             ImagesDic.Clear();
             ImagesDic.Add("obj.png", LoadImageFromResource("pack://application:,,,/DrvOpcUa.View;component/Resources/obj.png"));
@@ -929,7 +929,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             ObservableCollection<TreeNodeModel> subscriptionsNodes = new ObservableCollection<TreeNodeModel> { };
             foreach (var subscription in deviceConfig.Subscriptions)
             {
-                TreeNodeModel subscriptionNode = CreatTreeNoFormsubscription(subscription);
+                TreeNodeModel subscriptionNode = CreateTreeNodeFromSubscription(subscription);
                 subscriptionNode.Parent = DeviceNodes[0];
                 subscriptionsNodes.Add(subscriptionNode);
                 bool isAllNotDef = subscription.Items.All(s => s.Id == 0 && s.NodePath == 0);
@@ -938,7 +938,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 {
                     foreach (ItemConfig itemConfig in subscription.Items)
                     {
-                        TreeNodeModel itemNode = CreatTreeNodeFormItemConfig(itemConfig);
+                        TreeNodeModel itemNode = CreateTreeNodeFromItemConfig(itemConfig);
                         itemNode.Parent = subscriptionNode;
                         GetDeviceNodeImageByNodeType(itemNode);
                         subscriptionNode.ChildrenNodes.Add(itemNode);
@@ -948,7 +948,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
 
                 foreach (ItemConfig itemConfig in subscription.Items)
                 {
-                    TreeNodeModel itemNode = CreatTreeNodeFormItemConfig(itemConfig);
+                    TreeNodeModel itemNode = CreateTreeNodeFromItemConfig(itemConfig);
                     GetDeviceNodeImageByNodeType(itemNode);
                     subscriptionsNodes.Add(itemNode);
                 }
@@ -960,7 +960,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     SetAllNodesToParentNodes(subscriptionsNodes);
                     foreach (var node in subscriptionsNodes)
                     {
-                        GetfolderNodeImageByChild(node);
+                        SetFolderNodeImageByChild(node);
                     }
                 }
                 DeviceNodes[0].ChildrenNodes.AddRange(subscriptionsNodes);
@@ -969,7 +969,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             ObservableCollection<TreeNodeModel> objectFilesNodes = new ObservableCollection<TreeNodeModel> { };
             foreach (var subscription in deviceConfig.ObjectSubscriptions)
             {
-                TreeNodeModel objectFileNode = CreatTreeNoFormsubscription(subscription);
+                TreeNodeModel objectFileNode = CreateTreeNodeFromSubscription(subscription);
                 objectFileNode.NodeType = NodeType.ObjectFileNode;
                 objectFileNode.Parent = DeviceNodes[1];
                 objectFilesNodes.Add(objectFileNode);
@@ -979,7 +979,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 {
                     foreach (ItemConfig itemConfig in subscription.Items)
                     {
-                        TreeNodeModel itemNode = CreatTreeNodeFormItemConfig(itemConfig);
+                        TreeNodeModel itemNode = CreateTreeNodeFromItemConfig(itemConfig);
                         itemNode.NodeType = NodeType.ObjectNode;
                         itemNode.Parent = objectFileNode;
                         GetDeviceNodeImageByNodeType(itemNode);
@@ -994,7 +994,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     {
                         itemConfig.IsStruct = true;
                     }
-                    TreeNodeModel itemNode = CreatTreeNodeFormItemConfig(itemConfig);
+                    TreeNodeModel itemNode = CreateTreeNodeFromItemConfig(itemConfig);
                     itemNode.NodeType = NodeType.ObjectNode;
                     GetDeviceNodeImageByNodeType(itemNode);
                     objectFilesNodes.Add(itemNode);
@@ -1007,18 +1007,18 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     SetAllNodesToParentNodes(objectFilesNodes);
                     foreach (var node in objectFilesNodes)
                     {
-                        GetfolderNodeImageByChild(node);
+                        SetFolderNodeImageByChild(node);
                     }
                 }
                 DeviceNodes[1].ChildrenNodes.AddRange(objectFilesNodes);
             }
             ObservableCollection<TreeNodeModel> commandNodes = new ObservableCollection<TreeNodeModel> { };
-            AddDeviceCommandPatentNodes();
+            AddDeviceCommandParentNodes();
             if (deviceConfig.Commands.Count > 0)
             {
                 foreach (CommandConfig commandConfig in deviceConfig.Commands)
                 {
-                    TreeNodeModel commandNode = CreatTreeNodeFormCommandConfig(commandConfig);
+                    TreeNodeModel commandNode = CreateTreeNodeFromCommandConfig(commandConfig);
                     commandNode.Parent = DeviceNodes[2];
                     GetDeviceNodeImageByNodeType(commandNode);
                     commandNodes.Add(commandNode);
@@ -1033,7 +1033,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             }
             foreach (var node in DeviceNodes)
             {
-                GetfolderNodeImageByChild(node);
+                SetFolderNodeImageByChild(node);
                 SetTreeNodesIdAndNodePath(node);
             }
             SetDeviceButtonsEnabled();
@@ -1045,7 +1045,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         private void SetServerUrl()
         {
             ServerUrl = !string.IsNullOrEmpty(lineConfig.ConnectionOptions.ServerUrl) ? lineConfig.ConnectionOptions.ServerUrl
-                        : OrginDeviceConfig?.StrAddress;
+                        : OriginDeviceConfig?.StrAddress;
             ConnectEn = true;
             if (lineConfig.ConnectionOptions.ServerUrl != ServerUrl)
             {
@@ -1087,7 +1087,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             {
                 return;
             }
-            if (SelectDeviceNode.GetAncestors(true).Any(item => item.NodeType == NodeType.DeviceSubscribeParentNode || item.NodeType == NodeType.DeviceCommandPatentNode))
+            if (SelectDeviceNode.GetAncestors(true).Any(item => item.NodeType == NodeType.DeviceSubscribeParentNode || item.NodeType == NodeType.DeviceCommandParentNode))
             {
                 return;
             }
@@ -1140,7 +1140,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     parentNode = SelectDeviceNode;
                     nodeType = NodeType.ItemNode;
                 }
-                else if (SelectDeviceNode.NodeType == NodeType.DeviceCommandPatentNode)
+                else if (SelectDeviceNode.NodeType == NodeType.DeviceCommandParentNode)
                 {
                     parentNode = SelectDeviceNode;
                     nodeType = NodeType.CommandNode;
@@ -1488,16 +1488,16 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     case NodeType.SubscribeNode:
                         CurrentConnect = _subscriptionView;
                         CurrentTreeNode = treeNode;
-                        SubscriptionConfigVm config1 = treeNode.Tag as SubscriptionConfigVm;
-                        ViewModelLocatorCustom.CtrlSubscriptionVm.SetSubscriptionConfigVm(config1);
+                        SubscriptionConfigVm subscriptionConfigVm = treeNode.Tag as SubscriptionConfigVm;
+                        ViewModelLocatorCustom.CtrlSubscriptionVm.SetSubscriptionConfigVm(subscriptionConfigVm);
                         break;
-                    case NodeType.EmptyMode:
+                    case NodeType.EmptyNode:
                         CurrentConnect = _emptyItemView;
                         break;
                     case NodeType.DeviceSubscribeParentNode:
                         CurrentConnect = _emptyItemView;
                         break;
-                    case NodeType.DeviceCommandPatentNode:
+                    case NodeType.DeviceCommandParentNode:
                         CurrentConnect = _emptyItemView;
                         break;
                     case NodeType.ObjectFileParentNode:
@@ -1506,14 +1506,14 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     case NodeType.ObjectFileNode:
                         CurrentConnect = _subscriptionView;
                         CurrentTreeNode = treeNode;
-                        SubscriptionConfigVm config2 = treeNode.Tag as SubscriptionConfigVm;
-                        ViewModelLocatorCustom.CtrlSubscriptionVm.SetSubscriptionConfigVm(config2);
+                        SubscriptionConfigVm objectSubscriptionConfigVm = treeNode.Tag as SubscriptionConfigVm;
+                        ViewModelLocatorCustom.CtrlSubscriptionVm.SetSubscriptionConfigVm(objectSubscriptionConfigVm);
                         break;
                     case NodeType.ObjectNode:
                         CurrentConnect = _ItemView;
                         CurrentTreeNode = treeNode;
-                        ItemConfigVm config3 = treeNode.Tag as ItemConfigVm;
-                        ViewModelLocatorCustom.CtrlItemVm.SetItemConfigVm(config3);
+                        ItemConfigVm objectItemConfigVm = treeNode.Tag as ItemConfigVm;
+                        ViewModelLocatorCustom.CtrlItemVm.SetItemConfigVm(objectItemConfigVm);
                         break;
                     default:
                         break;
@@ -1542,7 +1542,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         {
             if (treeNode != null)
             {
-                if (treeNode.NodeType == NodeType.SubscribeNode || treeNode.NodeType == NodeType.DeviceSubscribeParentNode || treeNode.NodeType == NodeType.DeviceCommandPatentNode)
+                if (treeNode.NodeType == NodeType.SubscribeNode || treeNode.NodeType == NodeType.DeviceSubscribeParentNode || treeNode.NodeType == NodeType.DeviceCommandParentNode)
                 {
                     if (treeNode.IsExpanded)
                     {
@@ -1563,8 +1563,8 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         private void SetServerButtonsEnabled()
         {
-            bool flag = ServerNodes.Any(s => s.IsChecked == true || s.IsChecked == null);
-            AddNodeBn = flag;
+            bool anyChecked = ServerNodes.Any(s => s.IsChecked == true || s.IsChecked == null);
+            AddNodeBn = anyChecked;
 
             if (opcSession != null)
             {
@@ -1584,8 +1584,8 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         private void SetDeviceButtonsEnabled()
         {
-            bool flag = DeviceNodes.Any(s => s.IsChecked == true || s.IsChecked == null);
-            RemoveNodeBn = flag;
+            bool anyChecked = DeviceNodes.Any(s => s.IsChecked == true || s.IsChecked == null);
+            RemoveNodeBn = anyChecked;
             if (DeviceNodes.Count > 0)
             {
                 if (DeviceNodes[0].ChildrenNodes.Count > 0 || DeviceNodes[1].ChildrenNodes.Count > 0)
@@ -1602,13 +1602,13 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// 递归遍历服务端指定节点的子目录，将符合条件的节点高亮显示
         /// </summary>
         /// <param name="treeNode"></param>
-        /// <param name="serachText"></param>
+        /// <param name="searchText"></param>
         /// <returns></returns>
-        private bool SearchServer(TreeNodeModel treeNode, string serachText)
+        private bool SearchServer(TreeNodeModel treeNode, string searchText)
         {
             bool isMatch = false;
             IsExpandedServerNode(treeNode);
-            if (treeNode.Name.Contains(serachText))
+            if (treeNode.Name.Contains(searchText))
             {
                 treeNode.BackgroundColor = SearchColor;
                 isMatch = true;
@@ -1622,7 +1622,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 bool subMatch = false;
                 foreach (var childNode in treeNode.ChildrenNodes)
                 {
-                    subMatch = SearchServer(childNode, serachText);
+                    subMatch = SearchServer(childNode, searchText);
                     if (subMatch)
                     {
                         isMatch = subMatch;
@@ -1640,12 +1640,12 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// 递归遍历设备树指定节点的子目录，将符合条件的节点高亮显示
         /// </summary>
         /// <param name="treeNode"></param>
-        /// <param name="serachText"></param>
+        /// <param name="searchText"></param>
         /// <returns></returns>
-        private bool SearchDevice(TreeNodeModel treeNode, string serachText)
+        private bool SearchDevice(TreeNodeModel treeNode, string searchText)
         {
             bool isMatch = false;
-            if (treeNode.Name.Contains(serachText))
+            if (treeNode.Name.Contains(searchText))
             {
                 treeNode.BackgroundColor = SearchColor;
                 isMatch = true;
@@ -1659,7 +1659,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 bool subMatch = false;
                 foreach (var childNode in treeNode.ChildrenNodes)
                 {
-                    subMatch = SearchDevice(childNode, serachText);
+                    subMatch = SearchDevice(childNode, searchText);
                     if (subMatch)
                     {
                         isMatch = subMatch;
@@ -1896,12 +1896,12 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <summary>
         /// 额外添加的方法节点
         /// </summary>
-        private void AddDeviceCommandPatentNodes()
+        private void AddDeviceCommandParentNodes()
         {
             TreeNodeModel deviceNodeFolder = new TreeNodeModel(DeviceNodeId);
             deviceNodeFolder.Name = LangDeviceConfig["CommandsNode"];
             deviceNodeFolder.IsExpanded = true;
-            deviceNodeFolder.NodeType = NodeType.DeviceCommandPatentNode;
+            deviceNodeFolder.NodeType = NodeType.DeviceCommandParentNode;
             deviceNodeFolder.IconPath = ImagesDic.GetValueOrDefault("folder_closed.png");
             deviceNodeFolder.NodeExpanded += IsExpandedDeviceNodeEvent;
             AddDeviceNodeEvent(deviceNodeFolder);
@@ -1932,7 +1932,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         {
             TreeNodeModel nullNode = new TreeNodeModel(ServerNodeId);
             nullNode.Name = "NULL";
-            nullNode.NodeType = NodeType.EmptyMode;
+            nullNode.NodeType = NodeType.EmptyNode;
             AddDeviceNodeEvent(nullNode);
             return nullNode;
         }
@@ -2131,7 +2131,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <param name="treeNodes"></param>
         private bool RemoveNotObjectNode(ObservableCollection<TreeNodeModel> treeNodes)
         {
-            bool Flag = false;
+            bool hasObjectNode = false;
             for (int i = treeNodes.Count - 1; i >= 0; i--)
             {
                 bool IsHaveChildItem = false;
@@ -2139,7 +2139,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 {
                     if (RemoveNotObjectNode(treeNodes[i].ChildrenNodes))
                     {
-                        Flag = true;
+                        hasObjectNode = true;
                         IsHaveChildItem = true;
                     }
                 }
@@ -2149,10 +2149,10 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                 }
                 else
                 {
-                    Flag = true;
+                    hasObjectNode = true;
                 }
             }
-            return Flag;
+            return hasObjectNode;
         }
         /// <summary>
         /// 根据节点的配置类型和树节点类型，将服务端树的自动生成设备树的节点
@@ -2245,7 +2245,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         /// <param name="itemConfig"></param>
         /// <returns></returns>
-        private TreeNodeModel CreatTreeNodeFormItemConfig(ItemConfig itemConfig)
+        private TreeNodeModel CreateTreeNodeFromItemConfig(ItemConfig itemConfig)
         {
             TreeNodeModel itemNode = new TreeNodeModel(itemConfig.Id);
             itemNode.NodeType = NodeType.ItemNode;
@@ -2267,7 +2267,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         /// <param name="subscription"></param>
         /// <returns></returns>
-        private TreeNodeModel CreatTreeNoFormsubscription(SubscriptionConfig subscription)
+        private TreeNodeModel CreateTreeNodeFromSubscription(SubscriptionConfig subscription)
         {
             TreeNodeModel subscriptionNode = new TreeNodeModel(subscription.Id);
             subscriptionNode.NodeType = NodeType.SubscribeNode;
@@ -2283,18 +2283,18 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         /// <param name="commandConfig"></param>
         /// <returns></returns>
-        private TreeNodeModel CreatTreeNodeFormCommandConfig(CommandConfig commandConfig)
+        private TreeNodeModel CreateTreeNodeFromCommandConfig(CommandConfig commandConfig)
         {
-            TreeNodeModel subscriptionNode = new TreeNodeModel(commandConfig.Id);
-            subscriptionNode.NodeType = NodeType.CommandNode;
-            subscriptionNode.Tag = CommandConfigToViewModel(commandConfig);
-            subscriptionNode.Name = commandConfig.DisplayName;
-            subscriptionNode.Nodeclass = commandConfig.Nodeclass;
-            subscriptionNode.IconPath = GetCommandImageByNodeClass(commandConfig.Nodeclass);
-            subscriptionNode.IsExpanded = true;
-            subscriptionNode.NodePath = commandConfig.NodePath;
-            AddDeviceNodeEvent(subscriptionNode);
-            return subscriptionNode;
+            TreeNodeModel commandNode = new TreeNodeModel(commandConfig.Id);
+            commandNode.NodeType = NodeType.CommandNode;
+            commandNode.Tag = CommandConfigToViewModel(commandConfig);
+            commandNode.Name = commandConfig.DisplayName;
+            commandNode.Nodeclass = commandConfig.Nodeclass;
+            commandNode.IconPath = GetCommandImageByNodeClass(commandConfig.Nodeclass);
+            commandNode.IsExpanded = true;
+            commandNode.NodePath = commandConfig.NodePath;
+            AddDeviceNodeEvent(commandNode);
+            return commandNode;
         }
         /// <summary>
         /// 将nodeModels节点集合根据内部的相互Nodepath关系从数组中移动到父节点上
@@ -2318,9 +2318,9 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// 根据子节点的数量，渲染父节点是否的Icon
         /// </summary>
         /// <param name="treeNode"></param>
-        private void GetfolderNodeImageByChild(TreeNodeModel treeNode)
+        private void SetFolderNodeImageByChild(TreeNodeModel treeNode)
         {
-            if (treeNode.NodeType != NodeType.ServerParentNode && treeNode.NodeType != NodeType.DeviceCommandPatentNode && treeNode.NodeType != NodeType.SubscribeNode)
+            if (treeNode.NodeType != NodeType.ServerParentNode && treeNode.NodeType != NodeType.DeviceCommandParentNode && treeNode.NodeType != NodeType.SubscribeNode)
             {
                 if (treeNode.ChildrenNodes.Count > 0)
                 {
@@ -2354,13 +2354,13 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     {
                         return ImagesDic.GetValueOrDefault("folder_closed.png");
                     }
-                case NodeType.EmptyMode:
+                case NodeType.EmptyNode:
                     return null;
                 case NodeType.ServerParentNode:
                     return ImagesDic.GetValueOrDefault("folder_closed.png");
                 case NodeType.DeviceSubscribeParentNode:
                     return ImagesDic.GetValueOrDefault("folder_closed.png");
-                case NodeType.DeviceCommandPatentNode:
+                case NodeType.DeviceCommandParentNode:
                     return ImagesDic.GetValueOrDefault("folder_closed.png");
                 case NodeType.ObjectFileParentNode:
                     return ImagesDic.GetValueOrDefault("folder_closed.png");
@@ -2378,11 +2378,11 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// </summary>
         /// <param name="treeNode"></param>
         /// <returns></returns>
-        private SubscriptionConfig GetSubscriptionFormTreeNode(TreeNodeModel treeNode)
+        private SubscriptionConfig GetSubscriptionFromTreeNode(TreeNodeModel treeNode)
         {
-            if (treeNode.Tag is SubscriptionConfigVm config1)
+            if (treeNode.Tag is SubscriptionConfigVm subscriptionConfigVm)
             {
-                SubscriptionConfig subscriptionConfig = ViewModelToConfig(config1);
+                SubscriptionConfig subscriptionConfig = ViewModelToConfig(subscriptionConfigVm);
                 subscriptionConfig.Id = treeNode.Id;
                 subscriptionConfig.Items.Clear();
                 ObservableCollection<ItemConfig> itemConfigs = GetItemConfigs(treeNode.ChildrenNodes);
@@ -2402,11 +2402,11 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             bool IsStruct = false;
             foreach (var itemNode in treeNodes)
             {
-                if (itemNode.Tag is ItemConfigVm config2)
+                if (itemNode.Tag is ItemConfigVm itemConfigVm)
                 {
-                    config2.NodePath = itemNode.NodePath;
-                    IsStruct = config2.IsStruct;
-                    itemConfigs.Add(ViewModelToConfig(config2));
+                    itemConfigVm.NodePath = itemNode.NodePath;
+                    IsStruct = itemConfigVm.IsStruct;
+                    itemConfigs.Add(ViewModelToConfig(itemConfigVm));
                 }
                 if (itemNode.ChildrenNodes.Count > 0 && !IsStruct)
                 {
@@ -2422,20 +2422,20 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// <returns></returns>
         private ObservableCollection<CommandConfig> GetCommandConfigs(ObservableCollection<TreeNodeModel> treeNodes)
         {
-            ObservableCollection<CommandConfig> itemConfigs = new ObservableCollection<CommandConfig>();
+            ObservableCollection<CommandConfig> commandConfigs = new ObservableCollection<CommandConfig>();
             foreach (var node in treeNodes)
             {
-                if (node.Tag is CommandConfigVm config3)
+                if (node.Tag is CommandConfigVm commandConfigVm)
                 {
-                    config3.NodePath = node.NodePath;
-                    itemConfigs.Add(ViewModelToCommandConfig(config3));
+                    commandConfigVm.NodePath = node.NodePath;
+                    commandConfigs.Add(ViewModelToCommandConfig(commandConfigVm));
                 }
                 if (node.ChildrenNodes.Count > 0)
                 {
-                    itemConfigs.AddRange(GetCommandConfigs(node.ChildrenNodes));
+                    commandConfigs.AddRange(GetCommandConfigs(node.ChildrenNodes));
                 }
             }
-            return itemConfigs;
+            return commandConfigs;
         }
         /// <summary>
         /// 移除树结构所有节点的事件
@@ -2510,7 +2510,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             if (treeNode.ChildrenNodes.Count > 0)
             {
                 List<TreeNodeModel> treeNodes = (from item in treeNode.ChildrenNodes
-                                                 where (bool)(item.IsChecked == true)
+                                                 where item.IsChecked == true
                                                  select item).ToList();
 
                 if (treeNodes.Count > 0)
