@@ -18,7 +18,7 @@ namespace SelroTor.Commons
         public FrmSchemeEditorFactory(IContainer container) {
             xv = container;
         }
-        public IChildForm CreatEditor(object node)
+        public IChildForm CreateEditor(object node)
         {
             // Only ViewMeta nodes open an editor; any other node returns null.
             if(node is ViewMeta meta)

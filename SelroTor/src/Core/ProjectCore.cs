@@ -35,7 +35,7 @@ public class ProjectCore : ObservableObject, IProjectCore
         statusProvider.Title = CurrentProject?.Name ?? "";
     }
 
-    public bool HasOpendProject => CurrentProject != null;
+    public bool HasOpenedProject => CurrentProject != null;
 
     public ScadaProject CurrentProject => appData.CurrentProject;
 
@@ -54,7 +54,7 @@ public class ProjectCore : ObservableObject, IProjectCore
     public void CloseProject(out bool cancel)
     {
         cancel = false;
-        if (!HasOpendProject)
+        if (!HasOpenedProject)
             return;
         dockManager.CloseAllViews(out cancel);
         if (cancel)
@@ -67,6 +67,6 @@ public class ProjectCore : ObservableObject, IProjectCore
     {
         statusProvider.Title = CurrentProject?.Name ?? "";
         OnPropertyChanged(nameof(CurrentProject));
-        OnPropertyChanged(nameof(HasOpendProject));
+        OnPropertyChanged(nameof(HasOpenedProject));
     }
 }

@@ -75,7 +75,7 @@ public class MainWindowViewModel : ViewModelBase
     private void ProjectTree_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)
     {
         if ((e.Node.Tag as TreeNodeTag)?.RelatedObject is ViewMeta meta && !string.IsNullOrEmpty(meta.FileName))
-            Dock.SwitchOrActiveWinform(meta.Id.ToString(), () => editorFactory.CreatEditor(meta), meta.Name);
+            Dock.SwitchOrActiveWinform(meta.Id.ToString(), () => editorFactory.CreateEditor(meta), meta.Name);
     }
 
     /// <summary>

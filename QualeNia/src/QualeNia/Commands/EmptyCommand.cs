@@ -11,7 +11,7 @@ namespace QualeNia.Commands
         /// false.
         /// </summary>
         [RelayCommand(CanExecute =nameof(Disabled))]
-        public override void Execute(object? paramter = null)
+        public override void Execute(object? parameter = null)
         {
         }
 

@@ -7,7 +7,7 @@ namespace QualeNia.Commands;
 /// </summary>
 public interface IXvisualCommand
 {
-    void Execute(object paramter=null);
+    void Execute(object parameter=null);
 
     ICommand ExecuteCommand { get; }
 }

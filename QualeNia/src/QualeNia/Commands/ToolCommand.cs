@@ -20,10 +20,10 @@ public class ToolCommand : CommandBase
     {
         _projectCore = projectCore;
         Key = key;
-        _projectCore.ObservePropertyChain(x => x.HasOpendProject, b=> OnHasOpenedProjectChanged(b));
+        _projectCore.ObservePropertyChain(x => x.HasOpenedProject, b=> OnHasOpenedProjectChanged(b));
     }
 
-    public override void Execute(object? paramter = null)
+    public override void Execute(object? parameter = null)
     {
         WeakReferenceMessenger.Default.Send(new InvokeToolMessage(Key));
     }

@@ -8,5 +8,5 @@ public interface IEditorFactory
     /// <summary>
     /// Creates the editor matching the node type.
     /// </summary>
-    IChildForm CreatEditor(object node); // 根据节点类型创建编辑器
+    IChildForm CreateEditor(object node); // 根据节点类型创建编辑器
 }

@@ -17,7 +17,7 @@ public interface IProjectCore : INotifyPropertyChanged
     /// <summary>
     /// 项目是否已经打开
     /// </summary>
-    bool HasOpendProject { get; }
+    bool HasOpenedProject { get; }
     /// <summary>
     /// 当前打开的项目
     /// </summary>

@@ -29,11 +29,11 @@ public class UserService(StaticDataContext context) : BaseStaticDataService<User
         {
             predicate = x => x.Name == null || x.Name.Contains(userName);
         }
-        var item = await base.LoadPageAsync(pageIndex, pageSize, predicate);
+        var page = await base.LoadPageAsync(pageIndex, pageSize, predicate);
         // Deep copy, so later edits to the returned items do not change the snapshot used by
         // CompareWithLastQuery.
-        LastQueryResult = item.Items.DeepClone();
-        return item;
+        LastQueryResult = page.Items.DeepClone();
+        return page;
     }
 
     public bool CompareWithLastQuery(List<User> items)

@@ -8,7 +8,7 @@ using QualeNia.Interfaces;
 namespace SelroTor.Commands.Deploy;
 
 /// <summary>
-/// Enabled only while HasOpendProject reports true. The flag starts false, and a non-bool value
+/// Enabled only while HasOpenedProject reports true. The flag starts false, and a non-bool value
 /// also disables it.
 /// </summary>
 [RegisterAsCommand(Key = "Load")]
@@ -21,7 +21,7 @@ public class LoadCommand : CommandBase
     {
         _projectCore = projectCore;
         this.container = container;
-        _projectCore.ObservePropertyChain(x => x.HasOpendProject, x =>
+        _projectCore.ObservePropertyChain(x => x.HasOpenedProject, x =>
         {
             _canExecute = x is bool b && b;
             RaiseCanExecuteChanged();

@@ -12,7 +12,7 @@ namespace SelroTor.Commands.Deploy;
 
 /// <summary>
 /// Uses the same gating as the other deploy commands: the flag starts false and follows
-/// HasOpendProject, and a non-bool value counts as false.
+/// HasOpenedProject, and a non-bool value counts as false.
 /// </summary>
 [RegisterAsCommand(Key = "Publish")]
 public class PublishCommand : CommandBase
@@ -30,7 +30,7 @@ public class PublishCommand : CommandBase
         this.container = container;
         _dataContext = dataContext;
         _documentContext = documentContext;
-        _projectCore.ObservePropertyChain(x => x.HasOpendProject, x =>
+        _projectCore.ObservePropertyChain(x => x.HasOpenedProject, x =>
         {
             _canExecute = x is bool b && b;
             RaiseCanExecuteChanged();
