@@ -57,7 +57,6 @@ internal class CommandCenter : ICommandCenter
     /// </summary>
     public IXvisualCommand GetToolCommand(string objKey)
     {
-        var proj =container.Resolve<IProjectCore>();
-        return new ToolCommand(proj, objKey);
+        return new ToolCommand(container.Resolve<IProjectCore>(), objKey);
     }
 }

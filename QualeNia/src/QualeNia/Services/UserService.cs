@@ -41,8 +41,7 @@ public class UserService(StaticDataContext context) : BaseStaticDataService<User
         // Returns false before any query has run, as if the items had changed.
         if (LastQueryResult == null) { return false; }
         // Compares by value, not by reference, so unchanged edits return true.
-        var s = compareLogic.Compare(LastQueryResult, items);
-        return s.AreEqual;
+        return compareLogic.Compare(LastQueryResult, items).AreEqual;
     }
     /// <summary>
     /// 判断指定角色是否被引用
