@@ -28,7 +28,7 @@ namespace ScadaAdminPresentation.ViewModels.View
         [ObservableProperty]
         private string error = string.Empty;
 
-        public ViewConfigViewModel(string? inputName = null, string? inputOldName = null, string? inputFloder = null)
+        public ViewConfigViewModel(string? inputName = null, string? inputOldName = null, string? inputFolder = null)
         {
             if (!string.IsNullOrWhiteSpace(inputName))
                 Name = inputName;
@@ -36,7 +36,7 @@ namespace ScadaAdminPresentation.ViewModels.View
             // OldName is still null here, so these simply take the arguments; a blank OldName
             // means create mode.
             OldName ??= inputOldName;
-            Floder ??= inputFloder;
+            Folder ??= inputFolder;
 
             // Loaded before Title is set, since the title phrase comes from this dictionary.
             langDic = Scada.Lang.Locale.LoadResourceDictionary("ScadaAdminPresentation.View.ViewConfig");
@@ -60,13 +60,13 @@ namespace ScadaAdminPresentation.ViewModels.View
         public bool Result { get; set; } = false;
 
         public string? OldName { get; set; } = null;
-        public string? Floder { get; set; } = null;
+        public string? Folder { get; set; } = null;
 
         public string FileName => Name + ".xsv";
         /// <summary>
-        /// Floder must be set before this is read; CanSave reads it once Name is non-blank.
+        /// Folder must be set before this is read; CanSave reads it once Name is non-blank.
         /// </summary>
-        public string FullPath => Path.Combine(Floder!, FileName);
+        public string FullPath => Path.Combine(Folder!, FileName);
         /// <summary>
         /// Case-sensitive, so "Pump" to "pump" counts as a change.
         /// </summary>
