@@ -235,7 +235,7 @@ namespace DrvLocalPersister.View.ViewModels
         [RelayCommand(CanExecute = nameof(AnyItemsSelected))]
         private async Task DelLineBtn(DataItem<DataPoint> item)
         {
-            bool isDel = DialogHelper.ShowConfrim(Lang["DeleteConfrim"], Lang["DeleteConfrimTitle"]);
+            bool isDel = DialogHelper.ShowConfirm(Lang["DeleteConfrim"], Lang["DeleteConfrimTitle"]);
             if (isDel)
             {
                 // Stored rows are only flagged, so they can be sent as deletions on upload.

@@ -30,7 +30,7 @@ namespace ScadaAdminPresentation.Extension
         /// Blank OK or cancel text falls back to localised captions. The title gets no default
         /// here. Result is read only after ShowDialog returns.
         /// </summary>
-        public static bool ShowConfrim(string content, string? title = null, string okText = "", string cancelText = "")
+        public static bool ShowConfirm(string content, string? title = null, string okText = "", string cancelText = "")
         {
             var languageManager = IOCHelper.Container.Resolve<ILanguageManager>();
             if (string.IsNullOrWhiteSpace(okText))

@@ -4,19 +4,19 @@ using ScadaAdminPresentation.Models.Enums;
 namespace ScadaAdminPresentation.Messages
 {
     /// <summary>
-    /// Describes a drop of DragingNode onto, before or after DropedNode, as chosen by Position.
+    /// Describes a drop of DraggingNode onto, before or after DropNode, as chosen by Position.
     /// </summary>
     public class ViewNodeDropMessage
     {
-        public ViewNodeDropMessage(ViewNode dragingNode, ViewNode dropedNode, DragDropPosition position)
+        public ViewNodeDropMessage(ViewNode draggingNode, ViewNode dropNode, DragDropPosition position)
         {
-            DragingNode = dragingNode;
-            DropedNode = dropedNode;
+            DraggingNode = draggingNode;
+            DropNode = dropNode;
             Position = position;
         }
 
-        public ViewNode DragingNode { get; }
-        public ViewNode DropedNode { get; }
+        public ViewNode DraggingNode { get; }
+        public ViewNode DropNode { get; }
         public DragDropPosition Position { get; }
     }
 }

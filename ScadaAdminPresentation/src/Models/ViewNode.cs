@@ -68,26 +68,26 @@ namespace ScadaAdminPresentation.Models
         /// orders 0,1,2 and a drop before the node at 1, the orders become 0,101,102, the dragged
         /// node takes 1, and renumbering gives 0..3.
         /// </summary>
-        public IEnumerable<ViewNode> SetChildrenOrder(ViewNode dragingNode, DragDropPosition position, ViewNode? dropNode = null)
+        public IEnumerable<ViewNode> SetChildrenOrder(ViewNode draggingNode, DragDropPosition position, ViewNode? dropNode = null)
         {
             switch (position)
             {
                 case DragDropPosition.OnNode:
                     // MaxValue sorts the node last. The renumbering below brings it back to a
                     // small index.
-                    dragingNode.Order = int.MaxValue;
+                    draggingNode.Order = int.MaxValue;
                     break;
                 case DragDropPosition.BeforeNode:
                     int baseOrder = dropNode!.Order;
                     Children.Where(x => x.Order >= baseOrder).ForEach(x => x.Order += 100);
-                    dragingNode.Order = baseOrder;
+                    draggingNode.Order = baseOrder;
                     break;
                 case DragDropPosition.AfterNode:
                     baseOrder = dropNode!.Order;
                     // Nodes at or below the drop order shift down by 100, so the drop node sorts
                     // before the dragged node. Negative orders are only temporary.
                     Children.Where(x => x.Order <= baseOrder).ForEach(x => x.Order -= 100);
-                    dragingNode.Order = baseOrder;
+                    draggingNode.Order = baseOrder;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(DragDropPosition), position, null);

@@ -26,20 +26,20 @@ namespace ScadaAdminPresentation.ViewModels.Common
         private string backText = "";
 
         [ObservableProperty]
-        private bool needConfrim = false;
+        private bool needConfirm = false;
 
         /// <summary>
         /// Only content is required. The title and button texts are passed straight through, and
-        /// needConfrim defaults to false.
+        /// needConfirm defaults to false.
         /// </summary>
-        public InfoViewModel(string content, string? title = null, string? okText = null, string? cancelText = null, string? backText = null, bool needConfrim = false)
+        public InfoViewModel(string content, string? title = null, string? okText = null, string? cancelText = null, string? backText = null, bool needConfirm = false)
         {
             Content = content;
             Title = title;
             OkText = okText;
             CancelText = cancelText;
             BackText = backText;
-            NeedConfrim = needConfrim;
+            NeedConfirm = needConfirm;
         }
 
         public event EventHandler? CloseEvent;
