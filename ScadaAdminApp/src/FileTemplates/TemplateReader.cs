@@ -13,14 +13,14 @@ namespace Scada.Admin.App.FileTemplates
         /// <summary>
         /// 默认 xsv 模板
         /// </summary>
-        public static string xsvTemplate => xsvTempeLazy.Value;
+        public static string xsvTemplate => xsvTemplateLazy.Value;
 
 
         /// <summary>
         /// Read once on first access; if reading throws, Lazy caches the exception and every later
         /// access rethrows it.
         /// </summary>
-        private static Lazy<string> xsvTempeLazy = new Lazy<string>(() => ReadEmbeddedResource("Scada.Admin.App.FileTemplates.default.xsv"));
+        private static Lazy<string> xsvTemplateLazy = new Lazy<string>(() => ReadEmbeddedResource("Scada.Admin.App.FileTemplates.default.xsv"));
 
 
         /// <summary>
