@@ -29,11 +29,11 @@ public class UserService(StaticDataContext context) : BaseStaticDataService<User
         {
             predicate = x => x.Name == null || x.Name.Contains(userName);
         }
-        var item = await base.LoadPageAsync(pageIndex, pageSize, predicate);
+        var page = await base.LoadPageAsync(pageIndex, pageSize, predicate);
         // Deep copy, so later edits to the returned items do not change the snapshot used by
         // CompareWithLastQuery.
-        LastQueryResult = item.Items.DeepClone();
-        return item;
+        LastQueryResult = page.Items.DeepClone();
+        return page;
     }
 
     public bool CompareWithLastQuery(List<User> items)
@@ -41,8 +41,7 @@ public class UserService(StaticDataContext context) : BaseStaticDataService<User
         // Returns false before any query has run, as if the items had changed.
         if (LastQueryResult == null) { return false; }
         // Compares by value, not by reference, so unchanged edits return true.
-        var s = compareLogic.Compare(LastQueryResult, items);
-        return s.AreEqual;
+        return compareLogic.Compare(LastQueryResult, items).AreEqual;
     }
     /// <summary>
     /// 判断指定角色是否被引用
