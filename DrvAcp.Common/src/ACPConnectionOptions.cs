@@ -25,7 +25,7 @@ public class ACPConnectionOptions
 	
 	public int RecTimeoutMS { get; set; } = 5000;
 	
-	public bool IsReConnction { get; set; }
+	public bool IsReconnection { get; set; }
 
 	public void LoadFromXml(XmlElement xmlElem)
 	{
@@ -36,7 +36,7 @@ public class ACPConnectionOptions
 		ConnectionType = xmlElem.GetAttrAsEnum<ConnectionType>("connectionType");
 		SendTimeoutMS = xmlElem.GetAttrAsInt("sendTimeoutMS", SendTimeoutMS);
 		RecTimeoutMS = xmlElem.GetAttrAsInt("recTimeoutMS", RecTimeoutMS);
-		IsReConnction = xmlElem.GetAttrAsBool("isReConnction");
+		IsReconnection = xmlElem.GetAttrAsBool("isReConnction");
 	}
 
 	public void SaveToXml(XmlElement xmlElem)
@@ -48,6 +48,6 @@ public class ACPConnectionOptions
 		xmlElem.SetAttribute("connectionType", ConnectionType);
 		xmlElem.SetAttribute("sendTimeoutMS", SendTimeoutMS);
 		xmlElem.SetAttribute("recTimeoutMS", RecTimeoutMS);
-		xmlElem.SetAttribute("isReConnction", IsReConnction);
+		xmlElem.SetAttribute("isReConnction", IsReconnection);
 	}
 }

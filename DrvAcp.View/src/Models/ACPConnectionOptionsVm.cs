@@ -21,5 +21,5 @@ public partial class ACPConnectionOptionsVm : ObservableObject
     /// Timeout in milliseconds for receiving from the PLC.
     /// </summary>
     [ObservableProperty] private int _RecTimeoutMS;
-    [ObservableProperty] private bool _IsReConnction;
+    [ObservableProperty] private bool _IsReconnection;
 }
