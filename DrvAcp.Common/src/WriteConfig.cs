@@ -128,79 +128,79 @@ public class WriteConfig:FieldList
 	/// </summary>
 	public string GetArrayTypeNameAndArray()
 	{
-		string unsafeStr = DataType;
+		string typeName = DataType;
 		// Settings that are not arrays return DataType and are not modified.
 		if (!IsArray)
 		{
 			return DataType;
 		}
-		if (KnownTypes.Types.TryGetValue(DataType, out var test))
+		if (KnownTypes.Types.TryGetValue(DataType, out _))
 		{
 			
 			if (DataType.Equals("BOOL"))
 			{
-				unsafeStr = "ARRAY_BOOL";
+				typeName = "ARRAY_BOOL";
 			}
 			else if (DataType.Equals("WORD"))
 			{
-				unsafeStr = "ARRAY_WORD";
+				typeName = "ARRAY_WORD";
 			}
 			else if (DataType.Equals("DWORD"))
 			{
-				unsafeStr = "ARRAY_DWORD";
+				typeName = "ARRAY_DWORD";
 			}
 			else if (DataType.Equals("LWORD"))
 			{
-				unsafeStr = "ARRAY_LWORD";
+				typeName = "ARRAY_LWORD";
 			}
 			else if (DataType.Equals("USINT"))
 			{
-				unsafeStr = "ARRAY_USINT";
+				typeName = "ARRAY_USINT";
 			}
 			else if (DataType.Equals("UINT"))
 			{
-				unsafeStr = "ARRAY_UINT";
+				typeName = "ARRAY_UINT";
 			}
 			else if (DataType.Equals("UDINT"))
 			{
-				unsafeStr = "ARRAY_UDINT";
+				typeName = "ARRAY_UDINT";
 			}
 			else if (DataType.Equals("ULINT"))
 			{
-				unsafeStr = "ARRAY_ULINT";
+				typeName = "ARRAY_ULINT";
 			}
 			else if (DataType.Equals("SINT"))
 			{
-				unsafeStr = "ARRAY_SINT";
+				typeName = "ARRAY_SINT";
 			}
 			else if (DataType.Equals("INT"))
 			{
-				unsafeStr = "ARRAY_INT";
+				typeName = "ARRAY_INT";
 			}
 			else if (DataType.Equals("DINT"))
 			{
-				unsafeStr = "ARRAY_DINT";
+				typeName = "ARRAY_DINT";
 			}
 			else if (DataType.Equals("LINT"))
 			{
-				unsafeStr = "ARRAY_LINT";
+				typeName = "ARRAY_LINT";
 			}
 			else if (DataType.Equals("REAL"))
 			{
-				unsafeStr = "ARRAY_REAL";
+				typeName = "ARRAY_REAL";
 			}
 			else if (DataType.Equals("LREAL"))
 			{
-				unsafeStr = "ARRAY_LREAL";
+				typeName = "ARRAY_LREAL";
 			}
 			else if (DataType.Equals("STRING"))
 			{
-				unsafeStr = "ARRAY_STRING";
+				typeName = "ARRAY_STRING";
 			}
 		}
 		// A name that is unknown or not listed, BYTE for one, is stored back unchanged.
-		DataType = unsafeStr;
-		return unsafeStr;
+		DataType = typeName;
+		return typeName;
 	}
 
 	/// <summary>
@@ -210,76 +210,76 @@ public class WriteConfig:FieldList
 	/// </summary>
 	public string GetDataTypeByArray()
 	{
-		string unsafeStr = DataType;
+		string typeName = DataType;
 		if (!IsArray)
 		{
 			return DataType;
 		}
-		if (KnownTypes.Types.TryGetValue(DataType, out var test))
+		if (KnownTypes.Types.TryGetValue(DataType, out _))
 		{
 			
 			if (DataType.Equals("ARRAY_BOOL"))
 			{
-				unsafeStr = "BOOL";
+				typeName = "BOOL";
 			}
 			else if (DataType.Equals("ARRAY_WORD"))
 			{
-				unsafeStr = "WORD";
+				typeName = "WORD";
 			}
 			else if (DataType.Equals("ARRAY_DWORD"))
 			{
-				unsafeStr = "DWORD";
+				typeName = "DWORD";
 			}
 			else if (DataType.Equals("ARRAY_LWORD"))
 			{
-				unsafeStr = "LWORD";
+				typeName = "LWORD";
 			}
 			else if (DataType.Equals("ARRAY_USINT"))
 			{
-				unsafeStr = "USINT";
+				typeName = "USINT";
 			}
 			else if (DataType.Equals("ARRAY_UINT"))
 			{
-				unsafeStr = "UINT";
+				typeName = "UINT";
 			}
 			else if (DataType.Equals("ARRAY_UDINT"))
 			{
-				unsafeStr = "UDINT";
+				typeName = "UDINT";
 			}
 			else if (DataType.Equals("ARRAY_ULINT"))
 			{
-				unsafeStr = "ULINT";
+				typeName = "ULINT";
 			}
 			else if (DataType.Equals("ARRAY_SINT"))
 			{
-				unsafeStr = "SINT";
+				typeName = "SINT";
 			}
 			else if (DataType.Equals("ARRAY_INT"))
 			{
-				unsafeStr = "INT";
+				typeName = "INT";
 			}
 			else if (DataType.Equals("ARRAY_DINT"))
 			{
-				unsafeStr = "DINT";
+				typeName = "DINT";
 			}
 			else if (DataType.Equals("ARRAY_LINT"))
 			{
-				unsafeStr = "LINT";
+				typeName = "LINT";
 			}
 			else if (DataType.Equals("ARRAY_REAL"))
 			{
-				unsafeStr = "REAL";
+				typeName = "REAL";
 			}
 			else if (DataType.Equals("ARRAY_LREAL"))
 			{
-				unsafeStr = "LREAL";
+				typeName = "LREAL";
 			}
 			else if (DataType.Equals("ARRAY_STRING"))
 			{
-				unsafeStr = "STRING";
+				typeName = "STRING";
 			}
 		}
-		DataType = unsafeStr;
-		return unsafeStr;
+		DataType = typeName;
+		return typeName;
 	}
 }
