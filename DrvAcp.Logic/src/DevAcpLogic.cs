@@ -132,10 +132,10 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                         Type csharpCustom = _customizeAssembly.GetType(readConfig.VarName.Replace(".", "_") + "_CS");
                         var acpCustom = plcOpenValue.GetType();
                         var obj = Activator.CreateInstance(csharpCustom);
-                        foreach (var properType in csharpCustom.GetProperties())
+                        foreach (var property in csharpCustom.GetProperties())
                         {
-                            var propertyValue = (acpCustom.GetField(properType.Name).GetValue(plcOpenValue) as IPlcOpenType);
-                            properType.SetValue(obj, propertyValue.GetValue());
+                            var propertyValue = (acpCustom.GetField(property.Name).GetValue(plcOpenValue) as IPlcOpenType);
+                            property.SetValue(obj, propertyValue.GetValue());
                         }
 
                         // The struct is published as a JSON element so the tag holds one object
@@ -196,7 +196,7 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                 }
                 else
                 {
-                    var json = writeConfig.DataType;
+                    var dataTypeCode = writeConfig.DataType;
                     object obj = null;
                     if (writeConfig.IsArray)
                     {
@@ -206,7 +206,7 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                     }
                     else
                     {
-                        obj = JsonElementExtension.ConvertToItem(cmd.Payload, KnownTypes.Types[json].Item2);
+                        obj = JsonElementExtension.ConvertToItem(cmd.Payload, KnownTypes.Types[dataTypeCode].Item2);
                     }
 
                     string dataType = string.Empty;
@@ -218,16 +218,16 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                     }
                     else
                     {
-                        dataType = KnownTypes.Types[json].Item1;
+                        dataType = KnownTypes.Types[dataTypeCode].Item1;
                     }
 
                     var success = ConvertDataType(dataType, obj, writeConfig.IsArray,writeConfig.IsStruct, writeConfig.DataLen, out IPlcOpenType plcOpenType, out string error);
                     if (success)
                     {
-                        _helper.Client.WriteVar(writeConfig.VarName, plcOpenType, out string error1);
-                        if (error1 != null)
+                        _helper.Client.WriteVar(writeConfig.VarName, plcOpenType, out string writeError);
+                        if (writeError != null)
                         {
-                            Log.WriteLine(error1);
+                            Log.WriteLine(writeError);
                         }
                     }
                     else
@@ -305,7 +305,7 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                         // The _ACP suffix is swapped for _CS to find the companion class whose
                         // properties list the fields to fill; an ACP inside the name stays.
                         var csharpCustom = _customizeAssembly.GetType(plcdataType[..^"ACP".Length] + "CS");
-                        var obj1 = Activator.CreateInstance(csharpCustom) ?? throw new Exception("实例化 CsharpCustom 失败");
+                        var csharpObj = Activator.CreateInstance(csharpCustom) ?? throw new Exception("实例化 CsharpCustom 失败");
 
                         var obj = Activator.CreateInstance(targetClrType) ?? throw new Exception("实例化 targetClrType 失败");
                         foreach (var prop in csharpCustom.GetProperties())
@@ -328,11 +328,11 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                         // configured length.
                         createObj = Activator.CreateInstance(targetClrType,new object[] {1600,length });
 
-                        var route= KnownTypes.Types.Where(f => f.Value.Item1 == plcdataType).First().Value.Item2;
+                        var arrayClrType= KnownTypes.Types.Where(f => f.Value.Item1 == plcdataType).First().Value.Item2;
 
-                        var json = (Array)System.Text.Json.JsonSerializer.Deserialize(val.ToString(), route);
+                        var values = (Array)System.Text.Json.JsonSerializer.Deserialize(val.ToString(), arrayClrType);
 
-                        var arrType = json.GetType().GetElementType();
+                        var arrType = values.GetType().GetElementType();
                         var typeName = KnownTypes.Types.Where(f => f.Value.Item2 == arrType).First().Value.Item1;
                         var acpType = _acpAssembly.GetType(typeName);
 
@@ -344,9 +344,9 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                         {
                             var iplcOpenType = Activator.CreateInstance(acpType) as IPlcOpenType;
 
-                            if (i < json.Length)
+                            if (i < values.Length)
                             {
-                                iplcOpenType.WriteValue(json.GetValue(i));
+                                iplcOpenType.WriteValue(values.GetValue(i));
                             }
                             array[i] = iplcOpenType;
                         }
@@ -448,20 +448,20 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                         cs.AppendLine($"public required {KnownTypes.Types[dataItem.DataType].Item2.FullName} {dataItem.VarName.Replace(".", "_")} {{ get; set; }}");
                     }
 
-                    string massageCS = $@"
+                    string sourceCS = $@"
                     public class {item.VarName.Replace(".", "_")}_CS 
                     {{
                         {cs}
                     }}";
 
-                    string massageAcp = $@"
+                    string sourceAcp = $@"
                     public class {item.VarName.Replace(".", "_")}_ACP : STRUCT
                     {{
                         {acp}
                     }}";
 
-                    dynamicClass.Add(item.VarName.Replace(".", "_") + "_CS", massageCS);
-                    dynamicClass.Add(item.VarName.Replace(".", "_") + "_ACP", massageAcp);
+                    dynamicClass.Add(item.VarName.Replace(".", "_") + "_CS", sourceCS);
+                    dynamicClass.Add(item.VarName.Replace(".", "_") + "_ACP", sourceAcp);
                 }
             }
 
@@ -480,20 +480,20 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                         cs.AppendLine($"public required {KnownTypes.Types[dataItem.DataType].Item2.FullName} {dataItem.VarName.Replace(".", "_")} {{ get; set; }}");
                     }
 
-                    string massageCS = $@"
+                    string sourceCS = $@"
                     public class {item.VarName.Replace(".", "_")}_CS 
                     {{
                         {cs}
                     }}";
 
-                    string massageAcp = $@"
+                    string sourceAcp = $@"
                     public class {item.VarName.Replace(".", "_")}_ACP : sinsegye.acpsharp.plcopen.STRUCT
                     {{
                         {acp}
                     }}";
 
-                    dynamicClass.Add(item.VarName.Replace(".", "_") + "_CS", massageCS);
-                    dynamicClass.Add(item.VarName.Replace(".", "_") + "_ACP", massageAcp);
+                    dynamicClass.Add(item.VarName.Replace(".", "_") + "_CS", sourceCS);
+                    dynamicClass.Add(item.VarName.Replace(".", "_") + "_ACP", sourceAcp);
                 }
             }
 
@@ -511,9 +511,9 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
             var builder = new AssemblyCSharpBuilder("CustomAssembly");
             // 使用默认加载上下文
             var loadContext = builder.UseDefaultLoadContext().LoadContext;
-            var reference2 = Microsoft.CodeAnalysis.MetadataReference.CreateFromFile(acpDllPath);
+            var acpReference = Microsoft.CodeAnalysis.MetadataReference.CreateFromFile(acpDllPath);
             // 添加程序集引用
-            loadContext.AddReferences(typeof(sinsegye.acpsharp.plcopen.STRUCT).Assembly.GetName(), reference2);
+            loadContext.AddReferences(typeof(sinsegye.acpsharp.plcopen.STRUCT).Assembly.GetName(), acpReference);
             builder.LogCompilationEvent += (log) =>
             {
                 Console.WriteLine(log);
@@ -572,8 +572,8 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
 
                 // The ACP field with the property's name gets a new wrapper instance holding the
                 // converted value, replacing any existing one.
-                var efield= acpCustom.GetField(prop.Name);
-                var acpStruct = Activator.CreateInstance(efield.FieldType);
+                var acpField= acpCustom.GetField(prop.Name);
+                var acpStruct = Activator.CreateInstance(acpField.FieldType);
                 if (acpStruct != null && acpStruct is sinsegye.acpsharp.plcopen.IPlcOpenType)
                 {
                     (acpStruct as sinsegye.acpsharp.plcopen.IPlcOpenType).WriteValue(val);
