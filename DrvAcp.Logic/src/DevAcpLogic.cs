@@ -83,7 +83,7 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                     }
 
 
-                    var success = CreateInstance(dataType, readConfig.IsArray, readConfig.IsStruct, Convert.ToInt32(readConfig.DataLen), out IPlcOpenType plcOpenValue, out string error);
+                    var success = CreateInstance(dataType, readConfig.IsArray, readConfig.IsStruct, readConfig.DataLen, out IPlcOpenType plcOpenValue, out string error);
                     if (!success)
                     {
                         // A variable whose instance cannot be created is skipped, so its tag keeps
@@ -567,8 +567,6 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                     _ => throw new NotSupportedException($"未支持的类型: {targetType.FullName}")
                 };
 
-                var val = converted;
-
 
                 // The ACP field with the property's name gets a new wrapper instance holding the
                 // converted value, replacing any existing one.
@@ -576,7 +574,7 @@ namespace Scada.Comm.Drivers.DrvAcp.Logic
                 var acpStruct = Activator.CreateInstance(acpField.FieldType);
                 if (acpStruct != null && acpStruct is sinsegye.acpsharp.plcopen.IPlcOpenType)
                 {
-                    (acpStruct as sinsegye.acpsharp.plcopen.IPlcOpenType).WriteValue(val);
+                    (acpStruct as sinsegye.acpsharp.plcopen.IPlcOpenType).WriteValue(converted);
                 }
 
                 acpCustom.GetField(prop.Name).SetValue(target, acpStruct);
