@@ -74,25 +74,25 @@ namespace Scada.Comm.Drivers.DrvAcp.View
             // dialog do not show up here.
             foreach (var subVm in deviceConfigRes.readItemGroup)
             {
-                foreach (var one in subVm.Items)
+                foreach (var readItem in subVm.Items)
                 {
                     // Root and member nodes only structure the variable tree and do not map to a
                     // readable value, so they get no channel.
-                    if (one.QueryNodeType == acp_idl.PlcAccess.VarQueryNodeType.Members || one.QueryNodeType == acp_idl.PlcAccess.VarQueryNodeType.Root)
+                    if (readItem.QueryNodeType == acp_idl.PlcAccess.VarQueryNodeType.Members || readItem.QueryNodeType == acp_idl.PlcAccess.VarQueryNodeType.Root)
                         continue;
 
                     // Structured payloads get channel type 1 and all others type 2; the payload
                     // type value is also stored as the data type ID.
-                    var hhu = one.ReadPayloadType();
+                    var payloadType = readItem.ReadPayloadType();
                     var cnlProto = new CnlPrototype
                     {
-                        Active = one.Active,
-                        Name = one.DisplayName,
-                        CnlTypeID = hhu == PayloadType.JSON ? 1 : 2,
-                        DataTypeID = (int)hhu,
-                        TagNum = string.IsNullOrEmpty(one.TagCode) ? _tagNum : (int?)null,
-                        TagCode = one.TagCode,
-                        DataLen = one.IsArray ? one.DataLen : (int?)null,
+                        Active = readItem.Active,
+                        Name = readItem.DisplayName,
+                        CnlTypeID = payloadType == PayloadType.JSON ? 1 : 2,
+                        DataTypeID = (int)payloadType,
+                        TagNum = string.IsNullOrEmpty(readItem.TagCode) ? _tagNum : (int?)null,
+                        TagCode = readItem.TagCode,
+                        DataLen = readItem.IsArray ? readItem.DataLen : (int?)null,
                         EventMask = statusChangeMask
                     };
                     // The counter advances once for each emitted channel, so the first read item
@@ -119,14 +119,14 @@ namespace Scada.Comm.Drivers.DrvAcp.View
                 // The counter keeps advancing through the write items, but no number assigned here
                 // reads it.
                 _tagNum++;
-                var hhu = writeItem.ReadPayloadType();
-                cnlProto.DataTypeID = (int)hhu;
+                var payloadType = writeItem.ReadPayloadType();
+                cnlProto.DataTypeID = (int)payloadType;
                 cnlPrototypeList.Add(cnlProto);
             }
             return cnlPrototypeList;
         }
 
-        #region dbug
+        #region debug
         /// <summary>
         /// Dumps every prototype field as text for debugging; nothing in this class calls it.
         /// </summary>

@@ -59,32 +59,32 @@ public partial class ReadItem : ObservableObject
     /// </summary>
     public string GetDataTypeByArray()
     {
-        var str = DataType;
+        var typeName = DataType;
         // Scalar items are returned unchanged and are never modified.
         if (!IsArray) return DataType;
-        if (KnownTypes.Types.TryGetValue(DataType, out var dest))
+        if (KnownTypes.Types.TryGetValue(DataType, out _))
         {
-            if (DataType.Equals("ARRAY_BOOL")) str = "BOOL";
-            if (DataType.Equals("ARRAY_WORD")) str = "WORD";
-            if (DataType.Equals("ARRAY_DWORD")) str = "DWORD";
-            if (DataType.Equals("ARRAY_LWORD")) str = "LWORD";
-            if (DataType.Equals("ARRAY_USINT")) str = "USINT";
-            if (DataType.Equals("ARRAY_UINT")) str = "UINT";
-            if (DataType.Equals("ARRAY_UDINT")) str = "UDINT";
-            if (DataType.Equals("ARRAY_ULINT")) str = "ULINT";
-            if (DataType.Equals("ARRAY_SINT")) str = "SINT";
-            if (DataType.Equals("ARRAY_INT")) str = "INT";
-            if (DataType.Equals("ARRAY_DINT")) str = "DINT";
-            if (DataType.Equals("ARRAY_LINT")) str = "LINT";
-            if (DataType.Equals("ARRAY_REAL")) str = "REAL";
-            if (DataType.Equals("ARRAY_LREAL")) str = "LREAL";
-            if (DataType.Equals("ARRAY_STRING")) str = "STRING";
+            if (DataType.Equals("ARRAY_BOOL")) typeName = "BOOL";
+            if (DataType.Equals("ARRAY_WORD")) typeName = "WORD";
+            if (DataType.Equals("ARRAY_DWORD")) typeName = "DWORD";
+            if (DataType.Equals("ARRAY_LWORD")) typeName = "LWORD";
+            if (DataType.Equals("ARRAY_USINT")) typeName = "USINT";
+            if (DataType.Equals("ARRAY_UINT")) typeName = "UINT";
+            if (DataType.Equals("ARRAY_UDINT")) typeName = "UDINT";
+            if (DataType.Equals("ARRAY_ULINT")) typeName = "ULINT";
+            if (DataType.Equals("ARRAY_SINT")) typeName = "SINT";
+            if (DataType.Equals("ARRAY_INT")) typeName = "INT";
+            if (DataType.Equals("ARRAY_DINT")) typeName = "DINT";
+            if (DataType.Equals("ARRAY_LINT")) typeName = "LINT";
+            if (DataType.Equals("ARRAY_REAL")) typeName = "REAL";
+            if (DataType.Equals("ARRAY_LREAL")) typeName = "LREAL";
+            if (DataType.Equals("ARRAY_STRING")) typeName = "STRING";
         }
 
         // This overwrites DataType only for the ARRAY_ names listed; any other type name, such as
         // an element name left by an earlier call, is kept as it is.
-        DataType = str;
-        return str;
+        DataType = typeName;
+        return typeName;
     }
 }
 
@@ -131,28 +131,28 @@ public partial class WriteItem : ObservableObject
     /// </summary>
     public string GetDataTypeByArray()
     {
-        var str = DataType;
+        var typeName = DataType;
         if (!IsArray) return DataType;
-        if (KnownTypes.Types.TryGetValue(DataType, out var dest))
+        if (KnownTypes.Types.TryGetValue(DataType, out _))
         {
-            if (DataType.Equals("ARRAY_BOOL")) str = "BOOL";
-            if (DataType.Equals("ARRAY_WORD")) str = "WORD";
-            if (DataType.Equals("ARRAY_DWORD")) str = "DWORD";
-            if (DataType.Equals("ARRAY_LWORD")) str = "LWORD";
-            if (DataType.Equals("ARRAY_USINT")) str = "USINT";
-            if (DataType.Equals("ARRAY_UINT")) str = "UINT";
-            if (DataType.Equals("ARRAY_UDINT")) str = "UDINT";
-            if (DataType.Equals("ARRAY_ULINT")) str = "ULINT";
-            if (DataType.Equals("ARRAY_SINT")) str = "SINT";
-            if (DataType.Equals("ARRAY_INT")) str = "INT";
-            if (DataType.Equals("ARRAY_DINT")) str = "DINT";
-            if (DataType.Equals("ARRAY_LINT")) str = "LINT";
-            if (DataType.Equals("ARRAY_REAL")) str = "REAL";
-            if (DataType.Equals("ARRAY_LREAL")) str = "LREAL";
-            if (DataType.Equals("ARRAY_STRING")) str = "STRING";
+            if (DataType.Equals("ARRAY_BOOL")) typeName = "BOOL";
+            if (DataType.Equals("ARRAY_WORD")) typeName = "WORD";
+            if (DataType.Equals("ARRAY_DWORD")) typeName = "DWORD";
+            if (DataType.Equals("ARRAY_LWORD")) typeName = "LWORD";
+            if (DataType.Equals("ARRAY_USINT")) typeName = "USINT";
+            if (DataType.Equals("ARRAY_UINT")) typeName = "UINT";
+            if (DataType.Equals("ARRAY_UDINT")) typeName = "UDINT";
+            if (DataType.Equals("ARRAY_ULINT")) typeName = "ULINT";
+            if (DataType.Equals("ARRAY_SINT")) typeName = "SINT";
+            if (DataType.Equals("ARRAY_INT")) typeName = "INT";
+            if (DataType.Equals("ARRAY_DINT")) typeName = "DINT";
+            if (DataType.Equals("ARRAY_LINT")) typeName = "LINT";
+            if (DataType.Equals("ARRAY_REAL")) typeName = "REAL";
+            if (DataType.Equals("ARRAY_LREAL")) typeName = "LREAL";
+            if (DataType.Equals("ARRAY_STRING")) typeName = "STRING";
         }
 
-        DataType = str;
-        return str;
+        DataType = typeName;
+        return typeName;
     }
 }

@@ -8,8 +8,8 @@ public enum NodeType
     ItemNode,
     CommandNode,
     SubscribeNode,
-    EmptyMode,
+    EmptyNode,
     ServerParentNode,
     DeviceSubscribeParentNode,
-    DeviceCommandPatentNode
+    DeviceCommandParentNode
 }

@@ -21,24 +21,24 @@ public partial class TreeNodeModel : ObservableObject
     }
 
     /// <summary>
-    /// Copies display and PLC data from treeNode into a node under PatentNode. Children are not
-    /// copied, and PatentNode must not be null because SetNodePath reads its Parent.
+    /// Copies display and PLC data from treeNode into a node under ParentNode. Children are not
+    /// copied, and ParentNode must not be null because SetNodePath reads its Parent.
     /// </summary>
-    public TreeNodeModel(int id, NodeType nodelType, TreeNodeModel treeNode, TreeNodeModel PatentNode)
+    public TreeNodeModel(int id, NodeType nodeType, TreeNodeModel treeNode, TreeNodeModel ParentNode)
     {
         Id = id;
         Name = treeNode.Name;
         IconPath = treeNode.IconPath;
         IsSelect = treeNode.IsSelect;
-        Parent = PatentNode;
+        Parent = ParentNode;
         NodeTag = treeNode.NodeTag;
-        NodeType = nodelType;
+        NodeType = nodeType;
         Nodeclass = treeNode.Nodeclass;
         BackgroundColor = new SolidColorBrush(Colors.Transparent);
         ArrayDataLen = treeNode.ArrayDataLen;
         ArrayChildDataType = treeNode.ArrayChildDataType;
         IsArrayNode = treeNode.IsArrayNode;
-        SetNodePath(PatentNode);
+        SetNodePath(ParentNode);
     }
 
     public bool? IsChecked
@@ -170,7 +170,7 @@ public partial class TreeNodeModel : ObservableObject
     ///     克隆所有选中的子节点
     /// </summary>
     /// <returns></returns>
-    public ObservableCollection<TreeNodeModel> CloneAllCheckNodes(NodeType nodelType, TreeNodeModel ParentNode)
+    public ObservableCollection<TreeNodeModel> CloneAllCheckNodes(NodeType nodeType, TreeNodeModel ParentNode)
     {
         var cloneNodes = new ObservableCollection<TreeNodeModel>();
         // Skips nodes named "NULL" and everything below them.
@@ -185,7 +185,7 @@ public partial class TreeNodeModel : ObservableObject
             CloneRootNode.Name = Name;
             CloneRootNode.IsExpanded = true;
             CloneRootNode.IconPath = IconPath;
-            CloneRootNode.NodeType = nodelType;
+            CloneRootNode.NodeType = nodeType;
             CloneRootNode.Nodeclass = Nodeclass;
             CloneRootNode.NodeTag = NodeTag;
             CloneRootNode.Parent = ParentNode;
@@ -209,9 +209,9 @@ public partial class TreeNodeModel : ObservableObject
 
         foreach (var child in ChildrenNodes)
             if (ParentNode == null)
-                cloneNodes.AddRange(child.CloneAllCheckNodes(nodelType, CloneRootNode));
+                cloneNodes.AddRange(child.CloneAllCheckNodes(nodeType, CloneRootNode));
             else
-                child.CloneAllCheckNodes(nodelType, CloneRootNode ?? ParentNode);
+                child.CloneAllCheckNodes(nodeType, CloneRootNode ?? ParentNode);
         return cloneNodes;
     }
 
@@ -277,9 +277,9 @@ public partial class TreeNodeModel : ObservableObject
 
 public class NodeEventArgs : EventArgs
 {
-    public NodeEventArgs(TreeNodeModel expandedNode)
+    public NodeEventArgs(TreeNodeModel node)
     {
-        Node = expandedNode;
+        Node = node;
     }
 
     public TreeNodeModel Node { get; }

@@ -133,15 +133,15 @@ namespace Scada.Comm.Drivers.DrvAcp.View.Services
         /// The options replace the in-memory ones even when saving fails; the error text is set on
         /// both paths.
         /// </summary>
-        public bool SetLineOptions(ACPConnectionOptions opt, out string eeRrror)
+        public bool SetLineOptions(ACPConnectionOptions opt, out string errMsg)
         {
             LineConfig.ConnectionOptions = opt;
             if (!LineConfig.Save(LineConfigFileName, out var error))
             {
-                eeRrror = error;
+                errMsg = error;
                 return false;
             }
-            eeRrror = error;
+            errMsg = error;
             return true;
         }
     }

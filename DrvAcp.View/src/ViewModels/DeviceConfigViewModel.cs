@@ -53,7 +53,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.ViewModels
         /// <summary>
         /// The control editing the selected node.
         /// </summary>
-        [ObservableProperty] private UserControl _CurrentConnect;
+        [ObservableProperty] private UserControl _CurrentContent;
 
         [ObservableProperty]
         [NotifyCanExecuteChangedFor(nameof(BtnAddItemCommand))]
@@ -78,7 +78,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.ViewModels
 
             var (readItemGroup, writeItemGroup) = configService.GetDeviceConfigBn();
             subscriptionsNode = AddNode(null, NodeType.DeviceSubscribeParentNode, null, () => this["Subscriptions"]);
-            commandsNode = AddNode(null, NodeType.DeviceCommandPatentNode, null, () => this["Commands"]);
+            commandsNode = AddNode(null, NodeType.DeviceCommandParentNode, null, () => this["Commands"]);
 
             foreach (var subscription in readItemGroup)
             {
@@ -92,7 +92,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.ViewModels
 
             DeviceNodes = new ObservableCollection<TreeNodeModel> { subscriptionsNode, commandsNode };
             CurrentTreeNode = null;
-            CurrentConnect = emptyItemView;
+            CurrentContent = emptyItemView;
         }
 
         private TreeNodeModel AddNode(TreeNodeModel parent, NodeType nodeType, ObservableObject tag, Func<string> getName)
@@ -127,7 +127,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.ViewModels
                 _ => emptyItemView
             };
             view.DataContext = e.Node.Tag;
-            CurrentConnect = view;
+            CurrentContent = view;
         }
 
         private IEnumerable<ReadItem> ReadItems =>
@@ -195,7 +195,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.ViewModels
         {
             CurrentTreeNode.Parent.ChildrenNodes.Remove(CurrentTreeNode);
             CurrentTreeNode = null;
-            CurrentConnect = emptyItemView;
+            CurrentContent = emptyItemView;
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.ViewModels
         /// </summary>
         public void CloseWin()
         {
-            CurrentConnect = null;
+            CurrentContent = null;
             CurrentTreeNode = null;
             DeviceNodes = new ObservableCollection<TreeNodeModel>();
             configService = null;

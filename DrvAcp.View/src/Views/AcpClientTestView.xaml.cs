@@ -32,7 +32,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.Views
             ACPConnectionOptions.Port = 600;
             this.ipaddress.Text = ACPConnectionOptions.IPAddress;
             this.version.Text = ACPConnectionOptions.Version;
-            this.prot.Text = ACPConnectionOptions.Port.ToString();
+            this.port.Text = ACPConnectionOptions.Port.ToString();
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -41,7 +41,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.Views
             tierIndex = 0;
             ACPConnectionOptions.IPAddress = this.ipaddress.Text;
             ACPConnectionOptions.Version = this.version.Text;
-            if (!ushort.TryParse(this.prot.Text, out var port))
+            if (!ushort.TryParse(this.port.Text, out var port))
             {
                 MessageBox.Show("Port must be a number from 0 to 65535.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -49,7 +49,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.Views
             ACPConnectionOptions.Port = port;
             // A new helper is built on each click from the options just read from the fields.
             acpClientHelper = new AcpClientHelper(this.ACPConnectionOptions);
-            GetVatQuay(string.Empty);
+            GetVarQuery(string.Empty);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.Views
         /// child. An empty name queries "root". tierIndex grows on every call and is never
         /// decreased.
         /// </summary>
-        private void GetVatQuay(string nodename)
+        private void GetVarQuery(string nodename)
         {
             tierIndex++;
             List<PlcAccess.VarQueryNode> varQueryNodes = new List<PlcAccess.VarQueryNode>();
@@ -77,7 +77,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View.Views
             // queried.
             foreach(var varQueryNode in varQueryNodes)
             {
-                GetVatQuay(varQueryNode.NodeName);
+                GetVarQuery(varQueryNode.NodeName);
             }
         }
     }
