@@ -88,7 +88,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View
                     {
                         Active = readItem.Active,
                         Name = readItem.DisplayName,
-                        CnlTypeID = payloadType == PayloadType.JSON ? 1 : 2,
+                        CnlTypeID = payloadType == PayloadType.JSON ? KnownCnlTypes.Input : 2,
                         DataTypeID = (int)payloadType,
                         TagNum = string.IsNullOrEmpty(readItem.TagCode) ? _tagNum : (int?)null,
                         TagCode = readItem.TagCode,
@@ -110,7 +110,7 @@ namespace Scada.Comm.Drivers.DrvAcp.View
                 {
                     Active = true,
                     Name = writeItem.DisplayName,
-                    CnlTypeID = 5,
+                    CnlTypeID = KnownCnlTypes.Output,
                     TagNum = string.IsNullOrEmpty(writeItem.CmdCode) ? writeItem.CmdNum : (int?)null,
                     TagCode = writeItem.CmdCode,
                     EventMask = commandMask,
