@@ -48,7 +48,7 @@ namespace VideoProviderACP.Logic
         /// <summary>
         /// On cameraPort each member is the group ID, and the offset is always 0.
         /// </summary>
-        private enum cameraSettingIdOffset
+        private enum cameraSettingIdGroup
         {
             ScanRequest = 0,
             IpSetRequest = 1,
@@ -81,27 +81,27 @@ namespace VideoProviderACP.Logic
         /// <param name="Dirpath"></param>
         /// <param name="error"></param>
         /// <returns></returns>
-        public AcpErrorCode UpdataConfig(String Dirpath, out string error)
+        public AcpErrorCode UpdateConfig(String Dirpath, out string error)
         {
             error = "";
-            var updataRequest = new FileSrcUpdateReq()
+            var updateRequest = new FileSrcUpdateReq()
             {
                 Dirpath = { Dirpath }
             };
-            AcpErrorCode ret = acpClient.AcpCall(filePort, (uint)fileIdOffset.fileIdGroup, (uint)fileIdOffset.upData, updataRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+            AcpErrorCode ret = acpClient.AcpCall(filePort, (uint)fileIdOffset.fileIdGroup, (uint)fileIdOffset.upData, updateRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
 
             // 解析响应消息
-            FileSrcResp updataResult = new FileSrcResp();
+            FileSrcResp updateResult = new FileSrcResp();
             // With no response, the message keeps protobuf defaults: Result is false and
             // ErrMessage is empty. error therefore ends up "" while ret carries the transport
             // code.
             if (response != null)
             {
-                updataResult.MergeFrom(response);
+                updateResult.MergeFrom(response);
             }
-            if (updataResult.Result == false)
+            if (updateResult.Result == false)
             {
-                error = updataResult.ErrMessage;
+                error = updateResult.ErrMessage;
             }
             return ret;
         }
@@ -206,7 +206,7 @@ namespace VideoProviderACP.Logic
             {
                 Type = drvType
             };
-            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdOffset.ScanRequest, 0, scanRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdGroup.ScanRequest, 0, scanRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
 
             // 解析响应消息
             ScanResponse scanResponse = new ScanResponse();
@@ -240,14 +240,14 @@ namespace VideoProviderACP.Logic
             error = Error.Failed;
             ipSetResult = false;
             maskSetResult = false;
-            var scanRequest = new IpSetRequest()
+            var ipSetRequest = new IpSetRequest()
             {
                 Ip = ip,
                 Mask = mask,
                 Sn = sn
             };
 
-            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdOffset.IpSetRequest, 0, scanRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdGroup.IpSetRequest, 0, ipSetRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
 
             // 解析响应消息
             IpSetResponse ipResp = new IpSetResponse();
@@ -270,13 +270,13 @@ namespace VideoProviderACP.Logic
         public AcpErrorCode DeviceInit(string sn, out Error error)
         {
             error = Error.Failed;
-            var scanRequest = new CameraCtlRequest()
+            var cameraCtlRequest = new CameraCtlRequest()
             {
                 Sn = sn,
                 Type = CameraCtlType.Init
             };
 
-            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdOffset.CameraCtlRequest, 0, scanRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdGroup.CameraCtlRequest, 0, cameraCtlRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
 
             // 解析响应消息
             CameraCtlResponse cameraCtlResp = new CameraCtlResponse();
@@ -290,16 +290,16 @@ namespace VideoProviderACP.Logic
             return ret;
         }
 
-        public AcpErrorCode DeviceUinit(string sn, out Error error)
+        public AcpErrorCode DeviceUninit(string sn, out Error error)
         {
             error = Error.Failed;
-            var scanRequest = new CameraCtlRequest()
+            var cameraCtlRequest = new CameraCtlRequest()
             {
                 Sn = sn,
                 Type = CameraCtlType.Uninit
             };
 
-            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdOffset.CameraCtlRequest, 0, scanRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdGroup.CameraCtlRequest, 0, cameraCtlRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
             // 解析响应消息
             CameraCtlResponse cameraCtlResp = new CameraCtlResponse();
             if (response != null)
@@ -310,12 +310,12 @@ namespace VideoProviderACP.Logic
             return ret;
         }
 
-        public AcpErrorCode ACPSetPropertys(IDictionary<string, object> info, out PropertyResponse propertyResponse, out Error error)
+        public AcpErrorCode ACPSetProperties(IDictionary<string, object> info, out PropertyResponse propertyResponse, out Error error)
         {
             error = Error.Failed;
             // Property writes are sent on the same group and offset as property reads. Only the
             // message contents tell them apart.
-            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdOffset.PropertyRequest, 0, (AnalysisProto(info)).ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdGroup.PropertyRequest, 0, (AnalysisProto(info)).ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
             // 解析响应消息
             propertyResponse = new PropertyResponse();
             if (response != null)
@@ -330,11 +330,11 @@ namespace VideoProviderACP.Logic
         /// Runs the blocking AcpCall on a thread-pool thread. It shares acpClient with the
         /// synchronous methods.
         /// </summary>
-        public async Task<(AcpErrorCode, PropertyResponse, Error)> ACPSetPropertysAsync(IDictionary<string, object> info)
+        public async Task<(AcpErrorCode, PropertyResponse, Error)> ACPSetPropertiesAsync(IDictionary<string, object> info)
         {
             return await Task.Run(() =>
             {
-                AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdOffset.PropertyRequest, 0, (AnalysisProto(info)).ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+                AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdGroup.PropertyRequest, 0, (AnalysisProto(info)).ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
                 // 解析响应消息
                 PropertyResponse propertyResponse = new PropertyResponse();
                 if (response != null)
@@ -368,7 +368,7 @@ namespace VideoProviderACP.Logic
                     GetReq = new Visiondriver.Acquisitionctl.Get.AcquisitionCtlGetRequest()
                 }
             };
-            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdOffset.PropertyRequest, 0, propertyRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdGroup.PropertyRequest, 0, propertyRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
             // 解析响应消息
             propertyResponse = new PropertyResponse();
             if (response != null)
@@ -469,8 +469,8 @@ namespace VideoProviderACP.Logic
         /// holds them. A delegate passed to native code that gets garbage-collected would leave the
         /// library calling a dead pointer.
         /// </summary>
-        public static pfnSubscribeCallbackClient subHeartscriberCallback = new pfnSubscribeCallbackClient(MsgHeartHandler);
-        public static pfnSubscribeCallbackClient subwinscriberCallback = new pfnSubscribeCallbackClient(MsgHandler);
+        public static pfnSubscribeCallbackClient heartSubscriberCallback = new pfnSubscribeCallbackClient(MsgHeartHandler);
+        public static pfnSubscribeCallbackClient frameSubscriberCallback = new pfnSubscribeCallbackClient(MsgHandler);
 
         /// <summary>
         /// Registers callback for image frames on Topic. Frames are decoded as
@@ -479,7 +479,7 @@ namespace VideoProviderACP.Logic
         public AcpErrorCode ACPSubTopic(String Topic, Action<ImageDisplayFrameInfo> callback)
         {
             _callbacks[Topic] = callback;
-            return acpClient.libacp_Subscribe(Topic, subwinscriberCallback);
+            return acpClient.libacp_Subscribe(Topic, frameSubscriberCallback);
         }
 
         /// <summary>
@@ -488,7 +488,7 @@ namespace VideoProviderACP.Logic
         public AcpErrorCode ACPSubHeartTopic(String Topic, Action<HeartMessage> callback)
         {
             _heartCallbacks[Topic] = callback;
-            return acpClient.libacp_Subscribe(Topic, subHeartscriberCallback);
+            return acpClient.libacp_Subscribe(Topic, heartSubscriberCallback);
         }
 
         /// <summary>
@@ -546,13 +546,13 @@ namespace VideoProviderACP.Logic
         public AcpErrorCode ACPStartCamera(string sn, out Error error)
         {
             error = Error.Failed;
-            var scanRequest = new CameraCtlRequest()
+            var cameraCtlRequest = new CameraCtlRequest()
             {
                 Sn = sn,
                 Type = CameraCtlType.Play
             };
 
-            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdOffset.CameraCtlRequest, 0, scanRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdGroup.CameraCtlRequest, 0, cameraCtlRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
 
             // 解析响应消息
             CameraCtlResponse cameraCtlResp = new CameraCtlResponse();
@@ -568,13 +568,13 @@ namespace VideoProviderACP.Logic
         public AcpErrorCode ACPPauseCamera(string sn, out Error error)
         {
             error = Error.Failed;
-            var scanRequest = new CameraCtlRequest()
+            var cameraCtlRequest = new CameraCtlRequest()
             {
                 Sn = sn,
                 Type = CameraCtlType.Pause
             };
 
-            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdOffset.CameraCtlRequest, 0, scanRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdGroup.CameraCtlRequest, 0, cameraCtlRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
 
             // 解析响应消息
             CameraCtlResponse cameraCtlResp = new CameraCtlResponse();
@@ -592,13 +592,13 @@ namespace VideoProviderACP.Logic
         public AcpErrorCode ACPDownConfiguration(int count, byte[] bytes, out Error error)
         {
             error = Error.Failed;
-            var scanRequest = new CameraDownloadRequest()
+            var cameraDownloadRequest = new CameraDownloadRequest()
             {
                 Size = count,
                 Data = ByteString.CopyFrom(bytes)
             };
 
-            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdOffset.CameraDownloadRequest, 0, scanRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdGroup.CameraDownloadRequest, 0, cameraDownloadRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
             CameraDownloadResponse cameraDownloadResp = new CameraDownloadResponse();
             if (response != null)
             {
@@ -614,12 +614,12 @@ namespace VideoProviderACP.Logic
             // NullStatus is replaced by the response's Status. When no response arrives, that is
             // the default value of an empty CameraStatusResponse.
             cameraStatus = CameraStatus.NullStatus;
-            var scanRequest = new CameraStatusRequest()
+            var cameraStatusRequest = new CameraStatusRequest()
             {
                 Sn = sn
             };
 
-            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdOffset.CameraStatusRequest, 0, scanRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
+            AcpErrorCode ret = acpClient.AcpCall(cameraPort, (uint)cameraSettingIdGroup.CameraStatusRequest, 0, cameraStatusRequest.ToByteArray(), out byte[] response, sendTimeout, receiveTimeout);
             CameraStatusResponse cameraStatusResp = new CameraStatusResponse();
             if (response != null)
             {

@@ -145,7 +145,7 @@ public class VideoPlayerTests
             }.ToByteArray();
             nint buffer = Marshal.AllocHGlobal(frame.Length);
             Marshal.Copy(frame, 0, buffer, frame.Length);
-            AcpHelper.subwinscriberCallback(0, 0, "RAW-1", buffer, (uint)frame.Length, 0);
+            AcpHelper.frameSubscriberCallback(0, 0, "RAW-1", buffer, (uint)frame.Length, 0);
             Marshal.FreeHGlobal(buffer);
             Assert.Equal([0xFF, 0xD8], player.GetNextFrame(0, 0).Span[..2].ToArray());
         }
