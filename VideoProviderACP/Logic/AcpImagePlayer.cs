@@ -67,7 +67,7 @@ namespace VideoProviderACP.Logic
             }
 
             //获取一次当前相机的状态
-            _acp.ACPGetCameraStatus(_topic, out var istrue);
+            _acp.ACPGetCameraStatus(_topic, out _);
 
             // Subscribing comes before any camera control, so frames produced once the camera
             // starts already have a handler.
@@ -83,9 +83,9 @@ namespace VideoProviderACP.Logic
             // known state before it is started. Results of these calls are not checked.
             if (_controlCamera)
             {
-                _acp.ScanningDevice(drvType,out var errV,out var device);
-                _acp.ACPGetAllProperty(_topic,  out var x, out var y);
-                _acp.DeviceInit(_topic, out var ret0);
+                _acp.ScanningDevice(drvType,out _,out _);
+                _acp.ACPGetAllProperty(_topic,  out _, out _);
+                _acp.DeviceInit(_topic, out _);
                 _acp.ACPPauseCamera(_topic, out _);
                 _acp.ACPStartCamera(_topic, out _);
             }
