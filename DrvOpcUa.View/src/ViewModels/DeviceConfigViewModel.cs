@@ -159,7 +159,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         /// OPCUA组态连接页面的配置信息控件
         /// </summary>
         [ObservableProperty]
-        private UserControl _CurrentConnect;
+        private UserControl _CurrentContent;
         /// <summary>
         /// 连接按钮状态
         /// </summary>
@@ -267,7 +267,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             _deviceConfigModified = false;
             lineConfig = new OpcLineConfig();
             deviceConfig = new OpcDeviceConfig();
-            CurrentConnect = _emptyItemView;
+            CurrentContent = _emptyItemView;
             ServerNodes = new ObservableCollection<TreeNodeModel> { };
             ConnectEn = true;
             TransparentColor = new SolidColorBrush(Colors.Transparent);
@@ -431,19 +431,19 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
         {
             if (Index % 4 == 0)
             {
-                CurrentConnect = _commandView;
+                CurrentContent = _commandView;
             }
             else if (Index % 4 == 1)
             {
-                CurrentConnect = _emptyItemView;
+                CurrentContent = _emptyItemView;
             }
             else if (Index % 4 == 2)
             {
-                CurrentConnect = _ItemView;
+                CurrentContent = _ItemView;
             }
             else if (Index % 4 == 3)
             {
-                CurrentConnect = _subscriptionView;
+                CurrentContent = _subscriptionView;
             }
             Index++;
         }
@@ -898,7 +898,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
             _emptyItemView = new CtrlEmptyItemView();
             _ItemView = new CtrlItemView();
             _subscriptionView = new CtrlSubscriptionView();
-            CurrentConnect = _emptyItemView;
+            CurrentContent = _emptyItemView;
 
             lineConfig = new OpcLineConfig();
             deviceConfig = new OpcDeviceConfig();
@@ -1467,7 +1467,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
 
                         break;
                     case NodeType.ItemNode:
-                        CurrentConnect = _ItemView;
+                        CurrentContent = _ItemView;
                         CurrentTreeNode = treeNode;
                         ItemConfigVm itemConfigVm = treeNode.Tag as ItemConfigVm;
                         ViewModelLocatorCustom.CtrlItemVm.SetItemConfigVm(itemConfigVm);
@@ -1475,42 +1475,42 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                     case NodeType.CommandNode:
                         if (treeNode.Nodeclass == NodeClass.Object)
                         {
-                            CurrentConnect = _emptyItemView;
+                            CurrentContent = _emptyItemView;
                         }
                         else
                         {
-                            CurrentConnect = _commandView;
+                            CurrentContent = _commandView;
                             CurrentTreeNode = treeNode;
                             CommandConfigVm commandConfigVm = treeNode.Tag as CommandConfigVm;
                             ViewModelLocatorCustom.CtrlCommandVm.SetCommandConfigVm(commandConfigVm);
                         }
                         break;
                     case NodeType.SubscribeNode:
-                        CurrentConnect = _subscriptionView;
+                        CurrentContent = _subscriptionView;
                         CurrentTreeNode = treeNode;
                         SubscriptionConfigVm subscriptionConfigVm = treeNode.Tag as SubscriptionConfigVm;
                         ViewModelLocatorCustom.CtrlSubscriptionVm.SetSubscriptionConfigVm(subscriptionConfigVm);
                         break;
                     case NodeType.EmptyNode:
-                        CurrentConnect = _emptyItemView;
+                        CurrentContent = _emptyItemView;
                         break;
                     case NodeType.DeviceSubscribeParentNode:
-                        CurrentConnect = _emptyItemView;
+                        CurrentContent = _emptyItemView;
                         break;
                     case NodeType.DeviceCommandParentNode:
-                        CurrentConnect = _emptyItemView;
+                        CurrentContent = _emptyItemView;
                         break;
                     case NodeType.ObjectFileParentNode:
-                        CurrentConnect = _emptyItemView;
+                        CurrentContent = _emptyItemView;
                         break;
                     case NodeType.ObjectFileNode:
-                        CurrentConnect = _subscriptionView;
+                        CurrentContent = _subscriptionView;
                         CurrentTreeNode = treeNode;
                         SubscriptionConfigVm objectSubscriptionConfigVm = treeNode.Tag as SubscriptionConfigVm;
                         ViewModelLocatorCustom.CtrlSubscriptionVm.SetSubscriptionConfigVm(objectSubscriptionConfigVm);
                         break;
                     case NodeType.ObjectNode:
-                        CurrentConnect = _ItemView;
+                        CurrentContent = _ItemView;
                         CurrentTreeNode = treeNode;
                         ItemConfigVm objectItemConfigVm = treeNode.Tag as ItemConfigVm;
                         ViewModelLocatorCustom.CtrlItemVm.SetItemConfigVm(objectItemConfigVm);
@@ -2520,7 +2520,7 @@ namespace Scada.Comm.Drivers.DrvOpcUa.View.ViewModels
                         if (SelectDeviceNode != null && SelectDeviceNode.Id == item.Id)
                         {
                             SelectDeviceNode = null;
-                            CurrentConnect = _emptyItemView;
+                            CurrentContent = _emptyItemView;
                         }
                         RemoveDeviceNodeEvent(item);
                         treeNode.ChildrenNodes.Remove(item);
