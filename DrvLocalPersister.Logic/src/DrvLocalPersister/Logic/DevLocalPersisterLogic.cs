@@ -199,7 +199,7 @@ namespace DrvLocalPersister.Logic
                 }
                 // The payload text is what gets stored, so it must convert to the point's type as
                 // well as CmdVal.
-                if (!LocalPersisterHelper.TryConvertStringToValue(cmd.Payload.ToString(), datapoint.DataType, out var val2))
+                if (!LocalPersisterHelper.TryConvertStringToValue(cmd.Payload.ToString(), datapoint.DataType, out var payloadValue))
                 {
                     Log.WriteAction($"[SendCommand] TryConvertStringToValue Failed. DataType: {datapoint.DataType}, Updated value: {cmd?.Payload.ToString()}");
                     return;
