@@ -68,7 +68,7 @@ public partial class DataItem<T> : ObservableObject
         }
 
         // 通知Value自身
-        if (Value is IManualErrorNotifier mn)
-            mn.SetErrors(errs);
+        if (Value is IManualErrorNotifier notifier)
+            notifier.SetErrors(errs);
     }
 }

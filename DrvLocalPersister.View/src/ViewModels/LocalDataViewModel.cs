@@ -124,7 +124,7 @@ namespace DrvLocalPersister.View.ViewModels
             // This runs after every add or remove, so errors, HasErrors, HasUpdate and the
             // select-all box always reflect the page's new contents.
             ValidCurrentPage();
-            RefreshAllSeletctedState();
+            RefreshAllSelectedState();
         }
 
         //监听需要验证的属性变化
@@ -135,14 +135,14 @@ namespace DrvLocalPersister.View.ViewModels
 
         private void OnItemSelectedChanged(object sender, PropertyChangedEventArgs e)
         {
-            RefreshAllSeletctedState();
+            RefreshAllSelectedState();
         }
 
         partial void OnIsAllItemsSelectedChanged(bool? value)
         {
-            // Null is the mixed state set by RefreshAllSeletctedState and must not be pushed to
+            // Null is the mixed state set by RefreshAllSelectedState and must not be pushed to
             // the rows. Only rows whose state differs are touched, so each row raises at most one
-            // change, and each change runs RefreshAllSeletctedState again.
+            // change, and each change runs RefreshAllSelectedState again.
             if (value is not null)
             {
                 CurrentPageItems
@@ -152,7 +152,7 @@ namespace DrvLocalPersister.View.ViewModels
             }
         }
 
-        private void RefreshAllSeletctedState()
+        private void RefreshAllSelectedState()
         {
             // Deleted rows stay on the page but are left out here, so they neither enable delete
             // nor stop the box from showing all selected.
@@ -244,7 +244,7 @@ namespace DrvLocalPersister.View.ViewModels
                 // Rows created since the last load were never stored, so they are removed
                 // outright. ToList is needed because the collection is changed while this runs.
                 CurrentPageItems.Where(x => x.IsNewCreated && x.IsDeleted).ToList().ForEach(x => { CurrentPageItems.Remove(x); });
-                RefreshAllSeletctedState();
+                RefreshAllSelectedState();
                 ValidCurrentPage();
             }
         }
@@ -316,12 +316,12 @@ namespace DrvLocalPersister.View.ViewModels
         }
 
         [RelayCommand]
-        private async Task Output(string parama)
+        private async Task Output(string outputType)
         {
             List<DataPoint> data;
             // "Template" writes fixed sample rows. Any other value exports every stored row, not
             // just the current page.
-            if (parama == "Template")
+            if (outputType == "Template")
             {
                 data = [new DataPoint{Id=1,Name= "SystemStatusMessage"     ,DataType=Scada.Transport.PayloadType.STRING,    Value= "SystemNormal"  ,IsActive=true,Default="SystemInitializing",LastUpdate=DateTime.Now},
                 new DataPoint{Id=2,Name= "TemperatureReading_C"    ,DataType=Scada.Transport.PayloadType.DOUBLE,    Value= "23.5"        ,IsActive=true,Default="20.0"             ,LastUpdate=DateTime.Now},
@@ -336,7 +336,7 @@ namespace DrvLocalPersister.View.ViewModels
             SaveFileDialog saveFileDialog = new SaveFileDialog
             {
                 Filter = "CSV Files (*.csv)|*.csv",
-                FileName = $"{(parama == "Template" ? "Template" : "DataExport")}_{DateTime.Now:yyyyMMdd_HHmmss}.csv"
+                FileName = $"{(outputType == "Template" ? "Template" : "DataExport")}_{DateTime.Now:yyyyMMdd_HHmmss}.csv"
             };
 
             if (saveFileDialog.ShowDialog() == true)
@@ -346,7 +346,7 @@ namespace DrvLocalPersister.View.ViewModels
                 csv.Context.RegisterClassMap<DataPointMap>();
 
                 csv.WriteRecords(data);
-                DialogHelper.ShowInfo(parama == "Template" ? Lang["DownLoadTemplateFinishedTips"] : Lang["OutputFinishedTips"], Lang["OutputFinishedTitle"]);
+                DialogHelper.ShowInfo(outputType == "Template" ? Lang["DownLoadTemplateFinishedTips"] : Lang["OutputFinishedTips"], Lang["OutputFinishedTitle"]);
             }
         }
 
@@ -399,14 +399,14 @@ namespace DrvLocalPersister.View.ViewModels
         /// 判断已修改数据
         /// </summary>
         /// <param name="addData">新数据</param>
-        /// <param name="upodataData">修改过的数据</param>
+        /// <param name="updateData">修改过的数据</param>
         /// <param name="deleteData">删除的数据</param>
-        private bool JudgeForDataUpdate(out List<DataPoint> addData, out List<DataPoint> upodataData, out List<DataPoint> deleteData)
+        private bool JudgeForDataUpdate(out List<DataPoint> addData, out List<DataPoint> updateData, out List<DataPoint> deleteData)
         {
             addData = [];
-            upodataData = [];
+            updateData = [];
             deleteData = [];
-            bool HasUpdate = false;
+            bool hasUpdate = false;
 
             var newCreated = CurrentPageItems.Where(x => x.IsNewCreated && !x.IsDeleted).ToList();
             var origin = CurrentPageItems.Where(x => !x.IsDeleted && !x.IsNewCreated).ToList();
@@ -414,7 +414,7 @@ namespace DrvLocalPersister.View.ViewModels
             // Deleted rows that were never stored are left out, since there is nothing to delete
             // for them.
             deleteData = CurrentPageItems.Where(x => x.IsDeleted && !x.IsNewCreated).Select(x => x.Value).ToList();
-            upodataData = origin.Select(x => x.Value)
+            updateData = origin.Select(x => x.Value)
                                 .Where(current =>
                                 {
                                     // Rows are matched to their loaded copy by Id. A row with no
@@ -426,8 +426,8 @@ namespace DrvLocalPersister.View.ViewModels
                                 }).ToList();
             addData = newCreated.Select(x => x.Value).ToList();
 
-            if (addData.Count > 0 || upodataData.Count > 0 || deleteData.Count > 0) HasUpdate = true;
-            return HasUpdate;
+            if (addData.Count > 0 || updateData.Count > 0 || deleteData.Count > 0) hasUpdate = true;
+            return hasUpdate;
         }
 
         public void Dispose()
