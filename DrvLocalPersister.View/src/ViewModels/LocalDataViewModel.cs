@@ -353,10 +353,9 @@ namespace DrvLocalPersister.View.ViewModels
         [RelayCommand]
         private async Task OnPageChanging(XvisualControls.Args.PageChangingEventArgs arg)
         {
-            bool IsConfirm = (await ConfirmProceedWithUnsavedChangesAsync());
             // False cancels the page change. This happens when the user picks Cancel or when
             // saving fails validation.
-            arg.AllowChange = IsConfirm;
+            arg.AllowChange = await ConfirmProceedWithUnsavedChangesAsync();
         }
 
         public (bool, string) CanClose()

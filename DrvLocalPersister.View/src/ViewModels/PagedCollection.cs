@@ -54,15 +54,13 @@ public partial class PagedCollection<T> : ObservableObject
         CurrentPageOrigin = items;
 
         // Except yields distinct items, compared by the default equality of T.
-        var itemsNotInCurrentPage = _allItems.Except(items).ToList();
-        NotInCurrentPageItems = itemsNotInCurrentPage;
+        NotInCurrentPageItems = _allItems.Except(items).ToList();
 
         CurrentPageItems.Clear();
         foreach (var item in CurrentPageOrigin)
         {
             // The grid edits copies, so CurrentPageOrigin keeps the values as loaded.
-            var cloneItem = item.DeepCloneByJson();
-            CurrentPageItems.Add(cloneItem);
+            CurrentPageItems.Add(item.DeepCloneByJson());
         }
 
         // These are computed properties, so their change has to be announced here.
