@@ -256,8 +256,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.Logic
                         {
                             return;
                         }
-                        var jsonString = JsonSerializer.Serialize(param);
-                        payload = Encoding.UTF8.GetBytes(jsonString);
+                        payload = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(param));
                     }
                     catch (Exception ex)
                     {

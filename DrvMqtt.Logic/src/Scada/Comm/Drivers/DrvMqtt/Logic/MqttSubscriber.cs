@@ -56,8 +56,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.Logic
                 }
                 else
                 {
-                    var convertedValue = ConvertToType(message.Payload, dataType);
-                    deviceLogic.DeviceData.Set(tagCode, convertedValue);
+                    deviceLogic.DeviceData.Set(tagCode, ConvertToType(message.Payload, dataType));
                 }
             }
             catch (Exception ex)
@@ -119,10 +118,9 @@ namespace Scada.Comm.Drivers.DrvMqtt.Logic
                 }
                 if (targetType == typeof(JsonElement))
                 {
-                    var jsonElement = JsonDocument.Parse(value).RootElement;
                     // Clone detaches the element from the JsonDocument, which is not disposed
                     // here.
-                    return jsonElement.Clone();
+                    return JsonDocument.Parse(value).RootElement.Clone();
                 }
                 // 默认使用Convert.ChangeType
                 return Convert.ChangeType(value, targetType);
