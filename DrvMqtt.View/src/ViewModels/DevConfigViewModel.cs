@@ -41,10 +41,10 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         [ObservableProperty]
         private MQTTConnectionOptionsVm _MQTTContentOptionsVm;
         [ObservableProperty]
-        private StackPanel _PubTopices;
+        private StackPanel _PubTopics;
 
         [ObservableProperty]
-        private StackPanel _SubTopices;
+        private StackPanel _SubTopics;
         /// <summary>
         /// The same instance is handed to every topic view model, so its contents are refreshed in
         /// place.
@@ -71,8 +71,8 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         /// </summary>
         public DevConfigViewModel()
         {
-            PubTopices = new StackPanel();
-            SubTopices = new StackPanel();
+            PubTopics = new StackPanel();
+            SubTopics = new StackPanel();
             LanguageManager = IOCHelper.Container.Resolve<ILanguageManager>()["SelroTor"];
             LangMqttView = IOCHelper.Container.Resolve<ILanguageManager>()["SelroTor.MqttView"];
         }
@@ -101,7 +101,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             vm.Init();
             AddEventPubTopic(vm);
             view.DataContext = vm;
-            PubTopices.Children.Add(view);
+            PubTopics.Children.Add(view);
             CanSave = true;
             UpdateMoreTopicState();
         }
@@ -119,7 +119,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             vm.Init();
             AddEventSubTopic(vm);
             view.DataContext = vm;
-            SubTopices.Children.Add(view);
+            SubTopics.Children.Add(view);
             CanSave = true;
             UpdateMoreTopicState();
         }
@@ -153,7 +153,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             // Subscribe only after InitTopics, because InitTopics replaces MQTTContentOptionsVm. A
             // handler attached earlier would sit on the old object, and Dispose could not remove
             // it.
-            MQTTContentOptionsVm.PropertyChanged += UpdataTopicLine;
+            MQTTContentOptionsVm.PropertyChanged += UpdateTopicLine;
             // The device number fills the placeholder in the localized title text.
             Title=string.Format(LangMqttView["this"], deviceNum);
         }
@@ -175,15 +175,15 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         private void InitTopics()
         {
             MQTTContentOptionsVm = _MqttConfigService.GetLineConfig();
-            var (pabConfigs, subConfigs) = _MqttConfigService.GetConfig();
+            var (pubConfigs, subConfigs) = _MqttConfigService.GetConfig();
 
-            PubTopices.Children.Clear();
-            SubTopices.Children.Clear();
-            var totalCount = pabConfigs.Count()+ subConfigs.Count();
-            if (pabConfigs.Count() > 0)
+            PubTopics.Children.Clear();
+            SubTopics.Children.Clear();
+            var totalCount = pubConfigs.Count()+ subConfigs.Count();
+            if (pubConfigs.Count() > 0)
             {
                 
-                foreach (var item in pabConfigs)
+                foreach (var item in pubConfigs)
                 {
                     var view = new TopicView();
                     var vm = new PubTopicViewModel();
@@ -198,7 +198,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                     vm.Init();
                     AddEventPubTopic(vm);
                     view.DataContext = vm;
-                    PubTopices.Children.Add(view);
+                    PubTopics.Children.Add(view);
                 }
                 
             }
@@ -217,7 +217,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                     vm.Init();
                     AddEventSubTopic(vm);
                     view.DataContext = vm;
-                    SubTopices.Children.Add(view);
+                    SubTopics.Children.Add(view);
                 }
             }
         }
@@ -253,10 +253,10 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 // Line settings are saved before the topics, so if saving the topics throws, the
                 // line settings are already stored.
                 _MqttConfigService.SaveLineConfig(MQTTContentOptionsVm);
-                List<PubConfigVm> pabConfigs = new List<PubConfigVm>();
+                List<PubConfigVm> pubConfigs = new List<PubConfigVm>();
                 List<SubConfigVm> subConfigs = new List<SubConfigVm>();
 
-                foreach (var item in PubTopices.Children)
+                foreach (var item in PubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
@@ -271,11 +271,11 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
 
                             }
                             model.ConfigVm.SetSave();
-                            pabConfigs.Add(model.ConfigVm);
+                            pubConfigs.Add(model.ConfigVm);
                         }
                     }
                 }
-                foreach (var item in SubTopices.Children)
+                foreach (var item in SubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
@@ -294,7 +294,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                         }
                     }
                 }
-                _MqttConfigService.SaveConfig(pabConfigs, subConfigs);
+                _MqttConfigService.SaveConfig(pubConfigs, subConfigs);
                 // Save stays disabled after a successful save until the next edit sets CanSave
                 // again.
                 CanSave = false;
@@ -319,7 +319,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             }
             //校验不同主题名称是否有重复项
             List<string> topics = new List<string>();
-            foreach (var item in PubTopices.Children)
+            foreach (var item in PubTopics.Children)
             {
                 if (item is TopicView view)
                 {
@@ -336,7 +336,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                     }
                 }
             }
-            foreach (var item in SubTopices.Children)
+            foreach (var item in SubTopics.Children)
             {
                 if (item is TopicView view)
                 {
@@ -365,9 +365,9 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         {
             // Zero or one topic across both panels clears the flag. One publish plus one subscribe
             // topic counts as two and sets it.
-            if (PubTopices.Children.Count +SubTopices.Children.Count <=1)
+            if (PubTopics.Children.Count +SubTopics.Children.Count <=1)
             {
-                foreach (var item in PubTopices.Children)
+                foreach (var item in PubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
@@ -379,7 +379,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                         }
                     }
                 }
-                foreach (var item in SubTopices.Children)
+                foreach (var item in SubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
@@ -394,7 +394,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             }
             else
             {
-                foreach (var item in PubTopices.Children)
+                foreach (var item in PubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
@@ -405,7 +405,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                         }
                     }
                 }
-                foreach (var item in SubTopices.Children)
+                foreach (var item in SubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
@@ -418,7 +418,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 }
             }
         }
-        private void UpdataTopicLine(object sender, PropertyChangedEventArgs e)
+        private void UpdateTopicLine(object sender, PropertyChangedEventArgs e)
         {
             CanSave = true;
         }
@@ -427,13 +427,13 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         {
             CanSave = true;
         }
-        private void DelectPubTopic(object sender, PubTopicViewModel topicViewModel)
+        private void DeletePubTopic(object sender, PubTopicViewModel topicViewModel)
         {
             // Unhook before removing so the removed view model no longer raises events into this
             // screen. The match is by Id, which is unique per view because every read of Id
             // increments it.
             RemoveEventPubTopic(topicViewModel);
-            foreach (var item in PubTopices.Children)
+            foreach (var item in PubTopics.Children)
             {
                 if (item is TopicView view)
                 {
@@ -442,7 +442,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                     {
                         if (model.Id == topicViewModel.Id)
                         {
-                            PubTopices.Children.Remove(view);
+                            PubTopics.Children.Remove(view);
                             CanSave = true;
                             UpdateMoreTopicState();
                             // Return straight after Remove because changing Children while the
@@ -453,10 +453,10 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 }
             }
         }
-        private void DelectSubTopic(object sender, SubTopicViewModel topicViewModel)
+        private void DeleteSubTopic(object sender, SubTopicViewModel topicViewModel)
         {
             RemoveEventSubTopic(topicViewModel);
-            foreach (var item in SubTopices.Children)
+            foreach (var item in SubTopics.Children)
             {
                 if (item is TopicView view)
                 {
@@ -465,7 +465,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                     {
                         if (model.Id == topicViewModel.Id)
                         {
-                            SubTopices.Children.Remove(view);
+                            SubTopics.Children.Remove(view);
                             CanSave = true;
                             UpdateMoreTopicState();
                             return;
@@ -476,32 +476,32 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         }
         private void AddEventPubTopic(PubTopicViewModel topicViewModel)
         {
-            topicViewModel.DelectEventHandler += DelectPubTopic;
+            topicViewModel.DeleteEventHandler += DeletePubTopic;
             topicViewModel.ChangedEventHandler += UpdatePubTopic;
         }
 
         private void AddEventSubTopic(SubTopicViewModel topicViewModel)
         {
-            topicViewModel.DelectEventHandler += DelectSubTopic;
+            topicViewModel.DeleteEventHandler += DeleteSubTopic;
             // Subscribe topics reuse UpdatePubTopic because the handler only sets CanSave and
             // ignores its arguments.
             topicViewModel.ChangedEventHandler += UpdatePubTopic;
         }
         private void RemoveEventPubTopic(PubTopicViewModel topicViewModel)
         {
-            topicViewModel.DelectEventHandler -= DelectPubTopic;
+            topicViewModel.DeleteEventHandler -= DeletePubTopic;
             topicViewModel.ChangedEventHandler -= UpdatePubTopic;
         }
         private void RemoveEventSubTopic(SubTopicViewModel topicViewModel)
         {
-            topicViewModel.DelectEventHandler -= DelectSubTopic;
+            topicViewModel.DeleteEventHandler -= DeleteSubTopic;
             topicViewModel.ChangedEventHandler -= UpdatePubTopic;
         }
         public void Dispose()
         {
             // Unhook each topic while the panels still hold the views; after Clear the view models
             // can no longer be reached.
-            foreach (var item in PubTopices.Children)
+            foreach (var item in PubTopics.Children)
             {
                 if (item is TopicView view)
                 {
@@ -512,8 +512,8 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                     }
                 }
             }
-            PubTopices.Children.Clear();
-            foreach (var item in SubTopices.Children)
+            PubTopics.Children.Clear();
+            foreach (var item in SubTopics.Children)
             {
                 if (item is TopicView view)
                 {
@@ -524,10 +524,10 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                     }
                 }
             }
-            SubTopices.Children.Clear();
+            SubTopics.Children.Clear();
             // This must be the same instance that Init subscribed to. Calling Dispose before Init
             // fails here because the options object is still null.
-            MQTTContentOptionsVm.PropertyChanged -= UpdataTopicLine;
+            MQTTContentOptionsVm.PropertyChanged -= UpdateTopicLine;
         }
     }
 }

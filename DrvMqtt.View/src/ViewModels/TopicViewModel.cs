@@ -52,12 +52,12 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         }
 
         [RelayCommand]
-        private void Delect()
+        private void Delete()
         {
-            OnDelect();
+            OnDelete();
         }
 
-        protected abstract void OnDelect();
+        protected abstract void OnDelete();
 
         /// <summary>
         /// Checks that the driver can use the topic: a topic name without wildcards, since the driver
@@ -92,9 +92,9 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
     /// </summary>
     public class PubTopicViewModel : TopicViewModel<PubConfigVm>
     {
-        public event EventHandler<PubTopicViewModel> DelectEventHandler;
+        public event EventHandler<PubTopicViewModel> DeleteEventHandler;
 
-        protected override void OnDelect() => DelectEventHandler?.Invoke(this, this);
+        protected override void OnDelete() => DeleteEventHandler?.Invoke(this, this);
     }
 
     /// <summary>
@@ -102,8 +102,8 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
     /// </summary>
     public class SubTopicViewModel : TopicViewModel<SubConfigVm>
     {
-        public event EventHandler<SubTopicViewModel> DelectEventHandler;
+        public event EventHandler<SubTopicViewModel> DeleteEventHandler;
 
-        protected override void OnDelect() => DelectEventHandler?.Invoke(this, this);
+        protected override void OnDelete() => DeleteEventHandler?.Invoke(this, this);
     }
 }
