@@ -23,14 +23,14 @@ namespace Scada.Comm.Drivers.DrvMqtt.View
         {
             // A new view model and window are built on every call, so no state carries over
             // between openings.
-            DevConfigViewModel lineMqttViewModel = new DevConfigViewModel();
-            lineMqttViewModel.Init(AppDirs, LineConfig.CommLineNum, DeviceNum);
+            DevConfigViewModel devConfigViewModel = new DevConfigViewModel();
+            devConfigViewModel.Init(AppDirs, LineConfig.CommLineNum, DeviceNum);
 
-            DevConfigView lineMqttView = new DevConfigView();
-            lineMqttView.DataContext = lineMqttViewModel;
+            DevConfigView devConfigView = new DevConfigView();
+            devConfigView.DataContext = devConfigViewModel;
 
             // The dialog is modal, so the caller is blocked until the window closes.
-            lineMqttView.ShowDialog();
+            devConfigView.ShowDialog();
             // ShowProperties always returns false after the dialog closes, whatever was edited in
             // the dialog.
             return false;
@@ -39,24 +39,24 @@ namespace Scada.Comm.Drivers.DrvMqtt.View
         public override ICollection<CnlPrototype> GetCnlPrototypes()
         {
             MqttConfigService mqttConfigModelService = new MqttConfigService(AppDirs, LineConfig.CommLineNum, DeviceNum);
-            var cnlConfigService = mqttConfigModelService.GetConfig();
+            var topicConfigs = mqttConfigModelService.GetConfig();
 
             // Список CnlPrototype
             List<CnlPrototype> cnlList = new List<CnlPrototype>();
 
             // One mask (enabled, status change, command) is computed once and shared by every
             // channel from both loops.
-            EventMask sMask = new EventMask
+            EventMask mask = new EventMask
             {
                 Enabled = true,
                 StatusChange = true,
                 Command = true
             };
-            int _EventSignals = sMask.Value;
+            int eventMask = mask.Value;
 
             // Item1 holds the publish topics; each becomes a command channel keyed by CmdNum and
             // CmdCode.
-            foreach (var item in cnlConfigService.Item1)
+            foreach (var item in topicConfigs.Item1)
             {
                 // The payload type's numeric value is used directly as the channel data type ID,
                 // so the two enumerations must stay aligned.
@@ -71,13 +71,13 @@ namespace Scada.Comm.Drivers.DrvMqtt.View
                     DataLen = null, // DataLen
                     TagNum = item.CmdNum,
                     TagCode = item.CmdCode,
-                    EventMask = _EventSignals
+                    EventMask = eventMask
                 };
                 cnlList.Add(tag);
             }
             // создай сигнал для каждого свойства topicsub
 
-            foreach (var sub in cnlConfigService.Item2)
+            foreach (var sub in topicConfigs.Item2)
             {
                 PayloadType payloadType = sub.ReadPayloadType();
                 CnlPrototype tag = new CnlPrototype
@@ -89,7 +89,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View
                     DataLen = null, // DataLen
                     TagNum = null,
                     TagCode = sub.TagCode,
-                    EventMask = _EventSignals // если тип сигнал, то сигнал изменения статуса
+                    EventMask = eventMask // если тип сигнал, то сигнал изменения статуса
                 };
                 cnlList.Add(tag);
             }

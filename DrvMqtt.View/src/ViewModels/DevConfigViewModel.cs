@@ -35,11 +35,11 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         /// </summary>
         private int _Id = 0;
 
-        private List<JsonSchemaDocument> _JsonSchemaDocumentService;
+        private List<JsonSchemaDocument> _JsonSchemaDocuments;
         [ObservableProperty]
         private string _Title;
         [ObservableProperty]
-        private MQTTConnectionOptionsVm _MQTTContentOptionsVm;
+        private MQTTConnectionOptionsVm _MQTTConnectionOptionsVm;
         [ObservableProperty]
         private StackPanel _PubTopics;
 
@@ -150,10 +150,10 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             InitLang();
             InitJsonStructTemplate();
             InitTopics();
-            // Subscribe only after InitTopics, because InitTopics replaces MQTTContentOptionsVm. A
+            // Subscribe only after InitTopics, because InitTopics replaces MQTTConnectionOptionsVm. A
             // handler attached earlier would sit on the old object, and Dispose could not remove
             // it.
-            MQTTContentOptionsVm.PropertyChanged += UpdateTopicLine;
+            MQTTConnectionOptionsVm.PropertyChanged += UpdateTopicLine;
             // The device number fills the placeholder in the localized title text.
             Title=string.Format(LangMqttView["this"], deviceNum);
         }
@@ -166,15 +166,15 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             // Clear and refill rather than replace, because every topic view model holds this same
             // collection instance (see AddPubTopic and InitTopics).
             _StructTemplateModels.Clear();
-            _JsonSchemaDocumentService = IOCHelper.Container.Resolve<JsonSchemaDocumentService>().GetAll().ToList();
-            foreach (var item in _JsonSchemaDocumentService)
+            _JsonSchemaDocuments = IOCHelper.Container.Resolve<JsonSchemaDocumentService>().GetAll().ToList();
+            foreach (var item in _JsonSchemaDocuments)
             {
                 _StructTemplateModels.Add(GetModelByJsonSchemaDoc(item));
             }
         }
         private void InitTopics()
         {
-            MQTTContentOptionsVm = _MqttConfigService.GetLineConfig();
+            MQTTConnectionOptionsVm = _MqttConfigService.GetLineConfig();
             var (pubConfigs, subConfigs) = _MqttConfigService.GetConfig();
 
             PubTopics.Children.Clear();
@@ -252,7 +252,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             {
                 // Line settings are saved before the topics, so if saving the topics throws, the
                 // line settings are already stored.
-                _MqttConfigService.SaveLineConfig(MQTTContentOptionsVm);
+                _MqttConfigService.SaveLineConfig(MQTTConnectionOptionsVm);
                 List<PubConfigVm> pubConfigs = new List<PubConfigVm>();
                 List<SubConfigVm> subConfigs = new List<SubConfigVm>();
 
@@ -312,7 +312,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             bool result = true;
 
             // Only emptiness is checked here, so an address made of spaces passes.
-            if(string.IsNullOrEmpty(MQTTContentOptionsVm.IPAddress))
+            if(string.IsNullOrEmpty(MQTTConnectionOptionsVm.IPAddress))
             {
                 DialogHelperControl.ShowInfo(LangMqttView["IpAddressIsEmptyHint"], LanguageManager["Message"], LanguageManager["Confirm"]);
                 return false;
@@ -527,7 +527,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             SubTopics.Children.Clear();
             // This must be the same instance that Init subscribed to. Calling Dispose before Init
             // fails here because the options object is still null.
-            MQTTContentOptionsVm.PropertyChanged -= UpdateTopicLine;
+            MQTTConnectionOptionsVm.PropertyChanged -= UpdateTopicLine;
         }
     }
 }
