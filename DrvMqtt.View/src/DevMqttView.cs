@@ -61,12 +61,11 @@ namespace Scada.Comm.Drivers.DrvMqtt.View
                 // The payload type's numeric value is used directly as the channel data type ID,
                 // so the two enumerations must stay aligned.
                 PayloadType payloadType = item.ReadPayloadType();
-                // CnlTypeID is the literal 5 here, while the input loop uses KnownCnlTypes.Input.
                 CnlPrototype tag = new CnlPrototype
                 {
                     Active = item.Active,
                     Name = item.DisplayName,
-                    CnlTypeID = 5,
+                    CnlTypeID = KnownCnlTypes.Output,
                     DataTypeID = (int)payloadType,
                     DataLen = null, // DataLen
                     TagNum = item.CmdNum,
