@@ -56,8 +56,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.Models
             // rather than an exception.
             if (KnownTypes.Types.TryGetValue(DataType, out var type))
             {
-                var typeValue = type.GetPayloadType();
-                return typeValue;
+                return type.GetPayloadType();
             }
             return default;
         }

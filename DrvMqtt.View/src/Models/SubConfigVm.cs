@@ -49,8 +49,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.Models
             // If DataType is not in KnownTypes.Types, the zero value of PayloadType is returned.
             if (KnownTypes.Types.TryGetValue(DataType, out var type))
             {
-                var typeValue = type.GetPayloadType();
-                return typeValue;
+                return type.GetPayloadType();
             }
             return default;
         }

@@ -260,8 +260,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is PubTopicViewModel model)
+                        if (view.DataContext is PubTopicViewModel model)
                         {
                             //保存时获取Template Json
                             var localModel = _StructTemplateModels.FirstOrDefault(m => m.TemlateName.Equals(model.ConfigVm.StructTemplateName));
@@ -279,8 +278,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is SubTopicViewModel model)
+                        if (view.DataContext is SubTopicViewModel model)
                         {
                             //保存时获取Template Json
                             var localModel=_StructTemplateModels.FirstOrDefault(m => m.TemlateName.Equals(model.ConfigVm.StructTemplateName));
@@ -309,8 +307,6 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
 
         private bool VerifyData()
         {
-            bool result = true;
-
             // Only emptiness is checked here, so an address made of spaces passes.
             if(string.IsNullOrEmpty(MQTTConnectionOptionsVm.IPAddress))
             {
@@ -323,8 +319,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is PubTopicViewModel model)
+                    if (view.DataContext is PubTopicViewModel model)
                     {
                         // Checking stops at the first topic that fails, and later topics are not
                         // examined.
@@ -340,8 +335,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is SubTopicViewModel model)
+                    if (view.DataContext is SubTopicViewModel model)
                     {
                         if (!model.VerifyTopic())
                         {
@@ -358,7 +352,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 DialogHelperControl.ShowInfo(LangMqttView["TopicNameDuplicatedHint"], LanguageManager["Message"], LanguageManager["Confirm"]);
                 return false;
             }
-            return result;
+            return true;
         }
 
         private void UpdateMoreTopicState()
@@ -371,8 +365,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is PubTopicViewModel model)
+                        if (view.DataContext is PubTopicViewModel model)
                         {
                             model.IsMoreTopic = false;
 
@@ -383,8 +376,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is SubTopicViewModel model)
+                        if (view.DataContext is SubTopicViewModel model)
                         {
                             model.IsMoreTopic = false;
                         }
@@ -398,8 +390,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is PubTopicViewModel model)
+                        if (view.DataContext is PubTopicViewModel model)
                         {
                             model.IsMoreTopic = true;
                         }
@@ -409,8 +400,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is SubTopicViewModel model)
+                        if (view.DataContext is SubTopicViewModel model)
                         {
                             model.IsMoreTopic = true;
                         }
@@ -437,8 +427,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is PubTopicViewModel model)
+                    if (view.DataContext is PubTopicViewModel model)
                     {
                         if (model.Id == topicViewModel.Id)
                         {
@@ -460,8 +449,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is SubTopicViewModel model)
+                    if (view.DataContext is SubTopicViewModel model)
                     {
                         if (model.Id == topicViewModel.Id)
                         {
@@ -505,8 +493,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is PubTopicViewModel model)
+                    if (view.DataContext is PubTopicViewModel model)
                     {
                         RemoveEventPubTopic(model);
                     }
@@ -517,8 +504,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is SubTopicViewModel model)
+                    if (view.DataContext is SubTopicViewModel model)
                     {
                         RemoveEventSubTopic(model);
                     }
