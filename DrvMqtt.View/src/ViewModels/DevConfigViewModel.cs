@@ -35,16 +35,16 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         /// </summary>
         private int _Id = 0;
 
-        private List<JsonSchemaDocument> _JsonSchemaDocumentService;
+        private List<JsonSchemaDocument> _JsonSchemaDocuments;
         [ObservableProperty]
         private string _Title;
         [ObservableProperty]
-        private MQTTConnectionOptionsVm _MQTTContentOptionsVm;
+        private MQTTConnectionOptionsVm _MQTTConnectionOptionsVm;
         [ObservableProperty]
-        private StackPanel _PubTopices;
+        private StackPanel _PubTopics;
 
         [ObservableProperty]
-        private StackPanel _SubTopices;
+        private StackPanel _SubTopics;
         /// <summary>
         /// The same instance is handed to every topic view model, so its contents are refreshed in
         /// place.
@@ -71,8 +71,8 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         /// </summary>
         public DevConfigViewModel()
         {
-            PubTopices = new StackPanel();
-            SubTopices = new StackPanel();
+            PubTopics = new StackPanel();
+            SubTopics = new StackPanel();
             LanguageManager = IOCHelper.Container.Resolve<ILanguageManager>()["SelroTor"];
             LangMqttView = IOCHelper.Container.Resolve<ILanguageManager>()["SelroTor.MqttView"];
         }
@@ -101,7 +101,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             vm.Init();
             AddEventPubTopic(vm);
             view.DataContext = vm;
-            PubTopices.Children.Add(view);
+            PubTopics.Children.Add(view);
             CanSave = true;
             UpdateMoreTopicState();
         }
@@ -119,7 +119,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             vm.Init();
             AddEventSubTopic(vm);
             view.DataContext = vm;
-            SubTopices.Children.Add(view);
+            SubTopics.Children.Add(view);
             CanSave = true;
             UpdateMoreTopicState();
         }
@@ -150,10 +150,10 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             InitLang();
             InitJsonStructTemplate();
             InitTopics();
-            // Subscribe only after InitTopics, because InitTopics replaces MQTTContentOptionsVm. A
+            // Subscribe only after InitTopics, because InitTopics replaces MQTTConnectionOptionsVm. A
             // handler attached earlier would sit on the old object, and Dispose could not remove
             // it.
-            MQTTContentOptionsVm.PropertyChanged += UpdataTopicLine;
+            MQTTConnectionOptionsVm.PropertyChanged += UpdateTopicLine;
             // The device number fills the placeholder in the localized title text.
             Title=string.Format(LangMqttView["this"], deviceNum);
         }
@@ -166,24 +166,24 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             // Clear and refill rather than replace, because every topic view model holds this same
             // collection instance (see AddPubTopic and InitTopics).
             _StructTemplateModels.Clear();
-            _JsonSchemaDocumentService = IOCHelper.Container.Resolve<JsonSchemaDocumentService>().GetAll().ToList();
-            foreach (var item in _JsonSchemaDocumentService)
+            _JsonSchemaDocuments = IOCHelper.Container.Resolve<JsonSchemaDocumentService>().GetAll().ToList();
+            foreach (var item in _JsonSchemaDocuments)
             {
                 _StructTemplateModels.Add(GetModelByJsonSchemaDoc(item));
             }
         }
         private void InitTopics()
         {
-            MQTTContentOptionsVm = _MqttConfigService.GetLineConfig();
-            var (pabConfigs, subConfigs) = _MqttConfigService.GetConfig();
+            MQTTConnectionOptionsVm = _MqttConfigService.GetLineConfig();
+            var (pubConfigs, subConfigs) = _MqttConfigService.GetConfig();
 
-            PubTopices.Children.Clear();
-            SubTopices.Children.Clear();
-            var totalCount = pabConfigs.Count()+ subConfigs.Count();
-            if (pabConfigs.Count() > 0)
+            PubTopics.Children.Clear();
+            SubTopics.Children.Clear();
+            var totalCount = pubConfigs.Count()+ subConfigs.Count();
+            if (pubConfigs.Count() > 0)
             {
                 
-                foreach (var item in pabConfigs)
+                foreach (var item in pubConfigs)
                 {
                     var view = new TopicView();
                     var vm = new PubTopicViewModel();
@@ -198,7 +198,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                     vm.Init();
                     AddEventPubTopic(vm);
                     view.DataContext = vm;
-                    PubTopices.Children.Add(view);
+                    PubTopics.Children.Add(view);
                 }
                 
             }
@@ -217,7 +217,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                     vm.Init();
                     AddEventSubTopic(vm);
                     view.DataContext = vm;
-                    SubTopices.Children.Add(view);
+                    SubTopics.Children.Add(view);
                 }
             }
         }
@@ -252,16 +252,15 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             {
                 // Line settings are saved before the topics, so if saving the topics throws, the
                 // line settings are already stored.
-                _MqttConfigService.SaveLineConfig(MQTTContentOptionsVm);
-                List<PubConfigVm> pabConfigs = new List<PubConfigVm>();
+                _MqttConfigService.SaveLineConfig(MQTTConnectionOptionsVm);
+                List<PubConfigVm> pubConfigs = new List<PubConfigVm>();
                 List<SubConfigVm> subConfigs = new List<SubConfigVm>();
 
-                foreach (var item in PubTopices.Children)
+                foreach (var item in PubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is PubTopicViewModel model)
+                        if (view.DataContext is PubTopicViewModel model)
                         {
                             //保存时获取Template Json
                             var localModel = _StructTemplateModels.FirstOrDefault(m => m.TemlateName.Equals(model.ConfigVm.StructTemplateName));
@@ -271,16 +270,15 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
 
                             }
                             model.ConfigVm.SetSave();
-                            pabConfigs.Add(model.ConfigVm);
+                            pubConfigs.Add(model.ConfigVm);
                         }
                     }
                 }
-                foreach (var item in SubTopices.Children)
+                foreach (var item in SubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is SubTopicViewModel model)
+                        if (view.DataContext is SubTopicViewModel model)
                         {
                             //保存时获取Template Json
                             var localModel=_StructTemplateModels.FirstOrDefault(m => m.TemlateName.Equals(model.ConfigVm.StructTemplateName));
@@ -294,7 +292,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                         }
                     }
                 }
-                _MqttConfigService.SaveConfig(pabConfigs, subConfigs);
+                _MqttConfigService.SaveConfig(pubConfigs, subConfigs);
                 // Save stays disabled after a successful save until the next edit sets CanSave
                 // again.
                 CanSave = false;
@@ -309,22 +307,19 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
 
         private bool VerifyData()
         {
-            bool result = true;
-
             // Only emptiness is checked here, so an address made of spaces passes.
-            if(string.IsNullOrEmpty(MQTTContentOptionsVm.IPAddress))
+            if(string.IsNullOrEmpty(MQTTConnectionOptionsVm.IPAddress))
             {
                 DialogHelperControl.ShowInfo(LangMqttView["IpAddressIsEmptyHint"], LanguageManager["Message"], LanguageManager["Confirm"]);
                 return false;
             }
             //校验不同主题名称是否有重复项
             List<string> topics = new List<string>();
-            foreach (var item in PubTopices.Children)
+            foreach (var item in PubTopics.Children)
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is PubTopicViewModel model)
+                    if (view.DataContext is PubTopicViewModel model)
                     {
                         // Checking stops at the first topic that fails, and later topics are not
                         // examined.
@@ -336,12 +331,11 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                     }
                 }
             }
-            foreach (var item in SubTopices.Children)
+            foreach (var item in SubTopics.Children)
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is SubTopicViewModel model)
+                    if (view.DataContext is SubTopicViewModel model)
                     {
                         if (!model.VerifyTopic())
                         {
@@ -358,33 +352,31 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 DialogHelperControl.ShowInfo(LangMqttView["TopicNameDuplicatedHint"], LanguageManager["Message"], LanguageManager["Confirm"]);
                 return false;
             }
-            return result;
+            return true;
         }
 
         private void UpdateMoreTopicState()
         {
             // Zero or one topic across both panels clears the flag. One publish plus one subscribe
             // topic counts as two and sets it.
-            if (PubTopices.Children.Count +SubTopices.Children.Count <=1)
+            if (PubTopics.Children.Count +SubTopics.Children.Count <=1)
             {
-                foreach (var item in PubTopices.Children)
+                foreach (var item in PubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is PubTopicViewModel model)
+                        if (view.DataContext is PubTopicViewModel model)
                         {
                             model.IsMoreTopic = false;
 
                         }
                     }
                 }
-                foreach (var item in SubTopices.Children)
+                foreach (var item in SubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is SubTopicViewModel model)
+                        if (view.DataContext is SubTopicViewModel model)
                         {
                             model.IsMoreTopic = false;
                         }
@@ -394,23 +386,21 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
             }
             else
             {
-                foreach (var item in PubTopices.Children)
+                foreach (var item in PubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is PubTopicViewModel model)
+                        if (view.DataContext is PubTopicViewModel model)
                         {
                             model.IsMoreTopic = true;
                         }
                     }
                 }
-                foreach (var item in SubTopices.Children)
+                foreach (var item in SubTopics.Children)
                 {
                     if (item is TopicView view)
                     {
-                        var viewModel = view.DataContext;
-                        if (viewModel is SubTopicViewModel model)
+                        if (view.DataContext is SubTopicViewModel model)
                         {
                             model.IsMoreTopic = true;
                         }
@@ -418,7 +408,7 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 }
             }
         }
-        private void UpdataTopicLine(object sender, PropertyChangedEventArgs e)
+        private void UpdateTopicLine(object sender, PropertyChangedEventArgs e)
         {
             CanSave = true;
         }
@@ -427,22 +417,21 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         {
             CanSave = true;
         }
-        private void DelectPubTopic(object sender, PubTopicViewModel topicViewModel)
+        private void DeletePubTopic(object sender, PubTopicViewModel topicViewModel)
         {
             // Unhook before removing so the removed view model no longer raises events into this
             // screen. The match is by Id, which is unique per view because every read of Id
             // increments it.
             RemoveEventPubTopic(topicViewModel);
-            foreach (var item in PubTopices.Children)
+            foreach (var item in PubTopics.Children)
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is PubTopicViewModel model)
+                    if (view.DataContext is PubTopicViewModel model)
                     {
                         if (model.Id == topicViewModel.Id)
                         {
-                            PubTopices.Children.Remove(view);
+                            PubTopics.Children.Remove(view);
                             CanSave = true;
                             UpdateMoreTopicState();
                             // Return straight after Remove because changing Children while the
@@ -453,19 +442,18 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
                 }
             }
         }
-        private void DelectSubTopic(object sender, SubTopicViewModel topicViewModel)
+        private void DeleteSubTopic(object sender, SubTopicViewModel topicViewModel)
         {
             RemoveEventSubTopic(topicViewModel);
-            foreach (var item in SubTopices.Children)
+            foreach (var item in SubTopics.Children)
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is SubTopicViewModel model)
+                    if (view.DataContext is SubTopicViewModel model)
                     {
                         if (model.Id == topicViewModel.Id)
                         {
-                            SubTopices.Children.Remove(view);
+                            SubTopics.Children.Remove(view);
                             CanSave = true;
                             UpdateMoreTopicState();
                             return;
@@ -476,58 +464,56 @@ namespace Scada.Comm.Drivers.DrvMqtt.View.ViewModels
         }
         private void AddEventPubTopic(PubTopicViewModel topicViewModel)
         {
-            topicViewModel.DelectEventHandler += DelectPubTopic;
+            topicViewModel.DeleteEventHandler += DeletePubTopic;
             topicViewModel.ChangedEventHandler += UpdatePubTopic;
         }
 
         private void AddEventSubTopic(SubTopicViewModel topicViewModel)
         {
-            topicViewModel.DelectEventHandler += DelectSubTopic;
+            topicViewModel.DeleteEventHandler += DeleteSubTopic;
             // Subscribe topics reuse UpdatePubTopic because the handler only sets CanSave and
             // ignores its arguments.
             topicViewModel.ChangedEventHandler += UpdatePubTopic;
         }
         private void RemoveEventPubTopic(PubTopicViewModel topicViewModel)
         {
-            topicViewModel.DelectEventHandler -= DelectPubTopic;
+            topicViewModel.DeleteEventHandler -= DeletePubTopic;
             topicViewModel.ChangedEventHandler -= UpdatePubTopic;
         }
         private void RemoveEventSubTopic(SubTopicViewModel topicViewModel)
         {
-            topicViewModel.DelectEventHandler -= DelectSubTopic;
+            topicViewModel.DeleteEventHandler -= DeleteSubTopic;
             topicViewModel.ChangedEventHandler -= UpdatePubTopic;
         }
         public void Dispose()
         {
             // Unhook each topic while the panels still hold the views; after Clear the view models
             // can no longer be reached.
-            foreach (var item in PubTopices.Children)
+            foreach (var item in PubTopics.Children)
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is PubTopicViewModel model)
+                    if (view.DataContext is PubTopicViewModel model)
                     {
                         RemoveEventPubTopic(model);
                     }
                 }
             }
-            PubTopices.Children.Clear();
-            foreach (var item in SubTopices.Children)
+            PubTopics.Children.Clear();
+            foreach (var item in SubTopics.Children)
             {
                 if (item is TopicView view)
                 {
-                    var viewModel = view.DataContext;
-                    if (viewModel is SubTopicViewModel model)
+                    if (view.DataContext is SubTopicViewModel model)
                     {
                         RemoveEventSubTopic(model);
                     }
                 }
             }
-            SubTopices.Children.Clear();
+            SubTopics.Children.Clear();
             // This must be the same instance that Init subscribed to. Calling Dispose before Init
             // fails here because the options object is still null.
-            MQTTContentOptionsVm.PropertyChanged -= UpdataTopicLine;
+            MQTTConnectionOptionsVm.PropertyChanged -= UpdateTopicLine;
         }
     }
 }
