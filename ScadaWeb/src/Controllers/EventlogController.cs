@@ -9,17 +9,17 @@ namespace Scada.Web.Controllers;
 [Route("Api/[Controller]")]
 public class EventlogController : ControllerBase
 {
-    private IWebInteraction bu;
+    private IWebInteraction _webInteraction;
 
     public EventlogController(IWebInteraction webInteraction)
     {
-        bu = webInteraction;
+        _webInteraction = webInteraction;
     }
 
     [HttpGet]
     public async Task<ApiResult<PagedResult<EventLog>>> Query([FromQuery] QueryEventLogRequest request)
     {
-        var res = await bu.QueryEventAsync(request);
+        var res = await _webInteraction.QueryEventAsync(request);
         return ApiResult.Success(res);
     }
 }

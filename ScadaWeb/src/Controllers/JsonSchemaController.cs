@@ -8,11 +8,11 @@ namespace Scada.Web.Controllers;
 [Route("api/[controller]")]
 public class JsonSchemaController : ControllerBase
 {
-    private JsonSchemaDocumentService bv;
+    private JsonSchemaDocumentService _service;
 
     public JsonSchemaController(JsonSchemaDocumentService service)
     {
-        bv = service;
+        _service = service;
     }
 
     [HttpGet("getbyid")]
@@ -20,12 +20,12 @@ public class JsonSchemaController : ControllerBase
     {
         if (id != null)
         {
-            var document = bv.GetById(id.Value);
+            var document = _service.GetById(id.Value);
             return Ok(document == null ? ApiResult.Fail("Not found.") : ApiResult.Success(document));
         }
         else
         {
-            var documents = bv.GetAll();
+            var documents = _service.GetAll();
             return Ok(ApiResult.Success(documents));
         }
     }
@@ -36,7 +36,7 @@ public class JsonSchemaController : ControllerBase
     [HttpPost]
     public IActionResult Insert([FromBody] DocumentStorage.Documents.JsonSchemaDocument input)
     {
-        bv.Insert(input);
+        _service.Insert(input);
         return Ok(input);
     }
 
@@ -49,14 +49,14 @@ public class JsonSchemaController : ControllerBase
         if (input.Id == Guid.Empty)
             return BadRequest("Id is required");
 
-        bv.Update(input);
+        _service.Update(input);
         return Ok(input);
     }
 
     [HttpPost("delete")]
     public IActionResult Delete([FromBody] Guid id)
     {
-        var ok = bv.Delete(id);
+        var ok = _service.Delete(id);
         if (!ok) return NotFound();
         return Ok("Deleted");
     }
@@ -64,21 +64,21 @@ public class JsonSchemaController : ControllerBase
     [HttpPost("paged")]
     public IActionResult Paged([FromBody] PageQueryParams query)
     {
-        var paged = bv.GetPaged(query);
+        var paged = _service.GetPaged(query);
         return Ok(paged);
     }
 
     [HttpPost("exists")]
     public IActionResult Exists([FromBody] string name)
     {
-        var exists = bv.ExistsByName(name);
+        var exists = _service.ExistsByName(name);
         return Ok(exists);
     }
 
     [HttpGet("list")]
     public ApiResult<List<KeyValuePair<Guid, string>>> list(Guid? schemaId)
     {
-        var schemas = bv.GetAll().ToDictionary(x => x.Id, x => x.Name).ToList();
+        var schemas = _service.GetAll().ToDictionary(x => x.Id, x => x.Name).ToList();
         return ApiResult.Success(schemas);
     }
 }

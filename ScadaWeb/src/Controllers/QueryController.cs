@@ -10,11 +10,11 @@ namespace Scada.Web.Controllers;
 [ApiExplorerSettings]
 public class QueryController : ControllerBase
 {
-    private Contract.IQueryContract bw;
+    private Contract.IQueryContract _queryService;
 
-    public QueryController(Contract.IQueryContract _queryService, Log.ILog log)
+    public QueryController(Contract.IQueryContract queryService, Log.ILog log)
     {
-        bw = _queryService;
+        _queryService = queryService;
     }
 
     /// <summary>
@@ -34,7 +34,7 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QueryTrendResponse>> Trend([FromBody] QueryTrendRequest request)
     {
-        var rt = await bw.QueryTrend(request);
+        var rt = await _queryService.QueryTrend(request);
         return ApiResult<QueryTrendResponse>.Success(rt);
     }
 
@@ -58,7 +58,7 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QuerySeriesResponse>> Series([FromBody] QuerySeriesRequest request)
     {
-        var rt = await bw.QuerySeries(request);
+        var rt = await _queryService.QuerySeries(request);
         return ApiResult<QuerySeriesResponse>.Success(rt);
     }
 
@@ -75,7 +75,7 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QueryStatisticsResponse>> Stats([FromBody] QueryStatisticsRequest request)
     {
-        var rt = await bw.QueryStats(request);
+        var rt = await _queryService.QueryStats(request);
         return ApiResult<QueryStatisticsResponse>.Success(rt);
     }
 
@@ -87,7 +87,7 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QueryCalculateResponse>> Calc([FromBody] QueryCalculateRequest request)
     {
-        var rt = await bw.QueryCalc(request);
+        var rt = await _queryService.QueryCalc(request);
         return ApiResult<QueryCalculateResponse>.Success(rt);
     }
 }

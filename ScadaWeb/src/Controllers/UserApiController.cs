@@ -12,18 +12,18 @@ namespace Scada.Web.Controllers;
 [Route("Api/[Controller]/[action]")]
 public class UserApiController : ControllerBase
 {
-    private IUserContext bx;
-    private IWebInteraction bz;
-    private IViewService ca;
-    private StaticDataContext cb;
+    private IUserContext _userContext;
+    private IWebInteraction _webInteraction;
+    private IViewService _viewService;
+    private StaticDataContext _staticData;
 
     public UserApiController(IUserContext userContext, IWebContext webContext, IWebInteraction webInteraction,
         IViewService viewService, StaticDataContext staticData)
     {
-        bx = userContext;
-        bz = webInteraction;
-        ca = viewService;
-        cb = staticData;
+        _userContext = userContext;
+        _webInteraction = webInteraction;
+        _viewService = viewService;
+        _staticData = staticData;
     }
 
     /// <summary>
@@ -33,7 +33,7 @@ public class UserApiController : ControllerBase
     [HttpGet]
     public async Task<ApiResult<IEnumerable<ViewNodeDto>>> ViewNodes()
     {
-        IEnumerable<ViewNodeDto> resp = ca.GetNodes();
+        IEnumerable<ViewNodeDto> resp = _viewService.GetNodes();
         return ApiResult<IEnumerable<ViewNodeDto>>.Success(resp);
     }
 
@@ -44,7 +44,7 @@ public class UserApiController : ControllerBase
     [HttpGet]
     public Task<ApiResult<UserProfileResponse>> Profile()
     {
-        if (!(bx.UserEntity is { } userEntity))
+        if (!(_userContext.UserEntity is { } userEntity))
         {
             return Task.FromResult(ApiResult<UserProfileResponse>.Fail("not find user"));
         }
@@ -55,7 +55,7 @@ public class UserApiController : ControllerBase
     [HttpGet]
     public Task<ApiResult<UserProfileResponse>> ProfileById([FromQuery] int id)
     {
-        var user = cb.User.FirstOrDefault(x => x.ID == id) ?? bz.GetUserByID(id);
+        var user = _staticData.User.FirstOrDefault(x => x.ID == id) ?? _webInteraction.GetUserByID(id);
         if (user is null)
         {
             return Task.FromResult(ApiResult<UserProfileResponse>.Fail($"not find user id by {id}"));
@@ -76,7 +76,7 @@ public class UserApiController : ControllerBase
             UserID = (int)userEntity.ID,
             RoleName = "",
             Username = userEntity.Name,
-            TimeZone = userEntity.ID == bx.UserEntity?.ID ? bx.TimeZone.DisplayName : Scada.Lang.CommonPhrases.UndefinedSign
+            TimeZone = userEntity.ID == _userContext.UserEntity?.ID ? _userContext.TimeZone.DisplayName : Scada.Lang.CommonPhrases.UndefinedSign
         };
         return userProfile;
     }

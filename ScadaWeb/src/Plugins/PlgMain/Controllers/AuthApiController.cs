@@ -15,17 +15,17 @@ using Scada.Web.Services;
 [Route("Api/Auth/[action]")]
 public class AuthApiController : ControllerBase
 {
-    private IWebContext ce;
-    private ILoginService cf;
+    private IWebContext _webContext;
+    private ILoginService _loginService;
 
-    private IEnumerable<ISessionLogoutService> cg;
+    private IEnumerable<ISessionLogoutService> _logoutServices;
 
     public AuthApiController(IWebContext webContext, ILoginService loginService,
         IEnumerable<ISessionLogoutService> logoutServices)
     {
-        ce = webContext;
-        cf = loginService;
-        cg = logoutServices;
+        _webContext = webContext;
+        _loginService = loginService;
+        _logoutServices = logoutServices;
     }
 
     /// <summary>
@@ -38,12 +38,12 @@ public class AuthApiController : ControllerBase
     {
         try
         {
-            var rt = await cf.LoginAsync(credentialsDTO.Username, credentialsDTO.Password);
+            var rt = await _loginService.LoginAsync(credentialsDTO.Username, credentialsDTO.Password);
             return ApiResult<string>.Success(rt);
         }
         catch (Exception ex)
         {
-            ce.Log.WriteError(ScadaUtils.BuildErrorMessage(ex, WebPhrases.ErrorInWebApi, "Login"));
+            _webContext.Log.WriteError(ScadaUtils.BuildErrorMessage(ex, WebPhrases.ErrorInWebApi, "Login"));
             return ApiResult<string>.Fail(ex.Message);
         }
     }
@@ -57,7 +57,7 @@ public class AuthApiController : ControllerBase
     {
         try
         {
-            var rt = await cf.RefreshAsync();
+            var rt = await _loginService.RefreshAsync();
             return ApiResult<string>.Success(rt);
         }
         catch (UnauthorizedAccessException)
@@ -66,7 +66,7 @@ public class AuthApiController : ControllerBase
         }
         catch (Exception ex)
         {
-            ce.Log.WriteError(ScadaUtils.BuildErrorMessage(ex, WebPhrases.ErrorInWebApi, "Refresh"));
+            _webContext.Log.WriteError(ScadaUtils.BuildErrorMessage(ex, WebPhrases.ErrorInWebApi, "Refresh"));
             return ApiResult<string>.Fail(ex.Message);
         }
     }
@@ -81,9 +81,9 @@ public class AuthApiController : ControllerBase
     {
         try
         {
-            string sessionId = await cf.LogoutAsync();
+            string sessionId = await _loginService.LogoutAsync();
 
-            foreach (var service in cg)
+            foreach (var service in _logoutServices)
             {
                 try
                 {
@@ -91,7 +91,7 @@ public class AuthApiController : ControllerBase
                 }
                 catch (Exception ex)
                 {
-                    ce.Log.WriteError(ScadaUtils.BuildErrorMessage(ex, WebPhrases.ErrorInWebApi,
+                    _webContext.Log.WriteError(ScadaUtils.BuildErrorMessage(ex, WebPhrases.ErrorInWebApi,
                         "Logout -> " + service.GetType().Name));
                 }
             }
@@ -104,7 +104,7 @@ public class AuthApiController : ControllerBase
         }
         catch (Exception ex)
         {
-            ce.Log.WriteError(ScadaUtils.BuildErrorMessage(ex, WebPhrases.ErrorInWebApi, "Logout"));
+            _webContext.Log.WriteError(ScadaUtils.BuildErrorMessage(ex, WebPhrases.ErrorInWebApi, "Logout"));
             return ApiResult.Fail(ex.Message);
         }
     }

@@ -14,15 +14,15 @@ using Scada.Web.Services;
 [Route("Api/Scheme/[action]")]
 public class SchemeApiController : ControllerBase
 {
-    private IWebContext cc;
-    private IViewService cd;
+    private IWebContext _webContext;
+    private IViewService _viewService;
 
     public SchemeApiController(IWebContext webContext, IUserContext userContext, IAuditLog auditLog,
         IWebInteraction webInteraction,
         IMemoryCache memoryCache, IViewService viewService, IAccessRightsControl accessRightsControl)
     {
-        cc = webContext;
-        cd = viewService;
+        _webContext = webContext;
+        _viewService = viewService;
     }
     
     /// <summary>
@@ -41,12 +41,12 @@ public class SchemeApiController : ControllerBase
     {
         try
         {
-            SchemeConfig resp = cd.GetView(viewId);
+            SchemeConfig resp = _viewService.GetView(viewId);
             return ApiResult<string>.Success(resp.Json!);
         }
         catch (Exception e)
         {
-            cc.Log.WriteError(ScadaUtils.BuildErrorMessage(e, WebPhrases.ErrorInWebApi, "GetSchemeDocument"));
+            _webContext.Log.WriteError(ScadaUtils.BuildErrorMessage(e, WebPhrases.ErrorInWebApi, "GetSchemeDocument"));
             return ApiResult<string>.Fail(e.Message);
         }
     }
