@@ -43,7 +43,7 @@ builder.Services
     .AddSingleton<UserService>()
     .AddSingleton<RoleService>()
     .AddSingleton<WebConfigService>()
-    .AddSingleton<DatabaseService>()
+    .AddSingleton<OneTimeSessionStore>()
     .AddSingleton<IJwtTokenService, JwtTokenService>()
     .AddScoped<ILoginService, LoginService>()
     .AddSingleton<IViewService, ViewService>()

@@ -168,7 +168,7 @@ public class WebServiceTests
     [Fact]
     public void RefreshId_IsAcceptedOnce_ByConcurrentChecks()
     {
-        var store = new Scada.Web.Services.DatabaseService();
+        var store = new Scada.Web.Services.OneTimeSessionStore();
         int accepted = 0;
         for (int i = 0; i < 20000; i++)
         {

@@ -11,7 +11,7 @@ namespace Scada.Web.Services;
 /// <summary>
 /// Signs access tokens with a key made at start, so tokens end with the process. Sessions are kept in
 /// memory. A refresh token is the session ID and a random part, good once within the lifetime of the
-/// one-time IDs of DatabaseService.
+/// one-time IDs of OneTimeSessionStore.
 /// </summary>
 public class JwtTokenService : IJwtTokenService
 {
@@ -20,11 +20,11 @@ public class JwtTokenService : IJwtTokenService
     private readonly JsonWebTokenHandler _handler = new();
     private readonly SymmetricSecurityKey _key = new(RandomNumberGenerator.GetBytes(32));
     private readonly TimeSpan _lifetime;
-    private readonly DatabaseService _refreshTokens;
+    private readonly OneTimeSessionStore _refreshTokens;
     // session ID -> user ID
     private readonly ConcurrentDictionary<string, string> _sessions = new();
 
-    public JwtTokenService(WebConfigService configService, DatabaseService refreshTokens)
+    public JwtTokenService(WebConfigService configService, OneTimeSessionStore refreshTokens)
     {
         _lifetime = TimeSpan.FromMinutes(configService.WebConfig.TokenExpireMinutes);
         _refreshTokens = refreshTokens;

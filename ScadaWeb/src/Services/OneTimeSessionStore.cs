@@ -6,7 +6,7 @@ namespace Scada.Web.Services
     /// One-time session store: each SID is accepted at most once and then removed. Entries live 30
     /// minutes from creation, and expired ones are swept lazily on calls rather than by a timer.
     /// </summary>
-    public class DatabaseService
+    public class OneTimeSessionStore
     {
         // 会话缓存，Key为Session ID，Value为会话创建时间
         private readonly ConcurrentDictionary<string, DateTime> _sessionCache;
@@ -20,7 +20,7 @@ namespace Scada.Web.Services
         // 记录上次清理时间
         private DateTime _lastCleanupTime = DateTime.MinValue;
 
-        public DatabaseService()
+        public OneTimeSessionStore()
         {
             _sessionCache = new ConcurrentDictionary<string, DateTime>();
         }
