@@ -19,7 +19,6 @@ public class EventlogController : ControllerBase
     [HttpGet]
     public async Task<ApiResult<PagedResult<EventLog>>> Query([FromQuery] QueryEventLogRequest request)
     {
-        var res = await _webInteraction.QueryEventAsync(request);
-        return ApiResult.Success(res);
+        return ApiResult.Success(await _webInteraction.QueryEventAsync(request));
     }
 }

@@ -34,8 +34,7 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QueryTrendResponse>> Trend([FromBody] QueryTrendRequest request)
     {
-        var rt = await _queryService.QueryTrend(request);
-        return ApiResult<QueryTrendResponse>.Success(rt);
+        return ApiResult<QueryTrendResponse>.Success(await _queryService.QueryTrend(request));
     }
 
     /// <summary>
@@ -58,8 +57,7 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QuerySeriesResponse>> Series([FromBody] QuerySeriesRequest request)
     {
-        var rt = await _queryService.QuerySeries(request);
-        return ApiResult<QuerySeriesResponse>.Success(rt);
+        return ApiResult<QuerySeriesResponse>.Success(await _queryService.QuerySeries(request));
     }
 
     /// <summary>
@@ -75,8 +73,7 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QueryStatisticsResponse>> Stats([FromBody] QueryStatisticsRequest request)
     {
-        var rt = await _queryService.QueryStats(request);
-        return ApiResult<QueryStatisticsResponse>.Success(rt);
+        return ApiResult<QueryStatisticsResponse>.Success(await _queryService.QueryStats(request));
     }
 
     /// <summary>
@@ -87,7 +84,6 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QueryCalculateResponse>> Calc([FromBody] QueryCalculateRequest request)
     {
-        var rt = await _queryService.QueryCalc(request);
-        return ApiResult<QueryCalculateResponse>.Success(rt);
+        return ApiResult<QueryCalculateResponse>.Success(await _queryService.QueryCalc(request));
     }
 }

@@ -33,8 +33,7 @@ public class UserApiController : ControllerBase
     [HttpGet]
     public async Task<ApiResult<IEnumerable<ViewNodeDto>>> ViewNodes()
     {
-        IEnumerable<ViewNodeDto> resp = _viewService.GetNodes();
-        return ApiResult<IEnumerable<ViewNodeDto>>.Success(resp);
+        return ApiResult<IEnumerable<ViewNodeDto>>.Success(_viewService.GetNodes());
     }
 
     /// <summary>
@@ -71,13 +70,12 @@ public class UserApiController : ControllerBase
     /// <returns>包含用户配置信息的UserProfile对象</returns>
     private UserProfileResponse GetUserProfile(User userEntity)
     {
-        UserProfileResponse userProfile = new UserProfileResponse
+        return new UserProfileResponse
         {
-            UserID = (int)userEntity.ID,
+            UserID = userEntity.ID,
             RoleName = "",
             Username = userEntity.Name,
             TimeZone = userEntity.ID == _userContext.UserEntity?.ID ? _userContext.TimeZone.DisplayName : Scada.Lang.CommonPhrases.UndefinedSign
         };
-        return userProfile;
     }
 }

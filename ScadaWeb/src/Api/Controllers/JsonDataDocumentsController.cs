@@ -18,22 +18,19 @@ public class JsonDataDocumentsController : ControllerBase
     [HttpGet("item")]
     public ApiResult<JsonDataDto> Get([FromQuery] JsonDataQueryDto dto)
     {
-        var resp = _service.Get(dto);
-        return ApiResult.Success(resp);
+        return ApiResult.Success(_service.Get(dto));
     }
 
     [HttpGet("list")]
     public ApiResult<List<JsonDataDto>> GetList([FromQuery] string name, [FromQuery] string tag)
     {
-        var resp = _service.GetList(name, tag);
-        return ApiResult.Success(resp);
+        return ApiResult.Success(_service.GetList(name, tag));
     }
 
     [HttpGet("exists")]
     public ApiResult<bool> Exists([FromQuery] JsonDataQueryDto dto)
     {
-        var resp = _service.Exists(dto);
-        return ApiResult.Success(resp);
+        return ApiResult.Success(_service.Exists(dto));
     }
 
     [HttpPost("add")]

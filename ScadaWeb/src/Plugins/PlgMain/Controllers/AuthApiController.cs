@@ -38,8 +38,7 @@ public class AuthApiController : ControllerBase
     {
         try
         {
-            var rt = await _loginService.LoginAsync(credentialsDTO.Username, credentialsDTO.Password);
-            return ApiResult<string>.Success(rt);
+            return ApiResult<string>.Success(await _loginService.LoginAsync(credentialsDTO.Username, credentialsDTO.Password));
         }
         catch (Exception ex)
         {
@@ -57,8 +56,7 @@ public class AuthApiController : ControllerBase
     {
         try
         {
-            var rt = await _loginService.RefreshAsync();
-            return ApiResult<string>.Success(rt);
+            return ApiResult<string>.Success(await _loginService.RefreshAsync());
         }
         catch (UnauthorizedAccessException)
         {

@@ -41,8 +41,7 @@ public class SchemeApiController : ControllerBase
     {
         try
         {
-            SchemeConfig resp = _viewService.GetView(viewId);
-            return ApiResult<string>.Success(resp.Json!);
+            return ApiResult<string>.Success(_viewService.GetView(viewId).Json!);
         }
         catch (Exception e)
         {
