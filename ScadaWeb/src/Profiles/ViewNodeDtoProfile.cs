@@ -12,9 +12,9 @@ namespace Scada.Web.Profiles
         public ViewNodeDtoProfile()
         {
             CreateMap<ViewMeta, ViewNodeDto>()
-                .ForMember(dest => dest.ViewId, src => src.MapFrom(opt=>opt.Id))
-                .ForMember(dest => dest.Title, src => src.MapFrom(opt=>opt.Name))
-                .ForMember(dest => dest.ParentId, src => src.MapFrom(opt=>opt.ParentId));
+                .ForMember(dest => dest.ViewId, opt => opt.MapFrom(src=>src.Id))
+                .ForMember(dest => dest.Title, opt => opt.MapFrom(src=>src.Name))
+                .ForMember(dest => dest.ParentId, opt => opt.MapFrom(src=>src.ParentId));
 
         }
     }
