@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Builder;
 
 namespace PlateStatusSVG.WebModule;
 
-public class EnteryModule : IWebModule
+public class EntryModule : IWebModule
 {
     public string Name => "PlateStatusSVG";
 
