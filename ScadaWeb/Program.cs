@@ -19,7 +19,7 @@ using Scada.Web.Interfaces;
 using Scada.Web.Services;
 using ScadaWeb.Abstractions;
 
-IWebModule[] modules = [new PlateStatusSVG.WebModule.EntryModule(), new VideoProvider.WebModule.EnteryModule()];
+IWebModule[] modules = [new PlateStatusSVG.WebModule.EntryModule(), new VideoProvider.WebModule.EntryModule()];
 
 var builder = WebApplication.CreateBuilder(args);
 var dirs = new WebDirs();

@@ -4,9 +4,9 @@ using Scada.Web.Interfaces;
 
 namespace VideoProvider.WebModule
 {
-    public class EnteryModule : IWebModule
+    public class EntryModule : IWebModule
     {
-        public EnteryModule() { }
+        public EntryModule() { }
 
         public string Name => "VideoProvider";
 
