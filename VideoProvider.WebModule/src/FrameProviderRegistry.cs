@@ -8,7 +8,7 @@ namespace VideoProvider.WebModule
 {
     public sealed class FrameProviderRegistry : IDisposable
     {
-        public VideoProviderConfig Confg => _config;
+        public VideoProviderConfig Config => _config;
         private readonly VideoProviderConfig _config;
         private readonly ConcurrentDictionary<string, IFrameProvider> _cache =
             new(StringComparer.OrdinalIgnoreCase);

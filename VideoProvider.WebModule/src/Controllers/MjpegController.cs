@@ -23,7 +23,7 @@ namespace VideoProvider.WebModule.Controllers
         [HttpGet("config")]
         public async Task<VideoProviderConfig> GetConfig()
         {
-            return _registry.Confg;
+            return _registry.Config;
         }
 
         [AllowAnonymous]
