@@ -132,7 +132,7 @@ namespace Scada.Comm.Services
         /// Each call acknowledges the previous command by sending its ID, then remembers the new
         /// one; returns null on failure.
         /// </summary>
-        public TeleCommand GetCommand(List<int> list)
+        public TeleCommand GetCommand(List<int> deviceNums)
         {
             try
             {
@@ -140,7 +140,7 @@ namespace Scada.Comm.Services
                 var response = _ingestionService.GetCommandAsync(new GetCommandRequest()
                 {
                     CommandToRemove = lastCommandID,
-                    DeviceNums = list
+                    DeviceNums = deviceNums
                 }).Result;
                 // Cleared to 0 when no command came back, so the same ID is never sent for removal
                 // twice.

@@ -12,7 +12,7 @@ namespace Scada.Comm.Services
         /// <summary>
         /// The list holds device numbers whose commands are requested; null means none or failure.
         /// </summary>
-        TeleCommand GetCommand(List<int> list);
-        void WriteHistoricalData(int deviceSliceArchiveMask, Slice destSlice, WriteDataFlags @default);
+        TeleCommand GetCommand(List<int> deviceNums);
+        void WriteHistoricalData(int deviceSliceArchiveMask, Slice destSlice, WriteDataFlags flags);
     }
 }
