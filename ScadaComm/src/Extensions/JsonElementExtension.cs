@@ -117,7 +117,7 @@ namespace Scada.Comm.Extensions
                     {
                         // GetInt32 throws for fractions or out-of-range numbers, so 1.5 fails
                         // instead of becoming true.
-                        return (int)element.GetInt32() != 0;
+                        return element.GetInt32() != 0;
                     }
                     if (element.ValueKind == JsonValueKind.True)
                         return true;
