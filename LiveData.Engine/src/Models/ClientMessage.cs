@@ -18,7 +18,7 @@ public class ClientMessage
     public string? Token { get; set; }
     
     /// <summary>
-    /// LastPushTime and LastDataId are deserialized but not read by the shown controller.
+    /// LastPushTime and LastDataId are deserialized but not read by LiveDataController.
     /// </summary>
     [JsonPropertyName("lastPushTime")]
     public DateTime? LastPushTime { get; set; }
