@@ -41,10 +41,10 @@ public class LiveDataController : ControllerBase
             // again and subscribes again.
             await websocket.MaintainConnectionAsync(async (message) =>
             {
-                var cm = System.Text.Json.JsonSerializer.Deserialize<ClientMessage>(message);
+                var clientMessage = System.Text.Json.JsonSerializer.Deserialize<ClientMessage>(message);
                 // Deserialize returns null for the JSON literal null, and the null-forgiving
                 // access then throws, ending the connection.
-                if (!_jwtTokenService.IsAllowed(cm!.Token, out sessionId, out userId))
+                if (!_jwtTokenService.IsAllowed(clientMessage!.Token, out sessionId, out userId))
                 {
                     // The response has already been upgraded, so no status code is set; the socket
                     // stays open and the message is ignored.
@@ -59,7 +59,7 @@ public class LiveDataController : ControllerBase
                     if (!HttpContext.Response.HasStarted) HttpContext.Response.StatusCode = 401;
                     return;
                 }
-                await _subscriptionManager.OnClientSubscribedAsync(cm.ViewId!, websocket, sessionId);
+                await _subscriptionManager.OnClientSubscribedAsync(clientMessage.ViewId!, websocket, sessionId);
             });
         }
         finally
