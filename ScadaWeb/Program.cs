@@ -19,7 +19,7 @@ using Scada.Web.Interfaces;
 using Scada.Web.Services;
 using ScadaWeb.Abstractions;
 
-IWebModule[] modules = [new PlateStatusSVG.WebModule.EnteryModule(), new VideoProvider.WebModule.EnteryModule()];
+IWebModule[] modules = [new PlateStatusSVG.WebModule.EntryModule(), new VideoProvider.WebModule.EntryModule()];
 
 var builder = WebApplication.CreateBuilder(args);
 var dirs = new WebDirs();
@@ -43,7 +43,7 @@ builder.Services
     .AddSingleton<UserService>()
     .AddSingleton<RoleService>()
     .AddSingleton<WebConfigService>()
-    .AddSingleton<DatabaseService>()
+    .AddSingleton<OneTimeSessionStore>()
     .AddSingleton<IJwtTokenService, JwtTokenService>()
     .AddScoped<ILoginService, LoginService>()
     .AddSingleton<IViewService, ViewService>()

@@ -10,11 +10,11 @@ namespace Scada.Web.Controllers;
 [ApiExplorerSettings]
 public class QueryController : ControllerBase
 {
-    private Contract.IQueryContract bw;
+    private Contract.IQueryContract _queryService;
 
-    public QueryController(Contract.IQueryContract _queryService, Log.ILog log)
+    public QueryController(Contract.IQueryContract queryService, Log.ILog log)
     {
-        bw = _queryService;
+        _queryService = queryService;
     }
 
     /// <summary>
@@ -34,8 +34,7 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QueryTrendResponse>> Trend([FromBody] QueryTrendRequest request)
     {
-        var rt = await bw.QueryTrend(request);
-        return ApiResult<QueryTrendResponse>.Success(rt);
+        return ApiResult<QueryTrendResponse>.Success(await _queryService.QueryTrend(request));
     }
 
     /// <summary>
@@ -58,8 +57,7 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QuerySeriesResponse>> Series([FromBody] QuerySeriesRequest request)
     {
-        var rt = await bw.QuerySeries(request);
-        return ApiResult<QuerySeriesResponse>.Success(rt);
+        return ApiResult<QuerySeriesResponse>.Success(await _queryService.QuerySeries(request));
     }
 
     /// <summary>
@@ -75,8 +73,7 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QueryStatisticsResponse>> Stats([FromBody] QueryStatisticsRequest request)
     {
-        var rt = await bw.QueryStats(request);
-        return ApiResult<QueryStatisticsResponse>.Success(rt);
+        return ApiResult<QueryStatisticsResponse>.Success(await _queryService.QueryStats(request));
     }
 
     /// <summary>
@@ -87,7 +84,6 @@ public class QueryController : ControllerBase
     [HttpPost]
     public async Task<ApiResult<QueryCalculateResponse>> Calc([FromBody] QueryCalculateRequest request)
     {
-        var rt = await bw.QueryCalc(request);
-        return ApiResult<QueryCalculateResponse>.Success(rt);
+        return ApiResult<QueryCalculateResponse>.Success(await _queryService.QueryCalc(request));
     }
 }
