@@ -13,11 +13,11 @@ class WebViewJsonHandler : WebView2InteractionHandler
 
     public EventHandler<string> WebSaveEventHandler;
     public EventHandler<bool> WebInitEventHandler;
-    public void SetJsonSchmeaToWeb(string jsonStr)
+    public void SetJsonSchemaToWeb(string jsonStr)
     {
         // nameof makes the method name the message tag, so renaming these methods changes what the
         // page receives.
-        PostMessage(jsonStr, nameof(SetJsonSchmeaToWeb));
+        PostMessage(jsonStr, nameof(SetJsonSchemaToWeb));
 
     }
     public void SetJsonDataToWeb(string jsonData)
@@ -34,13 +34,13 @@ class WebViewJsonHandler : WebView2InteractionHandler
         PostMessage(true, nameof(PreviewJsonSchemaToWeb));
     }
     [WebMessageMethod]
-    public void OnSaveJsonSchemaFormWeb(string jsonStr)
+    public void OnSaveJsonSchemaFromWeb(string jsonStr)
     {
         // The JSON is passed on as received. Nothing happens if no handler is attached.
         WebSaveEventHandler?.Invoke(this, jsonStr);
     }
     [WebMessageMethod]
-    public void OnInitJsonSchemaFormWeb(bool isInit)
+    public void OnInitJsonSchemaFromWeb(bool isInit)
     {
         WebInitEventHandler?.Invoke(this, isInit);
 

@@ -77,7 +77,7 @@ public partial class MaterialListEditViewModel : ViewModelBase
     /// </summary>
     private void InitPage()
     {
-        JsonSchemaHandler.SetJsonSchmeaToWeb(Schema);
+        JsonSchemaHandler.SetJsonSchemaToWeb(Schema);
         string data = materialList.GetJsonDataRemoveESC();
         if (IsNew || string.IsNullOrWhiteSpace(data))
         {

@@ -46,7 +46,7 @@ public partial class StructTemplateEditViewModel : ViewModelBase
         this.schemaService = schemaService;
         this.messenger = messenger;
         this.windowManager = windowManager;
-        JsonSchemaHandler.WebInitEventHandler += (_, _) => JsonSchemaHandler.SetJsonSchmeaToWeb(Schema);
+        JsonSchemaHandler.WebInitEventHandler += (_, _) => JsonSchemaHandler.SetJsonSchemaToWeb(Schema);
         JsonSchemaHandler.WebSaveEventHandler += (_, json) => SaveSchema(json);
     }
 
