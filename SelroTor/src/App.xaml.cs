@@ -119,7 +119,7 @@ namespace SelroTor
             // deployment handlers.
             container.Register<Scada.Admin.App.Forms.FrmMain>(Reuse.Singleton);
 
-            Infrastructure.RegisterExt.RegistModules(container,
+            Infrastructure.RegisterExt.RegisterModules(container,
     typeof(QualeNiaModule),
     typeof(SelroTorModule),
     typeof(Scada.Admin.App.AdminModule),

@@ -8,7 +8,7 @@ using QualeNia.AutoRegister;
 public class SelroTorModule : IXvisualModule
 {
     /// <summary>
-    /// Nothing to register; the type only needs to be listed in RegistModules.
+    /// Nothing to register; the type only needs to be listed in RegisterModules.
     /// </summary>
     public void Loaded(IContainer builder)
     {

@@ -153,13 +153,13 @@ namespace SelroTor.Behaviors
                         CellTemplate = templateCol.CellTemplate,
                         CellEditingTemplate = templateCol.CellEditingTemplate
                     };
-                case DataGridMultiComboBoxColumn mutiComboCol:
-                    var multiComboBoxColumns = new DataGridMultiComboBoxColumn
+                case DataGridMultiComboBoxColumn multiComboCol:
+                    var multiComboBoxColumn = new DataGridMultiComboBoxColumn
                     {
                         Header = template.Header,
-                        Width = mutiComboCol.Width,
-                        ItemsSource = mutiComboCol.ItemsSource,
-                        SelectedItemsPropertyName = mutiComboCol.SelectedItemsPropertyName
+                        Width = multiComboCol.Width,
+                        ItemsSource = multiComboCol.ItemsSource,
+                        SelectedItemsPropertyName = multiComboCol.SelectedItemsPropertyName
                     };
                     // Whatever the template had, the selected items always bind two-way to
                     // RolesStrItems on each row's item. They update on every change rather than on
@@ -169,8 +169,8 @@ namespace SelroTor.Behaviors
                         Mode = BindingMode.TwoWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                     };
-                    BindingOperations.SetBinding(multiComboBoxColumns, DataGridMultiComboBoxColumn.SelectedItemsProperty, binding);
-                    return multiComboBoxColumns;
+                    BindingOperations.SetBinding(multiComboBoxColumn, DataGridMultiComboBoxColumn.SelectedItemsProperty, binding);
+                    return multiComboBoxColumn;
 
                 default:
                     // Any other column type throws, so a new column kind needs its own case here.

@@ -11,7 +11,7 @@ namespace SelroTor.Commons
         /// JSON is returned; on any failure error is true and the returned text is an error
         /// message, not JSON, so callers must check error first.
         /// </summary>
-        public static string GenerateJsonDataFormSchema(string schemaText,ref bool error ) 
+        public static string GenerateJsonDataFromSchema(string schemaText,ref bool error ) 
         {
             try
             {

@@ -51,7 +51,7 @@ namespace SelroTor.Commons
         /// </summary>
         /// <param name="path"></param>
         /// <returns></returns>
-        public List<StructTemplateModel> ImportStructTemplatFormJson(string path)
+        public List<StructTemplateModel> ImportStructTemplateFromJson(string path)
         {
             try
             {
@@ -109,7 +109,7 @@ namespace SelroTor.Commons
         /// </summary>
         /// <param name="path"></param>
         /// <returns></returns>
-        public List<MaterialListModel> ImportMaterialListFormJson(string path)
+        public List<MaterialListModel> ImportMaterialListFromJson(string path)
         {
             try
             {

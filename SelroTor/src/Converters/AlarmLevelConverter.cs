@@ -47,7 +47,7 @@ class AlarmLevelConverter : IValueConverter
     }
 }
 
-public class StringToCoverageCycleEnameConverter : IValueConverter
+public class StringToCoverageCycleConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {

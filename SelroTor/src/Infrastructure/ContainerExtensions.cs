@@ -18,7 +18,7 @@ public static class RegisterExt
     /// Scans each module's whole assembly, so two module types from one assembly would register its
     /// types twice.
     /// </summary>
-    public static void RegistModules(this IContainer container, params Type[] modules)
+    public static void RegisterModules(this IContainer container, params Type[] modules)
     {
         foreach(var mod in modules)
         {

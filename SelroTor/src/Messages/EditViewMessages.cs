@@ -26,7 +26,7 @@ namespace SelroTor.Messages
     /// <summary>
     /// Names the data storage field that failed validation, so the view can focus it.
     /// </summary>
-    public class MessageDataConfigVerifiy(DataErrorType dataErrorType)
+    public class MessageDataConfigVerify(DataErrorType dataErrorType)
     {
         public DataErrorType dataErrorType { get; } = dataErrorType;
     }

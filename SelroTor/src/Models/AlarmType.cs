@@ -4,7 +4,7 @@ namespace SelroTor.Models {
     /// existing numeric values.
     /// </summary>
     public enum AlarmType {
-        CcustomAlarm,
+        CustomAlarm,
         CommunicatorAlarm,
         ServerAlarm,
         WebAlarm,

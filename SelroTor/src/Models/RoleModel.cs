@@ -109,12 +109,12 @@ public class RoleModel :INotifyPropertyChanged, INotifyDataErrorInfo
     }
 
 
-    private bool _IsDefult = true;
+    private bool _IsDefault = true;
 
-    public bool IsDefult
+    public bool IsDefault
     {
-        get => _IsDefult;
-        set => SetProperty(ref _IsDefult, value);
+        get => _IsDefault;
+        set => SetProperty(ref _IsDefault, value);
     }
 
     private bool _IsNameEditable = true;

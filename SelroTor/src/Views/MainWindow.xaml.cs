@@ -88,7 +88,7 @@ public partial class MainWindow : Window
         _commandCenter.GetCommand<ExitCommand>().Execute(null);
     }
 
-    private void norml_Click(object sender,RoutedEventArgs e)
+    private void restore_Click(object sender,RoutedEventArgs e)
     {
         SystemCommands.RestoreWindow(this);
     }

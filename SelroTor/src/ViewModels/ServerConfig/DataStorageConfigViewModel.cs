@@ -129,7 +129,7 @@ public partial class DataStorageConfigViewModel : ViewModelBase
     {
         if (Verify() is DataErrorType error)
         {
-            messenger.Send(new MessageDataConfigVerifiy(error));
+            messenger.Send(new MessageDataConfigVerify(error));
             windowManager.ShowMessage(this[error.ToString()], this["DataStorage"]);
             return;
         }

@@ -82,7 +82,7 @@ public partial class MaterialListEditViewModel : ViewModelBase
         if (IsNew || string.IsNullOrWhiteSpace(data))
         {
             bool error = false;
-            string example = JSchemaExampleGenerator.GenerateJsonDataFormSchema(Schema, ref error);
+            string example = JSchemaExampleGenerator.GenerateJsonDataFromSchema(Schema, ref error);
             data = error ? "{}" : example;
         }
         JsonSchemaHandler.SetJsonDataToWeb(data);

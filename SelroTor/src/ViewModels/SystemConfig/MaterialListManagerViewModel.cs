@@ -148,7 +148,7 @@ public partial class MaterialListManagerViewModel : ViewModelBase
         var dialog = new OpenFileDialog { Filter = FileFilter };
         if (dialog.ShowDialog() != true)
             return;
-        var lists = jsonInstrument.ImportMaterialListFormJson(dialog.FileName);
+        var lists = jsonInstrument.ImportMaterialListFromJson(dialog.FileName);
         if (lists == null || lists.Any(l => string.IsNullOrWhiteSpace(l.MaterialListName) || string.IsNullOrWhiteSpace(l.TemlateName)))
         {
             windowManager.ShowMessage(this["ImportFailed"], this["MaterialLists"]);

@@ -64,7 +64,7 @@ public partial class RolesManagerViewModel : ViewModelBase, ICloseGuard
                 NameModel = role.Name,
                 DefaultPageModel = role.DefaultPage,
                 EnabledModel = role.Enabled,
-                IsDefult = builtIn,
+                IsDefault = builtIn,
                 IsNameEditable = !builtIn
             };
             model.PropertyChanged += Role_PropertyChanged;
@@ -84,7 +84,7 @@ public partial class RolesManagerViewModel : ViewModelBase, ICloseGuard
             DefaultPageModel = "",
             IsAddNew = true,
             EditedType = EditType.AddNew,
-            IsDefult = false
+            IsDefault = false
         };
         model.PropertyChanged += Role_PropertyChanged;
         Roles.Add(model);
@@ -103,7 +103,7 @@ public partial class RolesManagerViewModel : ViewModelBase, ICloseGuard
 
         foreach (var role in targets)
         {
-            if (role.IsDefult)
+            if (role.IsDefault)
             {
                 windowManager.ShowMessage(string.Format(this["BuiltInRoleNotDeleted"], role.NameModel), this["Roles"]);
                 continue;

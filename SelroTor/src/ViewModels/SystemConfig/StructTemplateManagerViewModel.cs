@@ -113,7 +113,7 @@ public partial class StructTemplateManagerViewModel : ViewModelBase
         var dialog = new OpenFileDialog { Filter = FileFilter };
         if (dialog.ShowDialog() != true)
             return;
-        var templates = jsonInstrument.ImportStructTemplatFormJson(dialog.FileName);
+        var templates = jsonInstrument.ImportStructTemplateFromJson(dialog.FileName);
         if (templates == null)
         {
             windowManager.ShowMessage(this["ImportFailed"], this["StructTemplates"]);

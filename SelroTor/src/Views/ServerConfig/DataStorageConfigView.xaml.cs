@@ -19,8 +19,8 @@ namespace SelroTor.Views.ServerConfig
             InitializeComponent();
             // Subscribes to validation messages so the field named by the error gets focus; the
             // registration is weak, so the messenger does not keep this view alive.
-            WeakReferenceMessenger.Default.Register<DataStorageConfigView, MessageDataConfigVerifiy>
-                (this, (recipient, message) => { recipient.GetFousUpdata(message); });
+            WeakReferenceMessenger.Default.Register<DataStorageConfigView, MessageDataConfigVerify>
+                (this, (recipient, message) => { recipient.FocusErrorField(message); });
         }
 
         private void IpTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -88,7 +88,7 @@ namespace SelroTor.Views.ServerConfig
         }
 
 
-        private void GetFousUpdata(MessageDataConfigVerifiy messageData)
+        private void FocusErrorField(MessageDataConfigVerify messageData)
         {
             // Error types with no case here leave focus unchanged.
             switch (messageData.dataErrorType)
