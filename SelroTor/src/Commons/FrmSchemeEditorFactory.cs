@@ -14,16 +14,16 @@ namespace SelroTor.Commons
     [RegisterAsService(Lifetime.Singleton, typeof(IEditorFactory))]
     public class FrmSchemeEditorFactory : IEditorFactory
     {
-        private IContainer xv;
+        private IContainer container;
         public FrmSchemeEditorFactory(IContainer container) {
-            xv = container;
+            this.container = container;
         }
         public IChildForm CreatEditor(object node)
         {
             // Only ViewMeta nodes open an editor; any other node returns null.
             if(node is ViewMeta meta)
             {
-                return new Scada.Admin.Extensions.ExtSchemeEditor.Forms.FrmSchemeEditor(meta, xv);
+                return new Scada.Admin.Extensions.ExtSchemeEditor.Forms.FrmSchemeEditor(meta, container);
             }
             return null;
         }

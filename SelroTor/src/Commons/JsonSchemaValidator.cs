@@ -29,8 +29,8 @@ namespace SelroTor.Commons
                 {
                     // Ordinal string match against required names; a key not listed as required is
                     // discarded.
-                    var temp=schema.RequiredProperties.Where(x=>x.Equals(item.Key)).FirstOrDefault();
-                    if(temp!=null)
+                    var requiredName=schema.RequiredProperties.Where(x=>x.Equals(item.Key)).FirstOrDefault();
+                    if(requiredName!=null)
                     {
                         newJson.Add(item.Key, item.Value);
                     }

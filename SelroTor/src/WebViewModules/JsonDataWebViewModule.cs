@@ -91,15 +91,15 @@ namespace SelroTor.WebViewModules
                 // An absent query key leaves tag or name at its default, and the query still goes
                 // to the service with that field empty.
                 input.TryGetValue("tag", out var tag);
-                input.TryGetValue("name", out var filename);
-                var dsr = new JsonDataQueryDto
+                input.TryGetValue("name", out var name);
+                var query = new JsonDataQueryDto
                 {
                     Tag = tag,
-                    Name = filename
+                    Name = name
                 };
                 // There is no catch on this route. A service exception goes to the router instead
                 // of becoming a Fail result, unlike the list, add and update routes.
-                var result = _dataService.Get(dsr);
+                var result = _dataService.Get(query);
                 return WebViewRouteResult.Json(core, ApiResult.Success(result));
             });
 
@@ -108,13 +108,13 @@ namespace SelroTor.WebViewModules
                 try
                 {
                     input.TryGetValue("tag", out var tag);
-                    input.TryGetValue("name", out var filename);
-                    var dsr = new JsonDataQueryDto
+                    input.TryGetValue("name", out var name);
+                    var query = new JsonDataQueryDto
                     {
                         Tag = tag,
-                        Name = filename
+                        Name = name
                     };
-                    var result = _dataService.GetList(dsr.Name, dsr.Tag);
+                    var result = _dataService.GetList(query.Name, query.Tag);
                     return WebViewRouteResult.Json(core, ApiResult.Success(result));
                 }
                 catch (Exception ex)
@@ -166,15 +166,15 @@ namespace SelroTor.WebViewModules
             router.MapGet("/api/JsonData/exists", input =>
             {
                 input.TryGetValue("tag", out var tag);
-                input.TryGetValue("name", out var filename);
-                var dsr = new JsonDataQueryDto
+                input.TryGetValue("name", out var name);
+                var query = new JsonDataQueryDto
                 {
                     Tag = tag,
-                    Name = filename
+                    Name = name
                 };
                 // The service's answer is wrapped in Success. A missing document is a success
                 // carrying false, not a Fail.
-                var result = _dataService.Exists(dsr);
+                var result = _dataService.Exists(query);
                 return WebViewRouteResult.Json(core, ApiResult.Success(result));
             });
         }

@@ -9,9 +9,9 @@ namespace SelroTor.Commands.ViewModel
     partial class ExitCommand : CommandBase, IXvisualCommand
     {
         private readonly ICommandCenter _commandCenter;
-        public ExitCommand(ICommandCenter cmc)
+        public ExitCommand(ICommandCenter commandCenter)
         {
-            _commandCenter = cmc;
+            _commandCenter = commandCenter;
         }
 
         [RelayCommand]
@@ -22,8 +22,8 @@ namespace SelroTor.Commands.ViewModel
             // afterwards.
             _commandCenter.GetCommand<CloseProjectCommand>().Execute(null);
 
-            var closeprj = _commandCenter.GetCommand<CloseProjectCommand>() as CloseProjectCommand;
-            if (closeprj != null && !closeprj.CancelClose)
+            var closeProjectCommand = _commandCenter.GetCommand<CloseProjectCommand>() as CloseProjectCommand;
+            if (closeProjectCommand != null && !closeProjectCommand.CancelClose)
             {
                 Application.Current.Shutdown();
             }

@@ -45,11 +45,11 @@ public partial class DataStorageConfigViewModel : ViewModelBase
 
     [ObservableProperty] private bool _StatisticalEnable;
     [ObservableProperty] private DatabaseType _StatisticalDbType;
-    [ObservableProperty] private string _StaticAddress;
-    [ObservableProperty] private string _StaticPort;
+    [ObservableProperty] private string _StatisticalAddress;
+    [ObservableProperty] private string _StatisticalPort;
     [ObservableProperty] private string _StatisticalStorageDataBase;
-    [ObservableProperty] private string _StaticUserName;
-    [ObservableProperty] private string _StaticPassword;
+    [ObservableProperty] private string _StatisticalUserName;
+    [ObservableProperty] private string _StatisticalPassword;
     [ObservableProperty] private string _StatisticalRetentionDays;
 
     public DataStorageConfigViewModel(IAdminContext adminContext, IMessenger messenger, WindowManager windowManager)
@@ -91,11 +91,11 @@ public partial class DataStorageConfigViewModel : ViewModelBase
         JsonObject statistics = config[StatisticsSection] as JsonObject ?? new JsonObject();
         StatisticalEnable = (bool?)statistics["Enable"] ?? false;
         StatisticalDbType = Enum.TryParse(statistics["DbType"]?.ToString(), out DatabaseType dbType) ? dbType : DatabaseType.SQLite;
-        StaticAddress = statistics["Address"]?.ToString() ?? "";
-        StaticPort = statistics["Port"]?.ToString() ?? "";
+        StatisticalAddress = statistics["Address"]?.ToString() ?? "";
+        StatisticalPort = statistics["Port"]?.ToString() ?? "";
         StatisticalStorageDataBase = statistics["DataBaseName"]?.ToString() ?? "";
-        StaticUserName = statistics["UserName"]?.ToString() ?? "";
-        StaticPassword = statistics["Password"]?.ToString() ?? "";
+        StatisticalUserName = statistics["UserName"]?.ToString() ?? "";
+        StatisticalPassword = statistics["Password"]?.ToString() ?? "";
         StatisticalRetentionDays = statistics["RetentionDays"]?.ToString() ?? "30";
     }
 
@@ -107,9 +107,9 @@ public partial class DataStorageConfigViewModel : ViewModelBase
     {
         if (StatisticalEnable && StatisticalDbType != DatabaseType.SQLite)
         {
-            if (string.IsNullOrWhiteSpace(StaticAddress))
+            if (string.IsNullOrWhiteSpace(StatisticalAddress))
                 return DataErrorType.StatisticalStorageAddressNull;
-            if (!int.TryParse(StaticPort, out int port) || port <= 0)
+            if (!int.TryParse(StatisticalPort, out int port) || port <= 0)
                 return DataErrorType.StatisticalStoragePortNull;
             if (string.IsNullOrWhiteSpace(StatisticalStorageDataBase))
                 return DataErrorType.StatisticalStorageDataBaseNull;
@@ -159,11 +159,11 @@ public partial class DataStorageConfigViewModel : ViewModelBase
         JsonObject statistics = JsonConfigFile.Section(config, StatisticsSection);
         statistics["Enable"] = StatisticalEnable;
         statistics["DbType"] = StatisticalDbType.ToString();
-        statistics["Address"] = StaticAddress;
-        statistics["Port"] = int.TryParse(StaticPort, out int staticPort) ? staticPort : null;
+        statistics["Address"] = StatisticalAddress;
+        statistics["Port"] = int.TryParse(StatisticalPort, out int statisticalPort) ? statisticalPort : null;
         statistics["DataBaseName"] = StatisticalStorageDataBase;
-        statistics["UserName"] = StaticUserName;
-        statistics["Password"] = StaticPassword;
+        statistics["UserName"] = StatisticalUserName;
+        statistics["Password"] = StatisticalPassword;
         statistics["RetentionDays"] = int.TryParse(StatisticalRetentionDays, out int statisticalDays) ? statisticalDays : 30;
 
         JsonConfigFile.Write(ConfigFile, config);

@@ -77,14 +77,14 @@ namespace SelroTor.Views.ServerConfig
             // into fields keep their own focus.
             if (e.OriginalSource == sender)
             {
-                TextBox_1.Focus();
+                focusSink.Focus();
             }
         }
 
         private void Grid_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter)
-                TextBox_1.Focus();
+                focusSink.Focus();
         }
 
 
@@ -94,12 +94,12 @@ namespace SelroTor.Views.ServerConfig
             switch (messageData.dataErrorType)
             {
                 case DataErrorType.StatisticalStorageAddressNull:
-                    StaticAddress.Focus();
-                    StaticAddress.CaretIndex = 0;
+                    StatisticalAddress.Focus();
+                    StatisticalAddress.CaretIndex = 0;
                     break;
                 case DataErrorType.StatisticalStoragePortNull:
-                    StaticPort.Focus();
-                    StaticPort.CaretIndex = 0;
+                    StatisticalPort.Focus();
+                    StatisticalPort.CaretIndex = 0;
                     break;
                 case DataErrorType.StatisticalStorageDataBaseNull:
                     StatisticalStorageDataBase.Focus();
