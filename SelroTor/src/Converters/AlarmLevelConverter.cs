@@ -54,15 +54,15 @@ public class StringToCoverageCycleConverter : IValueConverter
         // The cast throws if the binding supplies null or another type.
         var coverageCycle = (Scada.Server.DataStorage.CoverageCycle)value;
         // The enum values are milliseconds, so 15000 is shown as "15s".
-        if ((int)coverageCycle == 15000)
+        if (coverageCycle == Scada.Server.DataStorage.CoverageCycle.Seconds15)
         {
             return "15s";
         }
-        if ((int)coverageCycle == 30000)
+        if (coverageCycle == Scada.Server.DataStorage.CoverageCycle.Seconds30)
         {
             return "30s";
         }
-        if ((int)coverageCycle == 60000)
+        if (coverageCycle == Scada.Server.DataStorage.CoverageCycle.Seconds60)
         {
             return "60s";
         }
@@ -77,15 +77,15 @@ public class StringToCoverageCycleConverter : IValueConverter
         {
             if (coverageCycle.Equals("15s"))
             {
-                return (Scada.Server.DataStorage.CoverageCycle)15000;
+                return Scada.Server.DataStorage.CoverageCycle.Seconds15;
             }
             if (coverageCycle.Equals("30s"))
             {
-                return (Scada.Server.DataStorage.CoverageCycle)30000;
+                return Scada.Server.DataStorage.CoverageCycle.Seconds30;
             }
             if (coverageCycle.Equals("60s"))
             {
-                return (Scada.Server.DataStorage.CoverageCycle)60000;
+                return Scada.Server.DataStorage.CoverageCycle.Seconds60;
             }
         }
         // Unknown text returns an empty string, not a CoverageCycle value.
@@ -100,35 +100,35 @@ public class StringToSamplingIntervalConverter : IValueConverter
         // Values are milliseconds; below two seconds they show in ms, from 2000 up in seconds, so
         // 2000 is "2s".
         var samplingInterval = (Scada.Server.DataStorage.SamplingInterval)value;
-        if (samplingInterval == (Scada.Server.DataStorage.SamplingInterval)100)
+        if (samplingInterval == Scada.Server.DataStorage.SamplingInterval.Ms100)
         {
             return "100ms";
         }
-        if ((int)samplingInterval == 200)
+        if (samplingInterval == Scada.Server.DataStorage.SamplingInterval.Ms200)
         {
             return "200ms";
         }
-        if ((int)samplingInterval == 500)
+        if (samplingInterval == Scada.Server.DataStorage.SamplingInterval.Ms500)
         {
             return "500ms";
         }
-        if ((int)samplingInterval == 1000)
+        if (samplingInterval == Scada.Server.DataStorage.SamplingInterval.Ms1000)
         {
             return "1000ms";
         }
-        if ((int)samplingInterval == 2000)
+        if (samplingInterval == Scada.Server.DataStorage.SamplingInterval.Seconds2)
         {
             return "2s";
         }
-        if ((int)samplingInterval == 5000)
+        if (samplingInterval == Scada.Server.DataStorage.SamplingInterval.Seconds5)
         {
             return "5s";
         }
-        if ((int)samplingInterval == 10000)
+        if (samplingInterval == Scada.Server.DataStorage.SamplingInterval.Seconds10)
         {
             return "10s";
         }
-        if ((int)samplingInterval == 30000)
+        if (samplingInterval == Scada.Server.DataStorage.SamplingInterval.Seconds30)
         {
             return "30s";
         }
@@ -142,35 +142,35 @@ public class StringToSamplingIntervalConverter : IValueConverter
         {
             if (samplingInterval.Equals("100ms"))
             {
-                return (Scada.Server.DataStorage.SamplingInterval)100;
+                return Scada.Server.DataStorage.SamplingInterval.Ms100;
             }
             if (samplingInterval.Equals("200ms"))
             {
-                return (Scada.Server.DataStorage.SamplingInterval)200;
+                return Scada.Server.DataStorage.SamplingInterval.Ms200;
             }
             if (samplingInterval.Equals("500ms"))
             {
-                return (Scada.Server.DataStorage.SamplingInterval)500;
+                return Scada.Server.DataStorage.SamplingInterval.Ms500;
             }
             if (samplingInterval.Equals("1000ms"))
             {
-                return (Scada.Server.DataStorage.SamplingInterval)1000;
+                return Scada.Server.DataStorage.SamplingInterval.Ms1000;
             }
             if (samplingInterval.Equals("2s"))
             {
-                return (Scada.Server.DataStorage.SamplingInterval)2000;
+                return Scada.Server.DataStorage.SamplingInterval.Seconds2;
             }
             if (samplingInterval.Equals("5s"))
             {
-                return (Scada.Server.DataStorage.SamplingInterval)5000;
+                return Scada.Server.DataStorage.SamplingInterval.Seconds5;
             }
             if (samplingInterval.Equals("10s"))
             {
-                return (Scada.Server.DataStorage.SamplingInterval)10000;
+                return Scada.Server.DataStorage.SamplingInterval.Seconds10;
             }
             if (samplingInterval.Equals("30s"))
             {
-                return (Scada.Server.DataStorage.SamplingInterval)30000;
+                return Scada.Server.DataStorage.SamplingInterval.Seconds30;
             }
         }
         // Unknown text returns an empty string, not a SamplingInterval value.
@@ -182,22 +182,20 @@ public class StringToDatabaseTypeConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        // The display names depend on the numeric order 0 to 3 of DatabaseType; reordering that
-        // enum changes the labels.
         var databaseType = (Scada.Server.DataStorage.DatabaseType)value;
-        if (databaseType == (Scada.Server.DataStorage.DatabaseType)0)
+        if (databaseType == Scada.Server.DataStorage.DatabaseType.InfluxDB)
         {
             return "InfluxDB";
         }
-        if (databaseType == (Scada.Server.DataStorage.DatabaseType)1)
+        if (databaseType == Scada.Server.DataStorage.DatabaseType.PgSql)
         {
             return "PosgresSQL";
         }
-        if (databaseType == (Scada.Server.DataStorage.DatabaseType)2)
+        if (databaseType == Scada.Server.DataStorage.DatabaseType.MySql)
         {
             return "MySQL";
         }
-        if (databaseType == (Scada.Server.DataStorage.DatabaseType)3)
+        if (databaseType == Scada.Server.DataStorage.DatabaseType.SQLite)
         {
             return "SQLite";
         }
@@ -211,20 +209,20 @@ public class StringToDatabaseTypeConverter : IValueConverter
         {
             if (databaseType.Equals("InfluxDB"))
             {
-                return (Scada.Server.DataStorage.DatabaseType)0;
+                return Scada.Server.DataStorage.DatabaseType.InfluxDB;
             }
             // This text must match the label from Convert exactly for the round trip to work.
             if (databaseType.Equals("PosgresSQL"))
             {
-                return (Scada.Server.DataStorage.DatabaseType)1;
+                return Scada.Server.DataStorage.DatabaseType.PgSql;
             }
             if (databaseType.Equals("MySQL"))
             {
-                return (Scada.Server.DataStorage.DatabaseType)2;
+                return Scada.Server.DataStorage.DatabaseType.MySql;
             }
             if (databaseType.Equals("SQLite"))
             {
-                return (Scada.Server.DataStorage.DatabaseType)3;
+                return Scada.Server.DataStorage.DatabaseType.SQLite;
             }
         }
         // Unknown text returns an empty string, not a DatabaseType value.
