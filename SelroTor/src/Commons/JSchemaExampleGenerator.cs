@@ -62,8 +62,7 @@ namespace SelroTor.Commons
             else if (schema?.Type.HasFlag (JsonObjectType.Array) ==true)
             {
                 // Arrays are always left empty; item schemas are not used to seed elements.
-                var array = new JsonArray();
-                    return array;
+                return new JsonArray();
                 
             }
             else if (schema?.Type.HasFlag(JsonObjectType.String) == true)

@@ -255,8 +255,7 @@ namespace SelroTor.Commons
             {
                 try
                 {
-                    var parsed = JsonNode.Parse(s);
-                    return parsed as JsonObject;
+                    return JsonNode.Parse(s) as JsonObject;
                 }
                 catch
                 {

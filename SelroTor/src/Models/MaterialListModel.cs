@@ -120,7 +120,7 @@ public partial class MaterialListModel : ObservableObject
     /// </summary>
     public string GetJsonDataRemoveESC()
     {
-        var raw = MaterialLisJson.ToString().Trim('"');
+        var raw = MaterialLisJson.Trim('"');
         try
         {
             return JsonConvert.SerializeObject(JsonConvert.DeserializeObject(Regex.Unescape(raw)), Formatting.Indented);
