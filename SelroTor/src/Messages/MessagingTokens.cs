@@ -5,6 +5,6 @@ namespace SelroTor.Messages
         /// <summary>
         /// The token's value equals its own name, so renaming the constant changes the key.
         /// </summary>
-        public const string MessageRolesUpdata = nameof(MessageRolesUpdata);
+        public const string MessageRolesUpdated = nameof(MessageRolesUpdated);
     }
 }

@@ -18,7 +18,7 @@ namespace SelroTor.ViewModels.SystemConfig;
 
 /// <summary>
 /// The roles of the static data. Additions, changes and deletions are stored together by Save,
-/// which then tells the users grid (MessageRolesUpdata). Roles numbered below 100 are built in:
+/// which then tells the users grid (MessageRolesUpdated). Roles numbered below 100 are built in:
 /// they keep their names and are not deleted; a role some user has is not deleted either.
 /// </summary>
 [RegisterAsService(Lifetime.Transient)]
@@ -150,7 +150,7 @@ public partial class RolesManagerViewModel : ViewModelBase, ICloseGuard
             dataContext.Orm.Delete<Role>().Where(r => r.ID == role.ID).ExecuteAffrows();
 
         Load();
-        messenger.Send(new ValueChangedMessage<List<Role>>(dataContext.Orm.Select<Role>().ToList()), MessagingTokens.MessageRolesUpdata);
+        messenger.Send(new ValueChangedMessage<List<Role>>(dataContext.Orm.Select<Role>().ToList()), MessagingTokens.MessageRolesUpdated);
         windowManager.ShowMessage(this["SavedSuccessfully"], this["Roles"]);
     }
 

@@ -57,7 +57,7 @@ public partial class UserControlGridViewModel : ViewModelBase, ICloseGuard
         Page = new PageModel<UserModel> { PageSizeOptions = ["5", "10", "20", "All"] };
         LoadRoles(dataContext.Orm.Select<Role>().ToList());
         columnShow.SetColumns(CreateColumns());
-        messenger.Register<UserControlGridViewModel, ValueChangedMessage<List<Role>>, string>(this, MessagingTokens.MessageRolesUpdata,
+        messenger.Register<UserControlGridViewModel, ValueChangedMessage<List<Role>>, string>(this, MessagingTokens.MessageRolesUpdated,
             (recipient, message) => recipient.LoadRoles(message.Value));
         QueryCommand.Execute(null);
     }
