@@ -11,7 +11,7 @@ namespace SelroTor.Commons
         /// JSON is returned; on any failure error is true and the returned text is an error
         /// message, not JSON, so callers must check error first.
         /// </summary>
-        public static string GenerateJsonDataFormSchema(string schemaText,ref bool error ) 
+        public static string GenerateJsonDataFromSchema(string schemaText,ref bool error ) 
         {
             try
             {
@@ -62,8 +62,7 @@ namespace SelroTor.Commons
             else if (schema?.Type.HasFlag (JsonObjectType.Array) ==true)
             {
                 // Arrays are always left empty; item schemas are not used to seed elements.
-                var array = new JsonArray();
-                    return array;
+                return new JsonArray();
                 
             }
             else if (schema?.Type.HasFlag(JsonObjectType.String) == true)

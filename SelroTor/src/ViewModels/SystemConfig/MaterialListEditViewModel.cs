@@ -77,12 +77,12 @@ public partial class MaterialListEditViewModel : ViewModelBase
     /// </summary>
     private void InitPage()
     {
-        JsonSchemaHandler.SetJsonSchmeaToWeb(Schema);
+        JsonSchemaHandler.SetJsonSchemaToWeb(Schema);
         string data = materialList.GetJsonDataRemoveESC();
         if (IsNew || string.IsNullOrWhiteSpace(data))
         {
             bool error = false;
-            string example = JSchemaExampleGenerator.GenerateJsonDataFormSchema(Schema, ref error);
+            string example = JSchemaExampleGenerator.GenerateJsonDataFromSchema(Schema, ref error);
             data = error ? "{}" : example;
         }
         JsonSchemaHandler.SetJsonDataToWeb(data);

@@ -18,7 +18,7 @@ namespace SelroTor.ViewModels.SystemConfig;
 
 /// <summary>
 /// The roles of the static data. Additions, changes and deletions are stored together by Save,
-/// which then tells the users grid (MessageRolesUpdata). Roles numbered below 100 are built in:
+/// which then tells the users grid (MessageRolesUpdated). Roles numbered below 100 are built in:
 /// they keep their names and are not deleted; a role some user has is not deleted either.
 /// </summary>
 [RegisterAsService(Lifetime.Transient)]
@@ -64,7 +64,7 @@ public partial class RolesManagerViewModel : ViewModelBase, ICloseGuard
                 NameModel = role.Name,
                 DefaultPageModel = role.DefaultPage,
                 EnabledModel = role.Enabled,
-                IsDefult = builtIn,
+                IsDefault = builtIn,
                 IsNameEditable = !builtIn
             };
             model.PropertyChanged += Role_PropertyChanged;
@@ -84,7 +84,7 @@ public partial class RolesManagerViewModel : ViewModelBase, ICloseGuard
             DefaultPageModel = "",
             IsAddNew = true,
             EditedType = EditType.AddNew,
-            IsDefult = false
+            IsDefault = false
         };
         model.PropertyChanged += Role_PropertyChanged;
         Roles.Add(model);
@@ -103,7 +103,7 @@ public partial class RolesManagerViewModel : ViewModelBase, ICloseGuard
 
         foreach (var role in targets)
         {
-            if (role.IsDefult)
+            if (role.IsDefault)
             {
                 windowManager.ShowMessage(string.Format(this["BuiltInRoleNotDeleted"], role.NameModel), this["Roles"]);
                 continue;
@@ -150,7 +150,7 @@ public partial class RolesManagerViewModel : ViewModelBase, ICloseGuard
             dataContext.Orm.Delete<Role>().Where(r => r.ID == role.ID).ExecuteAffrows();
 
         Load();
-        messenger.Send(new ValueChangedMessage<List<Role>>(dataContext.Orm.Select<Role>().ToList()), MessagingTokens.MessageRolesUpdata);
+        messenger.Send(new ValueChangedMessage<List<Role>>(dataContext.Orm.Select<Role>().ToList()), MessagingTokens.MessageRolesUpdated);
         windowManager.ShowMessage(this["SavedSuccessfully"], this["Roles"]);
     }
 

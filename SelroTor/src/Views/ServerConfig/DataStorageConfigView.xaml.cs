@@ -19,8 +19,8 @@ namespace SelroTor.Views.ServerConfig
             InitializeComponent();
             // Subscribes to validation messages so the field named by the error gets focus; the
             // registration is weak, so the messenger does not keep this view alive.
-            WeakReferenceMessenger.Default.Register<DataStorageConfigView, MessageDataConfigVerifiy>
-                (this, (recipient, message) => { recipient.GetFousUpdata(message); });
+            WeakReferenceMessenger.Default.Register<DataStorageConfigView, MessageDataConfigVerify>
+                (this, (recipient, message) => { recipient.FocusErrorField(message); });
         }
 
         private void IpTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -77,29 +77,29 @@ namespace SelroTor.Views.ServerConfig
             // into fields keep their own focus.
             if (e.OriginalSource == sender)
             {
-                TextBox_1.Focus();
+                focusSink.Focus();
             }
         }
 
         private void Grid_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter)
-                TextBox_1.Focus();
+                focusSink.Focus();
         }
 
 
-        private void GetFousUpdata(MessageDataConfigVerifiy messageData)
+        private void FocusErrorField(MessageDataConfigVerify messageData)
         {
             // Error types with no case here leave focus unchanged.
             switch (messageData.dataErrorType)
             {
                 case DataErrorType.StatisticalStorageAddressNull:
-                    StaticAddress.Focus();
-                    StaticAddress.CaretIndex = 0;
+                    StatisticalAddress.Focus();
+                    StatisticalAddress.CaretIndex = 0;
                     break;
                 case DataErrorType.StatisticalStoragePortNull:
-                    StaticPort.Focus();
-                    StaticPort.CaretIndex = 0;
+                    StatisticalPort.Focus();
+                    StatisticalPort.CaretIndex = 0;
                     break;
                 case DataErrorType.StatisticalStorageDataBaseNull:
                     StatisticalStorageDataBase.Focus();
