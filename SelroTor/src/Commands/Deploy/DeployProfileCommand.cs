@@ -29,7 +29,7 @@ public class DeployProfileCommand : CommandBase
     }
     public override bool CanExecute(object parameter) => _canExecute;
 
-    public override void Execute(object paramter = null)
+    public override void Execute(object parameter = null)
     {
         // Reuses the FrmMain deploy-profile menu handler, passing null for both the sender and the
         // event args.

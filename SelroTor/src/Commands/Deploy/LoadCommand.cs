@@ -27,7 +27,7 @@ public class LoadCommand : CommandBase
             RaiseCanExecuteChanged();
         });
     }
-    public override void Execute(object paramter = null)
+    public override void Execute(object parameter = null)
     {
         // Reuses the FrmMain download-config menu handler with a null sender and null event args.
         container.Resolve<FrmMain>().miDeployDownloadConfig_Click(null, null);

@@ -37,7 +37,7 @@ public class PublishCommand : CommandBase
         });
     }
 
-    public override void Execute(object paramter = null)
+    public override void Execute(object parameter = null)
     {
         // Reuses the FrmMain upload-config menu handler with a null sender and null event args.
         container.Resolve<FrmMain>().miDeployUploadConfig_Click(null, null);

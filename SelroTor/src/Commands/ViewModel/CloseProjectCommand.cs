@@ -20,7 +20,7 @@ namespace SelroTor.Commands.ViewModel
 
         public bool CancelClose { get; private set; }
 
-        public override void Execute(object paramter = null)
+        public override void Execute(object parameter = null)
         {
             _projectCore.CloseProject(out bool cancel);
             CancelClose = cancel;

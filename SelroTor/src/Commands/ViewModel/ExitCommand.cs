@@ -15,7 +15,7 @@ namespace SelroTor.Commands.ViewModel
         }
 
         [RelayCommand]
-        public override void Execute(object paramter = null)
+        public override void Execute(object parameter = null)
         {
             // The project is closed first so its close step can cancel. The application shuts down
             // only if the command resolves as CloseProjectCommand and CancelClose is still false

@@ -18,7 +18,7 @@ namespace SelroTor.Commands.ViewModel
             _projectCore = projectCore;
         }
 
-        public override void Execute(object paramter = null)
+        public override void Execute(object parameter = null)
         {
             var dialog = new OpenFileDialog { Filter = "Project (*.json)|*.json" };
             if (dialog.ShowDialog() == true)
