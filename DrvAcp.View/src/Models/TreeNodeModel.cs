@@ -21,16 +21,16 @@ public partial class TreeNodeModel : ObservableObject
     }
 
     /// <summary>
-    /// Copies display and PLC data from treeNode into a node under ParentNode. Children are not
-    /// copied, and ParentNode must not be null because SetNodePath reads its Parent.
+    /// Copies display and PLC data from treeNode into a node under parentNode. Children are not
+    /// copied, and parentNode must not be null because SetNodePath reads its Parent.
     /// </summary>
-    public TreeNodeModel(int id, NodeType nodeType, TreeNodeModel treeNode, TreeNodeModel ParentNode)
+    public TreeNodeModel(int id, NodeType nodeType, TreeNodeModel treeNode, TreeNodeModel parentNode)
     {
         Id = id;
         Name = treeNode.Name;
         IconPath = treeNode.IconPath;
         IsSelect = treeNode.IsSelect;
-        Parent = ParentNode;
+        Parent = parentNode;
         NodeTag = treeNode.NodeTag;
         NodeType = nodeType;
         Nodeclass = treeNode.Nodeclass;
@@ -38,7 +38,7 @@ public partial class TreeNodeModel : ObservableObject
         ArrayDataLen = treeNode.ArrayDataLen;
         ArrayChildDataType = treeNode.ArrayChildDataType;
         IsArrayNode = treeNode.IsArrayNode;
-        SetNodePath(ParentNode);
+        SetNodePath(parentNode);
     }
 
     public bool? IsChecked
